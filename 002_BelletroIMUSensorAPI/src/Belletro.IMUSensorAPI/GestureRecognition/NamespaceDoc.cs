@@ -1,0 +1,7 @@
+namespace Belletro.IMUSensorAPI.GestureRecognition
+{
+    class NamespaceDoc
+    {
+        // dummy class for doxygen namespace documentation
+    }
+}

@@ -1,0 +1,7 @@
+namespace Belletro.IMUSensorAPI.Identification
+{
+    class NamespaceDoc
+    {
+        // dummy class for doxygen namespace documentation
+    }
+}

@@ -1,0 +1,11 @@
+namespace Belletro.IMUSensorAPI.SensorControl.Controller
+{
+    namespace Sensor
+    {
+        /// <summary>
+        /// This namespace documentation just exists here because we need one empty cs file in tag IMU_SDK_API_XX.XX.XX.XX to be able to create Doxygen docs.
+        /// </summary>
+        class NamespaceDoc
+        { }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper.Helpers
+{
+    public static class IntToBooleanArrayConverter
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool[] ConvertToBools(int i)
+        {
+            var bits = new BitArray(new[] { i });
+            var bools = bits.Cast<bool>().ToArray();
+            return bools;
+        }
+    }
+}

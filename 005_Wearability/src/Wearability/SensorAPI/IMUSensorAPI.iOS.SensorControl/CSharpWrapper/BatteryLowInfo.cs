@@ -1,0 +1,15 @@
+using System;
+
+namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper.MessagesDeserialization
+{
+    public class BatteryLowInfo
+    {
+        public BatteryLowInfo()
+        {
+        }
+
+        public String SensorId { get; set; }
+
+        public int BatteryLevel { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Belletro.IMUSensorAPI.ValedoHome.Facade
+{
+    public interface IGestureRecognizerAdapter
+    {
+        void StartMonitoring();
+        void StopMonitoring();
+        bool IsMonitoring();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Belletro.IMUSensorAPI.ValedoHome.Facade.MovementMonitoringXML
+{
+    public class MovementRestrictionRules
+    {
+    }        
+}

@@ -1,0 +1,12 @@
+namespace Belletro.IMUSensorAPI.ValedoHome.Facade.GameStates
+{
+    public enum GameState
+    {
+        Idle,
+        PlayingGame,
+        OnPause,
+        StartingGame,
+        RoMCapture
+    }
+
+}

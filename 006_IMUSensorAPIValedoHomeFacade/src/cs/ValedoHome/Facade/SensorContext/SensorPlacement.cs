@@ -1,0 +1,8 @@
+namespace Belletro.IMUSensorAPI.ValedoHome.Facade.SensorContext
+{
+    public enum SensorPlacement
+    {
+        Trunk,
+        Pelvis,
+    }
+}

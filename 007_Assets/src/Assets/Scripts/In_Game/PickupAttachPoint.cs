@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ValedoHome
+{
+	[AddComponentMenu("ValedoHome/Gameplay/PickupAttachPoint")]
+	public class PickupAttachPoint : MonoBehaviour 
+	{	
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Pickup_Tadasana : MonoBehaviour 
+{
+	void OnTriggerEnter(Collider other) 
+	{	
+		gameObject.SetActive(false);
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("ValedoHome/Editor-Only/Note")]
+public class Note : MonoBehaviour
+{
+}

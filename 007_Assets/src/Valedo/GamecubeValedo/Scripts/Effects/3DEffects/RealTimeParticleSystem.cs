@@ -1,0 +1,44 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace ValedoHome
+{
+	[RequireComponent (typeof(ParticleSystem))]
+	[AddComponentMenu ("ValedoHome/Effects/3DEffects/RealTimeParticleSystem")]
+	public class RealTimeParticleSystem : MonoBehaviour
+	{
+		ParticleSystem m_particleSystem;
+
+		protected virtual void Awake ()
+		{
+			m_particleSystem = GetComponent<ParticleSystem> ();
+		}
+
+		protected virtual void OnEnable ()
+		{
+			Global.m_onPauseChangeCallbacks += OnPauseChanged;
+		
+			if (Global.IsPaused ()) {
+				OnPauseChanged (true);
+			}
+		}
+
+		protected virtual void OnDisable ()
+		{
+			Global.m_onPauseChangeCallbacks -= OnPauseChanged;
+		}
+
+		void OnPauseChanged (bool paused)
+		{
+			enabled = paused;
+		}
+	
+		// Update is called once per frame
+		protected virtual void Update ()
+		{
+			m_particleSystem.Simulate (RealTime.deltaTime, false, false);
+		
+			m_particleSystem.Play ();
+		}
+	}
+}

@@ -1,0 +1,46 @@
+using UnityEngine;
+namespace ValedoHome
+{
+    [AddComponentMenu("ValedoHome/Gameplay/MoveToPoint")]
+    public class MoveToPoint : MonoBehaviour
+    {
+        public float m_speed = 0.25f;
+        public Vector3 m_targetPos;
+        public bool useLocal;
+		protected virtual void Update()
+        {
+            Vector3 diff;
+
+            if (useLocal)
+            {
+                diff = m_targetPos - transform.localPosition;
+            }
+            else
+            {
+                diff = m_targetPos - transform.position;
+            }
+            
+
+            // Optimsation, don't move unless you need to
+            float sqrMag = diff.sqrMagnitude;
+            float maxsqrMag = m_speed * Time.deltaTime;
+            if (sqrMag > maxsqrMag * maxsqrMag)
+            {
+                transform.position += diff * (maxsqrMag / Mathf.Sqrt(sqrMag));
+            }
+            else
+            {
+                if (useLocal)
+                {
+                    transform.localPosition = m_targetPos;
+                }
+                else
+                {
+                    transform.position = m_targetPos;
+                }
+            }
+
+
+        }
+    }
+}

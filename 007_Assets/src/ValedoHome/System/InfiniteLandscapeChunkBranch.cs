@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace ValedoHome
+{
+	[AddComponentMenu("ValedoHome/Gameplay/MainGame/InfiniteLandscape/InfiniteLandscapeChunkBranch")]
+	public class InfiniteLandscapeChunkBranch : MonoBehaviour
+	{
+	}
+}
