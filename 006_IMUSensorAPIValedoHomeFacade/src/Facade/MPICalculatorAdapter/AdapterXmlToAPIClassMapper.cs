@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Belletro.IMUSensorAPI.MPI;
+using MPIIsolationScore = Belletro.IMUSensorAPI.ValedoHome.Facade.MovementRestrictionsMovementBoxSubMovementModeMPIIsolationScore;
 
 namespace Belletro.IMUSensorAPI.ValedoHome.Facade.MPICalculatorAdapter
 {

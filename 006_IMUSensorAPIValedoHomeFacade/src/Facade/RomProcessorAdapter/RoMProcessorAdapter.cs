@@ -80,7 +80,7 @@ namespace Belletro.IMUSensorAPI.ValedoHome.Facade.RomProcessorAdapter
             romProcessor.ApplyValues();
         }
 
-        public RoM UserRoM
+        public RoM.RoM UserRoM
         {
             get => romProcessor.UserRoM;
             set
@@ -90,7 +90,7 @@ namespace Belletro.IMUSensorAPI.ValedoHome.Facade.RomProcessorAdapter
             }
         }
 
-        public RoM ClippingRoM
+        public RoM.RoM ClippingRoM
         {
             get => romProcessor.ClippingRoM;
             set => romProcessor.ClippingRoM = value;

@@ -15,7 +15,15 @@ namespace Belletro.IMUSensorAPI.RoM
         /// <summary> RoM Sagittal Positiv (stepping forward) </summary>
         SagittalPos,
         /// <summary> RoM Sagittal Negativ (stepping backwards) </summary>
-        SagittalNeg
+        SagittalNeg,
+        /// <summary> Trunk names: positive axial is a turn to the left, positive lateral a bend to the right </summary>
+        Axial_Left = AxialPos,
+        Axial_Right = AxialNeg,
+        Lateral_Right = LateralPos,
+        Lateral_Left = LateralNeg,
+        /// <summary> Flexion (forward bend) and extension (backward bend) </summary>
+        Sagittal_Ventral = SagittalPos,
+        Sagittal_Dorsal = SagittalNeg
     }
     /// <summary> This interface handles the range of motion (RoM) of an exercise and clips and scales the in- and output of an IMU. </summary>
     public interface IRoMProcessor {

@@ -55,7 +55,19 @@ namespace Belletro.IMUSensorAPI.SensorControl.Controller.Sensor
         /// <summary>
         /// Pattern used when the radio detects low RSSI, four flashes each 1/3 of a second
         /// </summary>
-        FastFlash
+        FastFlash,
+        /// <summary> Android name of Off (byte 0) </summary>
+        None = Off,
+        /// <summary> Android name of SlowFlash (byte 1) </summary>
+        OneHz = SlowFlash,
+        /// <summary> Android name of FastFlash (byte 2) </summary>
+        TwoHz = FastFlash,
+        /// <summary> iOS name of Off (LED mode 1) </summary>
+        OFF = Off,
+        /// <summary> iOS name of SlowFlash, the default blinking (LED mode 2) </summary>
+        BLINK = SlowFlash,
+        /// <summary> iOS: the LEDs of the IMU are steadily on (LED mode 0) </summary>
+        ON = 3
     }
     /// <summary>
     /// Represents the different heading reset scenarios for an IMU
@@ -73,12 +85,30 @@ namespace Belletro.IMUSensorAPI.SensorControl.Controller.Sensor
         /// <summary>
         /// Uses only gyro for orientation determination wich theoretically could drift over time
         /// </summary>
-        GyroOnly = 2
+        GyroOnly = 2,
+        /// <summary> Android names (byte 0, 1, 2) </summary>
+        None = Redef,
+        Arm = NoRedef,
+        Leg = GyroOnly,
+        /// <summary> Android EnableRedefAllSensors(true / false) </summary>
+        YAW_ABSOLUTE = Redef,
+        YAW_RELATIVE = NoRedef,
+        /// <summary> iOS redef modes (0, 1, 2) </summary>
+        SYSTEM_REQUEST = Redef,
+        ALONG_BODY_X_AXIS = NoRedef,
+        ALONG_MINUS_BODY_X_AXIS = GyroOnly,
+        /// <summary> iOS EnableRedefAllSensors(true / false) </summary>
+        Heading_YAlignedWithGravity = Redef,
+        Heading_Magnetic = NoRedef
     }
     public enum PlayerPose
     {
         Standing,
         FourPointKneeling,
-        Sitting
+        Sitting,
+        /// <summary> No particular pose: processed as Standing </summary>
+        Free,
+        /// <summary> No pose set yet </summary>
+        Unset
     }
 }

@@ -1,0 +1,11 @@
+using System;
+namespace Belletro.IMUSensorAPI.ValedoHome.Facade.Annotations
+{
+	[AttributeUsage (AttributeTargets.Parameter)]
+	public class PathReferenceAttribute : Attribute
+	{
+		public PathReferenceAttribute ()
+		{
+		}
+	}
+}
