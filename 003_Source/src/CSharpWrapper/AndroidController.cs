@@ -38,6 +38,23 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
         private bool _isDonglePlugged;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public AndroidController(IControllerDelegate controllerDelegate, Belletro.IMUSensorAPI.Infrastructure.Logging.ILogger logger)
+            : base("com.com.belletro.AndroidSensorApiCallback")
+        {
+            this.ControllerDelegate = controllerDelegate;
+            this._logger = logger;
+            this._androidSensorNodeSDKObject = new AndroidJavaObject("com.com.belletro.AndroidSensorApi", this);
+            this.mOldRadioSignalStrengthValues = new Dictionary<string, int>();
+            this.mOldBatteryLevelValues = new Dictionary<string, int>();
+            this._checkLowLevelTimer = new System.Timers.Timer(1000);
+            this._checkLowLevelTimer.Elapsed += this.OnPollTimerElapsed;
+            this._checkLowLevelTimer.Start();
+            this.LoopDelay = 20;
+            this.IsRunning = true;
+            new Thread(this.RunBackgroundLoop) { IsBackground = true }.Start();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public System.Collections.Generic.Dictionary<string, string> getCoreLibPlatformSpecificImplementationVersionNumber()
         {
             var Result = new Dictionary<string, string>();

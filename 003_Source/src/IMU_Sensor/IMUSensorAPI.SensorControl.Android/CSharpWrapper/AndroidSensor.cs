@@ -40,6 +40,18 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
         private bool _allowAxialRotation;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public AndroidSensor(AndroidJavaObject javaSensor)
+        {
+            _javaAndroidSensor = javaSensor;
+            _orientationSet = new XSensOrientationSet();
+            _lastOrientationSet = new XSensOrientationSet();
+            _velocitySet = new XSensVelocitySet();
+            _qSensorToBody = new Quaternion();
+            _qFaceToScreen = new Quaternion();
+            _qPoseRotation = new Quaternion();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public Quaternion DifferentialOrientation(ISensor otherSensor)
         {
             if (otherSensor != null)

@@ -10,6 +10,14 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper.Helpers
         private readonly object[] parameters;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        public BackgroundTask(AndroidJavaObject javaObject, string methodName, params object[] parameters)
+        {
+            this.javaObject = javaObject;
+            this.methodName = methodName;
+            this.parameters = parameters;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Execute()
         {
             javaObject.Call(methodName, parameters);

@@ -7,6 +7,6 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper.Helpers
         /// <summary>
         /// The background tasks to execute. Implemented FIFO mechanism (first in - first out).
         /// </summary>
-        public static Queue<IBackgroundTask> BackgroundTasks;
+        public static Queue<IBackgroundTask> BackgroundTasks = new Queue<IBackgroundTask>();
     }
 }

@@ -6,5 +6,10 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper.Helpers
         /// Calls the specified java method of a java class.
         /// </summary>
         void Execute();
+
+        /// <summary>
+        /// The name of the java method the task calls.
+        /// </summary>
+        string GetJavaMethodName();
     }
 }

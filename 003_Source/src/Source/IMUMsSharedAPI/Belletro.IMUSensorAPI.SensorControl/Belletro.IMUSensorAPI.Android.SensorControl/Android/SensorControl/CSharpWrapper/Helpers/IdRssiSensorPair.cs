@@ -18,6 +18,13 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
         {
         }
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public IdRssiSensorPair(string id, Int32 rssi)
+        {
+            this.id = id;
+            this.rssi = rssi;
+        }
+
         public string Id
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
