@@ -6,23 +6,23 @@ namespace Belletro.IMUSensorAPI.Infrastructure.Logging
     {
         public void Info(string messageFormat, params object[] parameters)
         {
-            Console.WriteLine(String.Format(messageFormat, parameters), "INFO");
+            Console.WriteLine("{1}: {0}", String.Format(messageFormat, parameters), "INFO");
         }
 
         public void Warn(string messageFormat, params object[] parameters)
         {
-            Console.WriteLine(String.Format(messageFormat, parameters), "WARN");
+            Console.WriteLine("{1}: {0}", String.Format(messageFormat, parameters), "WARN");
         }
 
         public void Error(string messageFormat, Exception exc, params object[] parameters)
         {
             if (parameters == null || parameters.Length == 0)
             {
-                Console.WriteLine(String.Format(messageFormat + "\n{0}", exc), "ERROR");
+                Console.WriteLine("{1}: {0}", String.Format(messageFormat + "\n{0}", exc), "ERROR");
             }
             else
             {
-                Console.WriteLine(String.Format(messageFormat, parameters) + String.Format("\n{0}", exc), "ERROR");
+                Console.WriteLine("{1}: {0}", String.Format(messageFormat, parameters) + String.Format("\n{0}", exc), "ERROR");
             }
         }
 
