@@ -223,7 +223,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
                     var y = BitConverter.ToSingle(rawQuaternions, 4);
                     var z = BitConverter.ToSingle(rawQuaternions, 8);
 
-                    Quaternion q = new Quaternion(x, y, z, w);
+                    Quaternion q = new Quaternion(w, x, y, z);
 
                     _orientationSet.Timestamp = BitConverter.ToUInt32(time, 0) >> 8;
 
