@@ -235,6 +235,23 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
 
         #region IXSensSensor Members
 
+        /// <summary>
+        /// Streams orientation and velocity (output mode 2)
+        /// </summary>
+        public void setHighSpeedDataTransfer()
+        {
+            BroadcastOrientation = true;
+            BroadcastVelocity = true;
+        }
+
+        /// <summary>
+        /// Streams orientation only (output mode 0)
+        /// </summary>
+        public void setLowSpeedDataTransfer()
+        {
+            BroadcastVelocity = false;
+            BroadcastOrientation = true;
+        }
 
         public BlinkingPatternEnum BlinkingPattern
         {

@@ -22,6 +22,9 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
 
         protected ILogger logger;
 
+        // kept alive: the native side calls it long after Init
+        private static readonly NativeFunctions.CallbackFunction messageCallback = MessageProcessor.PushMessage;
+
         public IOSController(IControllerDelegate del, ILogger logger)
         {
             this.logger = logger;
@@ -44,7 +47,7 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
             logger.Info("(IOSController.init) Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper version= " + GetVersion());
 
             // bind to our internal method so that static function can access local members
-            NativeFunctions.setMessageCallbackFunction(MessageProcessor.PushMessage);
+            NativeFunctions.setMessageCallbackFunction(messageCallback);
 
             NativeFunctions.init();
             logger.Info("(IOSController.init) endof method");
