@@ -17,7 +17,7 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
 
         private XSensVelocitySet angularVelocitySet;
 
-        bool broadcastOrientation;
+        bool broadcastOrientation = true;
 
         bool broadcastVelocity;
 
