@@ -22,9 +22,6 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
 
         protected ILogger logger;
 
-        // kept alive: the native side calls it long after Init
-        private static readonly NativeFunctions.CallbackFunction messageCallback = MessageProcessor.PushMessage;
-
         public IOSController(IControllerDelegate del, ILogger logger)
         {
             this.logger = logger;
@@ -47,7 +44,7 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
             logger.Info("(IOSController.init) Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper version= " + GetVersion());
 
             // bind to our internal method so that static function can access local members
-            NativeFunctions.setMessageCallbackFunction(messageCallback);
+            NativeFunctions.setMessageCallbackFunction(MessageProcessor.PushMessage);
 
             NativeFunctions.init();
             logger.Info("(IOSController.init) endof method");
