@@ -101,7 +101,7 @@ namespace UnityEngine
 			Time.Reset();
 			Input.ResetState();
 			PlayerPrefs.ResetCache();
-			Random.InitState(Environment.TickCount);
+			Resources.UnloadUnusedAssets();
 		}
 
 		internal static int SceneIndex(string name) { return s_sceneOrder.IndexOf(name); }
