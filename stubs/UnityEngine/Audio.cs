@@ -20,6 +20,7 @@ namespace UnityEngine
 		public void Play() { m_playing = true; m_startTime = Time.time - m_time / Mathf.Max(pitch, 0.0001f); }
 		public void Pause() { m_time = time; m_playing = false; }
 		public void Stop() { m_playing = false; m_time = 0f; }
+		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
 		// Position in the clip: runs with time at the pitch while playing, wraps when looping, ends the play at the clip's end.
 		public float time
