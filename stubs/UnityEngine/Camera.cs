@@ -58,11 +58,7 @@ namespace UnityEngine
 				float x0 = Mathf.Clamp01(r.xMin), y0 = Mathf.Clamp01(r.yMin), x1 = Mathf.Clamp01(r.xMax), y1 = Mathf.Clamp01(r.yMax);
 				return new Rect(x0 * w, y0 * h, (x1 - x0) * w, (y1 - y0) * h);
 			}
-			set
-			{
-				float w = targetTexture != null ? targetTexture.width : Screen.width, h = targetTexture != null ? targetTexture.height : Screen.height;
-				rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
-			}
+		}
 		}
 		public int pixelWidth { get { return Mathf.RoundToInt(pixelRect.width); } }
 		public int pixelHeight { get { return Mathf.RoundToInt(pixelRect.height); } }

@@ -34,7 +34,6 @@ namespace UnityEngine
 		public Color GetPixel(int x, int y) { return m_pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[y * width + x] = color; }
 		public Color32[] GetPixels32() { return (Color32[])m_pixels.Clone(); }
-		public void SetPixels32(Color32[] colors) { colors.CopyTo(m_pixels, 0); }
 		public void Apply() { }
 		// Copies from the active render target, which holds no drawing here: the area becomes blank.
 		public void ReadPixels(Rect source, int destX, int destY)
