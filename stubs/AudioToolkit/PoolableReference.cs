@@ -1,0 +1,18 @@
+// Stands in for ClockStone Audio Toolkit's PoolableReference<T>: a reference that turns null once its pooled object is gone.
+using UnityEngine;
+
+public class PoolableReference<T> where T : Component
+{
+	readonly T m_component;
+
+	public PoolableReference(T componentOfPoolableObject)
+	{
+		m_component = componentOfPoolableObject;
+	}
+
+	public T Get()
+	{
+		Component c = m_component;
+		return c != null ? m_component : null;
+	}
+}
