@@ -34,7 +34,7 @@ namespace SharpPDF.Elements
 			return XImage.FromStream(new MemoryStream(m_bitmap));
 		}
 
-		// A 24-bit BMP: rows bottom-up as in Unity's pixel arrays. A blank placeholder texture gives a white image of its size.
+		// A 24-bit BMP, rows bottom-up as in Unity's pixel arrays; alpha is flattened onto white paper (a blank placeholder texture gives a white page).
 		static byte[] ToBitmap(int width, int height, Color32[] pixels)
 		{
 			int stride = (width * 3 + 3) & ~3, size = 54 + stride * height;
@@ -45,16 +45,15 @@ namespace SharpPDF.Elements
 			for (int h = 0; h < header.Length; h += 2) for (int b = 0; b < 4; b++) bmp[header[h] + b] = (byte)(header[h + 1] >> (8 * b));
 			bmp[26] = 1;
 			bmp[28] = 24;
-			bool blank = pixels == null || pixels.Length < width * height;
 			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0; x < width; x++)
 				{
-					Color32 c = blank ? new Color32(255, 255, 255, 255) : pixels[y * width + x];
-					int i = 54 + y * stride + x * 3;
-					bmp[i] = c.b;
-					bmp[i + 1] = c.g;
-					bmp[i + 2] = c.r;
+					Color32 c = pixels[y * width + x];
+					int i = 54 + y * stride + x * 3, white = 255 * (255 - c.a);
+					bmp[i] = (byte)((c.b * c.a + white) / 255);
+					bmp[i + 1] = (byte)((c.g * c.a + white) / 255);
+					bmp[i + 2] = (byte)((c.r * c.a + white) / 255);
 				}
 			}
 			return bmp;
