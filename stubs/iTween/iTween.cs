@@ -18,7 +18,7 @@ public partial class iTween : MonoBehaviour
 	EaseType m_ease;
 	LoopType m_loopType;
 	int m_loops;
-	float m_duration, m_delay, m_elapsed, m_lastRealTime;
+	float m_duration, m_delay, m_elapsed;
 	bool m_realTime, m_reverse, m_stopped;
 
 	public static bool MoveTo(GameObject target, Vector3 position, float time)
@@ -187,7 +187,6 @@ public partial class iTween : MonoBehaviour
 		t.m_realTime = args.Get("ignoretimescale", false);
 		t.m_onPercent = args.Get<Action<float>>("onpercent", null);
 		t.m_onComplete = args.Get<object>("oncomplete", null);
-		t.m_lastRealTime = Time.realtimeSinceStartup;
 		s_tweens.Add(t);
 		return true;
 	}
@@ -200,9 +199,7 @@ public partial class iTween : MonoBehaviour
 			End();
 			return;
 		}
-		float now = Time.realtimeSinceStartup;
-		float dt = m_realTime ? now - m_lastRealTime : Time.deltaTime;
-		m_lastRealTime = now;
+		float dt = m_realTime ? Time.unscaledDeltaTime : Time.deltaTime;
 		if (m_delay > 0f)
 		{
 			m_delay -= dt;
@@ -232,5 +229,10 @@ public partial class iTween : MonoBehaviour
 		m_stopped = true;
 		s_tweens.Remove(this);
 		Destroy(this);
+	}
+
+	void OnDestroy()
+	{
+		s_tweens.Remove(this);
 	}
 }
