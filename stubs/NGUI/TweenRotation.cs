@@ -1,0 +1,25 @@
+// Part of the stand-in for NGUI: TweenRotation, which turns the local rotation from -> to (Euler angles).
+using UnityEngine;
+
+public class TweenRotation : UITweener
+{
+	public Vector3 from;
+	public Vector3 to;
+
+	public Quaternion value { get { return transform.localRotation; } set { transform.localRotation = value; } }
+
+	protected override void OnUpdate(float factor, bool isFinished) { value = Quaternion.Slerp(Quaternion.Euler(from), Quaternion.Euler(to), factor); }
+
+	public static TweenRotation Begin(GameObject go, float duration, Quaternion rot)
+	{
+		TweenRotation comp = Begin<TweenRotation>(go, duration);
+		comp.from = comp.value.eulerAngles;
+		comp.to = rot.eulerAngles;
+		if (duration <= 0f)
+		{
+			comp.Sample(1f, true);
+			comp.enabled = false;
+		}
+		return comp;
+	}
+}

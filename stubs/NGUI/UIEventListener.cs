@@ -1,0 +1,35 @@
+// Part of the stand-in for NGUI: UIEventListener, which turns NGUI event messages on its object into delegate calls.
+using UnityEngine;
+
+public class UIEventListener : MonoBehaviour
+{
+	public delegate void VoidDelegate(GameObject go);
+	public delegate void BoolDelegate(GameObject go, bool state);
+	public delegate void FloatDelegate(GameObject go, float delta);
+	public delegate void VectorDelegate(GameObject go, Vector2 delta);
+	public delegate void StringDelegate(GameObject go, string text);
+
+	public object parameter;
+	public VoidDelegate onClick;
+	public BoolDelegate onHover;
+	public BoolDelegate onPress;
+	public BoolDelegate onSelect;
+	public FloatDelegate onScroll;
+	public VectorDelegate onDrag;
+	public StringDelegate onInput;
+
+	void OnClick() { if (onClick != null) onClick(gameObject); }
+	void OnHover(bool isOver) { if (onHover != null) onHover(gameObject, isOver); }
+	void OnPress(bool isPressed) { if (onPress != null) onPress(gameObject, isPressed); }
+	void OnSelect(bool selected) { if (onSelect != null) onSelect(gameObject, selected); }
+	void OnScroll(float delta) { if (onScroll != null) onScroll(gameObject, delta); }
+	void OnDrag(Vector2 delta) { if (onDrag != null) onDrag(gameObject, delta); }
+	void OnInput(string text) { if (onInput != null) onInput(gameObject, text); }
+
+	public static UIEventListener Get(GameObject go)
+	{
+		UIEventListener listener = go.GetComponent<UIEventListener>();
+		if (listener == null) listener = go.AddComponent<UIEventListener>();
+		return listener;
+	}
+}
