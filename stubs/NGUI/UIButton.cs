@@ -8,11 +8,9 @@ public class UIButton : MonoBehaviour
 
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 
-	public bool isEnabled { get { return enabled; } set { enabled = value; } }
-
 	void OnClick()
 	{
-		if (current != null || !isEnabled) return;
+		if (current != null || !enabled) return;
 		current = this;
 		EventDelegate.Execute(onClick);
 		current = null;

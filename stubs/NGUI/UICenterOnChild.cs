@@ -9,7 +9,7 @@ public class UICenterOnChild : MonoBehaviour
 	{
 		UIDraggablePanel drag = NGUITools.FindInParents<UIDraggablePanel>(gameObject);
 		if (drag == null || drag.panel == null) return;
-		Transform dt = drag.panel.cachedTransform;
+		Transform dt = drag.transform;
 		Vector4 clip = drag.panel.clipRange;
 		Vector3 centre = new Vector3(clip.x, clip.y, 0f);
 		Transform closest = null;

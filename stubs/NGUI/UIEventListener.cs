@@ -9,7 +9,6 @@ public class UIEventListener : MonoBehaviour
 	public delegate void VectorDelegate(GameObject go, Vector2 delta);
 	public delegate void StringDelegate(GameObject go, string text);
 
-	public object parameter;
 	public VoidDelegate onClick;
 	public BoolDelegate onHover;
 	public BoolDelegate onPress;

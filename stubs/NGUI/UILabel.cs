@@ -10,11 +10,8 @@ public class UILabel : UIWidget
 	public string text
 	{
 		get { return mText; }
-		set { if (value == null) value = ""; if (mText != value) { mText = value; MarkAsChanged(); } }
+		set { mText = value ?? ""; }
 	}
-
-	public int fontSize { get { return mFontSize; } set { if (mFontSize != value) { mFontSize = value; MarkAsChanged(); } } }
-	public int maxLineCount { get { return mMaxLineCount; } set { if (mMaxLineCount != value) { mMaxLineCount = value; MarkAsChanged(); } } }
 
 	// No font here: each character is taken as half the font size wide, each line as the font size high.
 	public Vector2 printedSize
@@ -27,13 +24,5 @@ public class UILabel : UIWidget
 			for (int i = 0; i < count; ++i) longest = Mathf.Max(longest, lines[i].Length);
 			return new Vector2(longest * mFontSize * 0.5f, count * mFontSize);
 		}
-	}
-
-	public override void MakePixelPerfect()
-	{
-		base.MakePixelPerfect();
-		Vector2 size = printedSize;
-		width = Mathf.CeilToInt(size.x);
-		height = Mathf.CeilToInt(size.y);
 	}
 }

@@ -14,13 +14,7 @@ public class UIPanel : MonoBehaviour
 	public UIDrawCall.Clipping clipping { get { return mClipping; } set { mClipping = value; } }
 	public Vector4 clipRange { get { return mClipRange; } set { mClipRange = value; } }
 	public Vector2 clipSoftness { get { return mClipSoftness; } set { mClipSoftness = value; } }
-	public Transform cachedTransform { get { return transform; } }
 	public Matrix4x4 worldToLocal { get { return transform.worldToLocalMatrix; } }
-
-	public void Refresh()
-	{
-		foreach (UIWidget w in GetComponentsInChildren<UIWidget>()) if (w.panel == this) w.MarkAsChanged();
-	}
 
 	public static UIPanel Find(Transform trans)
 	{

@@ -14,7 +14,6 @@ public abstract class UITweener : MonoBehaviour
 	public bool ignoreTimeScale = true;
 	public float delay;
 	public float duration = 1f;
-	public int tweenGroup;
 	public List<EventDelegate> onFinished = new List<EventDelegate>();
 	public GameObject eventReceiver;
 	public string callWhenFinished;
@@ -37,8 +36,6 @@ public abstract class UITweener : MonoBehaviour
 			return mAmountPerDelta;
 		}
 	}
-
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
 
 	protected virtual void Start() { Update(); }
 
@@ -112,13 +109,6 @@ public abstract class UITweener : MonoBehaviour
 		mStarted = false;
 		mFactor = amountPerDelta < 0f ? 1f : 0f;
 		Sample(mFactor, false);
-	}
-
-	public void Toggle()
-	{
-		if (mFactor > 0f) mAmountPerDelta = -amountPerDelta;
-		else mAmountPerDelta = Mathf.Abs(amountPerDelta);
-		enabled = true;
 	}
 
 	protected abstract void OnUpdate(float factor, bool isFinished);

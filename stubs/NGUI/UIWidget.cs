@@ -11,20 +11,17 @@ public class UIWidget : MonoBehaviour
 	[SerializeField] protected int mHeight = 100;
 	[SerializeField] protected int mDepth;
 
-	protected bool mChanged = true;
 	protected UIPanel mPanel;
 	Transform mTrans;
 
-	public Color color { get { return mColor; } set { if (mColor != value) { mColor = value; mChanged = true; } } }
+	public Color color { get { return mColor; } set { mColor = value; } }
 	public float alpha { get { return mColor.a; } set { Color c = mColor; c.a = value; color = c; } }
-	public int depth { get { return mDepth; } set { if (mDepth != value) { mDepth = value; mChanged = true; } } }
-	public Pivot pivot { get { return mPivot; } set { if (mPivot != value) { mPivot = value; mChanged = true; } } }
-	public int width { get { return mWidth; } set { value = Mathf.Max(value, 2); if (mWidth != value) { mWidth = value; mChanged = true; } } }
-	public int height { get { return mHeight; } set { value = Mathf.Max(value, 2); if (mHeight != value) { mHeight = value; mChanged = true; } } }
-	public Vector2 pivotOffset { get { return NGUIMath.GetPivotOffset(pivot); } }
+	public int depth { get { return mDepth; } set { mDepth = value; } }
+	public int width { get { return mWidth; } set { mWidth = Mathf.Max(value, 2); } }
+	public int height { get { return mHeight; } set { mHeight = Mathf.Max(value, 2); } }
+	public Vector2 pivotOffset { get { return NGUIMath.GetPivotOffset(mPivot); } }
 	public Vector2 localSize { get { return new Vector2(mWidth, mHeight); } }
 	public Transform cachedTransform { get { if (mTrans == null) mTrans = transform; return mTrans; } }
-	public bool hasChanged { get { return mChanged; } }
 	public UIPanel panel { get { if (mPanel == null) mPanel = UIPanel.Find(cachedTransform); return mPanel; } }
 
 	public Vector3[] localCorners
@@ -47,15 +44,14 @@ public class UIWidget : MonoBehaviour
 		}
 	}
 
-	public virtual void MarkAsChanged() { mChanged = true; }
-
 	public virtual void MakePixelPerfect()
 	{
 		Vector3 pos = cachedTransform.localPosition;
 		cachedTransform.localPosition = new Vector3(Mathf.Round(pos.x), Mathf.Round(pos.y), Mathf.Round(pos.z));
-		cachedTransform.localScale = Vector3.one;
+		Vector3 ls = cachedTransform.localScale;
+		cachedTransform.localScale = new Vector3(Mathf.Sign(ls.x), Mathf.Sign(ls.y), 1f);
 	}
 
-	protected virtual void OnEnable() { mPanel = null; mChanged = true; }
-	protected virtual void OnDisable() { mPanel = null; mChanged = true; }
+	protected virtual void OnEnable() { mPanel = null; }
+	protected virtual void OnDisable() { mPanel = null; }
 }
