@@ -5,11 +5,6 @@ public static class NGUITools
 {
 	public static bool GetActive(GameObject go) { return go != null && go.activeInHierarchy; }
 
-	public static void SetActive(GameObject go, bool state)
-	{
-		if (go != null) go.SetActive(state);
-	}
-
 	public static T FindInParents<T>(GameObject go) where T : Component
 	{
 		if (go == null) return null;
