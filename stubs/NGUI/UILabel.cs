@@ -5,7 +5,6 @@ public class UILabel : UIWidget
 {
 	[SerializeField] string mText = "";
 	[SerializeField] int mFontSize = 16;
-	[SerializeField] int mMaxLineCount;
 
 	public string text
 	{
@@ -19,10 +18,9 @@ public class UILabel : UIWidget
 		get
 		{
 			string[] lines = mText.Split('\n');
-			int count = mMaxLineCount > 0 ? Mathf.Min(lines.Length, mMaxLineCount) : lines.Length;
 			int longest = 0;
-			for (int i = 0; i < count; ++i) longest = Mathf.Max(longest, lines[i].Length);
-			return new Vector2(longest * mFontSize * 0.5f, count * mFontSize);
+			foreach (string line in lines) longest = Mathf.Max(longest, line.Length);
+			return new Vector2(longest * mFontSize * 0.5f, lines.Length * mFontSize);
 		}
 	}
 }

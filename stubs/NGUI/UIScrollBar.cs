@@ -10,9 +10,8 @@ public class UIScrollBar : UIWidgetContainer
 
 	[SerializeField] float mScroll;
 	[SerializeField] float mSize = 1f;
-	bool mIsDirty;
 
-	public float barSize { get { return mSize; } set { float v = Mathf.Clamp01(value); if (mSize != v) { mSize = v; mIsDirty = true; } } }
+	public float barSize { get { return mSize; } set { mSize = Mathf.Clamp01(value); } }
 
 	public float value
 	{
@@ -22,13 +21,16 @@ public class UIScrollBar : UIWidgetContainer
 			float v = Mathf.Clamp01(value);
 			if (mScroll == v) return;
 			mScroll = v;
-			mIsDirty = true;
 			current = this;
 			EventDelegate.Execute(onChange);
 			current = null;
 		}
 	}
 
-	// Nothing is drawn: updating the thumb only clears the redraw request.
-	public void ForceUpdate() { mIsDirty = false; }
+	// Nothing is drawn: only the kept values (perhaps from a scene) are brought into range.
+	public void ForceUpdate()
+	{
+		mScroll = Mathf.Clamp01(mScroll);
+		mSize = Mathf.Clamp01(mSize);
+	}
 }

@@ -37,7 +37,7 @@ public class UIToggle : UIWidgetContainer
 		if (enabled) value = !value;
 	}
 
-	void Set(bool state)
+	public void Set(bool state)
 	{
 		if (!mStarted)
 		{
