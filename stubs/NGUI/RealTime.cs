@@ -3,20 +3,21 @@ using UnityEngine;
 
 public static class RealTime
 {
-	static int mFrame = -1;
+	static int mFrame;
 	static float mTime;
 	static float mDelta;
 
 	public static float time { get { Check(); return mTime; } }
 	public static float deltaTime { get { Check(); return mDelta; } }
 
-	// Read once per frame: the delta is the real time since the frame before, averaged over frames nobody asked in.
+	// Read once per frame: the real time since the last frame read, shared out over the frames nobody read.
 	static void Check()
 	{
 		int frame = Time.frameCount;
 		if (frame == mFrame) return;
 		float now = Time.realtimeSinceStartup;
-		mDelta = mFrame < 0 ? 0f : Mathf.Clamp01((now - mTime) / Mathf.Max(1, frame - mFrame));
+		if (frame < mFrame || now < mTime) { mFrame = 0; mTime = 0f; }
+		mDelta = Mathf.Clamp01((now - mTime) / Mathf.Max(1, frame - mFrame));
 		mTime = now;
 		mFrame = frame;
 	}
