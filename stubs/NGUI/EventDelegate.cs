@@ -14,9 +14,6 @@ public class EventDelegate
 
 	public EventDelegate() { }
 	public EventDelegate(Callback call) { Set(call); }
-	public EventDelegate(MonoBehaviour target, string methodName) { this.target = target; this.methodName = methodName; }
-
-	public bool isValid { get { return mCallback != null || (target != null && !string.IsNullOrEmpty(methodName)); } }
 
 	public void Set(Callback call)
 	{
@@ -27,9 +24,10 @@ public class EventDelegate
 
 	public bool Execute()
 	{
-		if (mCallback != null) { mCallback(); return true; }
-		if (target == null || string.IsNullOrEmpty(methodName)) return false;
-		target.SendMessage(methodName, SendMessageOptions.DontRequireReceiver);
+		if (mCallback == null && target != null && !string.IsNullOrEmpty(methodName))
+			mCallback = (Callback)System.Delegate.CreateDelegate(typeof(Callback), target, methodName, false, false);
+		if (mCallback == null) return false;
+		mCallback();
 		return true;
 	}
 
@@ -51,12 +49,6 @@ public class EventDelegate
 		}
 	}
 
-	public static bool IsValid(List<EventDelegate> list)
-	{
-		if (list != null) foreach (EventDelegate del in list) if (del != null && del.isValid) return true;
-		return false;
-	}
-
 	public static void Set(List<EventDelegate> list, Callback callback)
 	{
 		if (list == null) return;
@@ -64,9 +56,7 @@ public class EventDelegate
 		list.Add(new EventDelegate(callback));
 	}
 
-	public static void Add(List<EventDelegate> list, Callback callback) { Add(list, callback, false); }
-
-	public static void Add(List<EventDelegate> list, Callback callback, bool oneShot)
+	public static void Add(List<EventDelegate> list, Callback callback, bool oneShot = false)
 	{
 		if (list == null) { Debug.LogWarning("Attempting to add a callback to a list that's null"); return; }
 		foreach (EventDelegate del in list) if (del != null && del.Matches(callback)) return;
