@@ -217,7 +217,7 @@ namespace ValedoHome
 			}
 		}
 
-		protected virtual void OnLocalize( SystemLanguage newLanguage )
+		protected virtual void OnLocalize( ValedoLanguage newLanguage )
 		{
 			if ( m_localised && m_label != null )
 			{

@@ -1,0 +1,4 @@
+namespace ValedoHome
+{
+	public delegate void BoolDelegate(bool success);
+}

@@ -1,0 +1,4 @@
+namespace ValedoHome
+{
+	public delegate void StringDelegate(string value);
+}
