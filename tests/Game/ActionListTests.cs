@@ -44,7 +44,7 @@ namespace Valedo.Tests.Game
 				setText.m_text = "Ready";
 				NGUISliderChangeValue slide = m_list.AddComponent<NGUISliderChangeValue>();
 				slide.m_slider = m_slider;
-				slide.m_delta = 0.25f;
+				slide.m_delta = -0.25f;
 				NGUIButtonSetActive button = m_list.AddComponent<NGUIButtonSetActive>();
 				button.m_interactable = m_button;
 				button.m_setActive = false;
@@ -55,7 +55,7 @@ namespace Valedo.Tests.Game
 
 			public bool AllSet
 			{
-				get { return m_label.text == "Ready" && Mathf.Approximately(m_slider.value, 0.25f) && !m_button.enabled && m_bubbleLabel.text == "Perfect!"; }
+				get { return m_label.text == "Ready" && Mathf.Approximately(m_slider.value, 0.75f) && !m_button.enabled && m_bubbleLabel.text == "Perfect!"; }
 			}
 		}
 
@@ -116,25 +116,6 @@ namespace Valedo.Tests.Game
 			Frames(40);
 			Assert.Equal(1f, effect.GetEffectIntensity(), 3);
 			Assert.False(ActionListManager.IsExecuting(handle));
-		}
-
-		[Fact]
-		public void OnEventPerformActionsRunsItsListOnClick()
-		{
-			GameObject list = Object("Actions");
-			UILabel label = Object("Label").AddComponent<UILabel>();
-			NGUILabelSetText setText = list.AddComponent<NGUILabelSetText>();
-			setText.m_label = label;
-			setText.m_text = "Clicked";
-			GameObject button = Object("Button", null, false);
-			OnEventPerformActions trigger = button.AddComponent<OnEventPerformActions>();
-			trigger.m_eventType = OnEventPerformActions.PerformEvent.OnNGUIClick;
-			trigger.m_actionListObject = list;
-			button.SetActive(true);
-			Frames(1);
-			Assert.NotEqual("Clicked", label.text);
-			button.SendMessage("OnClick");
-			Assert.Equal("Clicked", label.text);
 		}
 	}
 }

@@ -70,5 +70,24 @@ namespace Valedo.Tests.Game
 			dialog.ExecuteButtonActions();	// as the close list's end does
 			Assert.Equal("yes", result.text);
 		}
+
+		[Fact]
+		public void OnEventPerformActionsRunsItsListOnClick()
+		{
+			GameObject list = Object("Actions");
+			UILabel label = Object("Label").AddComponent<UILabel>();
+			NGUILabelSetText setText = list.AddComponent<NGUILabelSetText>();
+			setText.m_label = label;
+			setText.m_text = "Clicked";
+			GameObject button = Object("Button", null, false);
+			OnEventPerformActions trigger = button.AddComponent<OnEventPerformActions>();
+			trigger.m_eventType = OnEventPerformActions.PerformEvent.OnNGUIClick;
+			trigger.m_actionListObject = list;
+			button.SetActive(true);
+			Frames(1);
+			Assert.NotEqual("Clicked", label.text);
+			button.SendMessage("OnClick");
+			Assert.Equal("Clicked", label.text);
+		}
 	}
 }

@@ -123,22 +123,23 @@ namespace Valedo.Tests.Game
 			GameObject gridObject = Object("Grid", null, false);
 			UIDynamicGrid grid = gridObject.AddComponent<UIDynamicGrid>();
 			grid.sorted = true;
-			grid.cellWidth = 100f;
+			grid.arrangement = UIGrid.Arrangement.Vertical;
+			grid.cellHeight = 100f;
 			Transform[] items = new Transform[3];
-			float[] starts = { 50f, 250f, 120f };
+			float[] starts = { -50f, 30f, -120f };
 			for (int i = 0; i < 3; i++)
 			{
 				items[i] = Object("Item" + i, gridObject.transform, false).transform;
 				Set(items[i].gameObject.AddComponent<UIDynamicGridItem>(), "uiDynamicGrid", grid);
-				items[i].localPosition = new Vector3(starts[i], 0f, 0f);
+				items[i].localPosition = new Vector3(0f, starts[i], 0f);
 				items[i].gameObject.SetActive(true);
 			}
 			gridObject.SetActive(true);
 			Frames(2);
 			grid.Reposition();
-			Assert.Equal(0f, items[1].localPosition.x);		// largest first
-			Assert.Equal(100f, items[2].localPosition.x);
-			Assert.Equal(200f, items[0].localPosition.x);
+			Assert.Equal(0f, items[1].localPosition.y);		// highest first
+			Assert.Equal(-100f, items[0].localPosition.y);
+			Assert.Equal(-200f, items[2].localPosition.y);
 
 			GameObject template = Object("Pip", null, false);
 			UIProgressGridItem pip = template.AddComponent<UIProgressGridItem>();
@@ -205,7 +206,7 @@ namespace Valedo.Tests.Game
 
 			GameObject panelObject = Object("Panel");
 			UIPanel panel = panelObject.AddComponent<UIPanel>();
-			panel.clipping = UIDrawCall.Clipping.HardClip;
+			panel.clipping = UIDrawCall.Clipping.SoftClip;
 			panel.clipRange = new Vector4(0f, 0f, 200f, 50f);
 			GameObject textObject = Object("Text", panelObject.transform, false);
 			UILabel text = textObject.AddComponent<UILabel>();
