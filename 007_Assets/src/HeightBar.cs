@@ -1,4 +1,5 @@
 using UnityEngine;
+using ValedoHome;
 using System.Collections;
 
 public class HeightBar : MonoBehaviour {
