@@ -14,7 +14,9 @@ namespace Valedo.Tests.Game
 
 		static UILocalize Text(string name, Transform parent)
 		{
-			return Object(name, parent).AddComponent<UILabel>().gameObject.AddComponent<UILocalize>();
+			UILocalize localize = Object(name, parent).AddComponent<UILabel>().gameObject.AddComponent<UILocalize>();
+			localize.enabled = false;	// the dialog enables the texts it localizes
+			return localize;
 		}
 
 		[Fact]
