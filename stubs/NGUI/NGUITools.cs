@@ -5,11 +5,6 @@ public static class NGUITools
 {
 	public static bool GetActive(GameObject go) { return go != null && go.activeInHierarchy; }
 
-	public static void SetActive(GameObject go, bool state)
-	{
-		if (go != null) go.SetActive(state);
-	}
-
 	public static T FindInParents<T>(GameObject go) where T : Component
 	{
 		if (go == null) return null;
@@ -79,8 +74,10 @@ public static class NGUITools
 		if (cam == null) return null;
 		AudioSource source = cam.GetComponent<AudioSource>();
 		if (source == null) source = cam.gameObject.AddComponent<AudioSource>();
+		source.clip = clip;
+		source.volume = volume;
 		source.pitch = pitch;
-		source.PlayOneShot(clip, volume);
+		source.Play();
 		return source;
 	}
 }
