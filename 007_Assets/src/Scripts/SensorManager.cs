@@ -6,6 +6,7 @@ using Belletro.IMUSensorAPI.Android.SensorControl;
 using Belletro.IMUSensorAPI.Infrastructure;
 using Belletro.IMUSensorAPI.ValedoHome.Facade;
 using UnityEngine;
+using Quaternion = UnityEngine.Quaternion;
 
 
 namespace ValedoHome

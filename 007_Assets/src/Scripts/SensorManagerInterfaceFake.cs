@@ -4,8 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.IO;
 using UnityEngine;
-using Belletro.KinematicMath;
-using Client.Helpers;
 
 namespace ValedoHome
 {
