@@ -1,12 +1,20 @@
-// Part of the stand-in for the Unity engine: UnityEngine.Social with the ISocialPlatform/ILocalUser members the game reaches (via Google Play Games).
+// Part of the stand-in for the Unity engine: Social and its platform interfaces; with no social service here the local user never signs in.
 using System;
+using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
 {
 	public static class Social
 	{
-		public static SocialPlatforms.ISocialPlatform Active { get; set; }
-		public static SocialPlatforms.ILocalUser localUser { get { return Active.localUser; } }
+		public static ISocialPlatform Active { get; set; } = new Local();
+		public static ILocalUser localUser { get { return Active.localUser; } }
+
+		class Local : ISocialPlatform, ILocalUser
+		{
+			public ILocalUser localUser { get { return this; } }
+			public bool authenticated { get { return false; } }
+			public void Authenticate(Action<bool> callback) { callback(false); }
+		}
 	}
 }
 
