@@ -59,7 +59,6 @@ namespace UnityEngine
 				return new Rect(x0 * w, y0 * h, (x1 - x0) * w, (y1 - y0) * h);
 			}
 		}
-		}
 		public int pixelWidth { get { return Mathf.RoundToInt(pixelRect.width); } }
 		public int pixelHeight { get { return Mathf.RoundToInt(pixelRect.height); } }
 		public float aspect
