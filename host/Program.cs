@@ -2,6 +2,7 @@
 // ("Global Initialisation", which holds the game's global singletons), steps frames and prints the Debug log.
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using UnityEngine;
 
@@ -34,7 +35,7 @@ namespace ValedoHome.Host
 					default: Console.Error.WriteLine("usage: host [--frames N] [--platform Android|iPhone] [--data DIR]"); return 2;
 				}
 			}
-			Debug.LogMessage += (text, stack, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
+			Debug.LogMessage += (text, stack, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text + (type == LogType.Exception ? "\n" + stack : ""));
 			Application.persistentDataPath = Path.GetFullPath(data ?? Path.Combine(Path.GetTempPath(), "ValedoHome"));
 			if (platform == "Android")
 			{
@@ -83,16 +84,65 @@ namespace ValedoHome.Host
 				go.transform.parent = root.transform;
 				if (type == typeof(ScreenFade)) go.AddComponent<UIPanel>().alpha = 0f;
 				if (type == typeof(AnalyticsManager)) go.AddComponent<AnalyticsManager>().m_googleAnalytics = go.AddComponent<GoogleAnalyticsV3>();
-				else if (type == typeof(InputManager))
+				else if (type.Name == "InputManager")
 				{
-					var input = go.AddComponent<InputManager>();
-					input.m_sensorsInterface = go.AddComponent<SensorsInputInterface>();
-					input.m_tiltInterface = go.AddComponent<TiltInputInterface>();
+					Component input = go.AddComponent(type);
+					type.GetField("m_sensorsInterface").SetValue(input, Add(go, "ValedoHome.SensorsInputInterface"));
+					type.GetField("m_tiltInterface").SetValue(input, Add(go, "ValedoHome.TiltInputInterface"));
 				}
+				else if (type == typeof(ExerciseManager)) FillExerciseTables(go.AddComponent<ExerciseManager>());
 				else go.AddComponent(type);
 			}
 			root.SetActive(true);
 			new GameObject("GlobalInitialisationManager").AddComponent<GlobalInitialisationManager>();
+		}
+
+		/// <summary>The ExerciseManager's tables as the scene holds them: every entry present, each mode in the group its name
+		/// starts with, each group in the village its name starts with; the placeholder modes and groups disabled.</summary>
+		static void FillExerciseTables(ExerciseManager manager)
+		{
+			FillSerialized(manager);
+			foreach (ExerciseManager.ExerciseMode mode in Enum.GetValues(typeof(ExerciseManager.ExerciseMode)))
+			{
+				var entry = manager.m_exerciseModeTable[(int)mode];
+				entry.exerciseMode = mode;
+				foreach (ExerciseManager.ExerciseGroup group in Enum.GetValues(typeof(ExerciseManager.ExerciseGroup)))
+					if (mode.ToString().StartsWith(group.ToString()) && group.ToString().Length > (mode.ToString().StartsWith(entry.m_exerciseGroup.ToString()) ? entry.m_exerciseGroup.ToString().Length : 0))
+						entry.m_exerciseGroup = group;
+				entry.m_enabled = !mode.ToString().StartsWith("Future");
+				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialSnitchGame) entry.m_gameType = ExerciseManager.GameType.Snitch;
+				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialMatch) entry.m_gameType = ExerciseManager.GameType.Match;
+				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialTadasana) entry.m_gameType = ExerciseManager.GameType.Tadasana;
+			}
+			foreach (ExerciseManager.ExerciseGroup group in Enum.GetValues(typeof(ExerciseManager.ExerciseGroup)))
+			{
+				var entry = manager.m_exerciseGroupTable[(int)group];
+				foreach (ExerciseManager.VillageExerciseGroup village in Enum.GetValues(typeof(ExerciseManager.VillageExerciseGroup)))
+					if (group.ToString().StartsWith(village.ToString())) entry.m_villageGroup = village;
+				entry.m_disabled = group.ToString().StartsWith("Future");
+			}
+		}
+
+		/// <summary>What Unity's deserialiser does for a component: no serializable class field or array element is left null.</summary>
+		static void FillSerialized(object target)
+		{
+			foreach (var field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+				Type t = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+				if (!t.IsClass || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t) || !t.IsSerializable || typeof(Delegate).IsAssignableFrom(t)) continue;
+				object value = field.GetValue(target);
+				if (value == null) field.SetValue(target, value = field.FieldType.IsArray ? Array.CreateInstance(t, 0) : Activator.CreateInstance(t, true));
+				if (value is Array array)
+					for (int i = 0; i < array.Length; i++) { if (array.GetValue(i) == null) array.SetValue(Activator.CreateInstance(t, true), i); FillSerialized(array.GetValue(i)); }
+				else FillSerialized(value);
+			}
+		}
+
+		static Component Add(GameObject go, string typeName)
+		{
+			Type type = typeof(GlobalLoader).Assembly.GetType(typeName);
+			return type == null ? null : go.AddComponent(type);
 		}
 	}
 }

@@ -26,7 +26,7 @@ namespace ValedoHome
             // Init with default values
             m_VillageExerciseGroup = (int)ExerciseManager.VillageExerciseGroup.Twist;
             m_ExerciseGroup = (int)ExerciseManager.ExerciseGroup.TwistTorso;
-            m_ExerciseMode = (int)ExerciseManager.ExerciseMode.Normal;
+            m_ExerciseMode = (int)ExerciseManager.ExerciseMode.TwistTorsoPrecision1;
             m_Difficulty = 1;
             m_LengthInMinutes = 2;
             m_MovementCount = 5;

@@ -213,7 +213,22 @@ namespace ValedoHome
 
 		private static string TypeName(Type type)
 		{
-			return type.AssemblyQualifiedName;
+			string name = FullName(type);
+			return (type.Assembly == typeof(object).Assembly) ? name : name + ", " + type.Assembly.GetName().Name;
+		}
+
+		private static string FullName(Type type)
+		{
+			if (type.IsArray)
+			{
+				return FullName(type.GetElementType()) + "[]";
+			}
+			if (!type.IsGenericType)
+			{
+				return type.FullName;
+			}
+			string[] arguments = Array.ConvertAll(type.GetGenericArguments(), a => "[" + TypeName(a) + "]");
+			return type.GetGenericTypeDefinition().FullName + "[" + string.Join(",", arguments) + "]";
 		}
 
 		private static Type FindType(string name)
