@@ -35,7 +35,8 @@ namespace ValedoHome.Host
 					default: Console.Error.WriteLine("usage: host [--frames N] [--platform Android|iPhone] [--data DIR]"); return 2;
 				}
 			}
-			Debug.LogMessage += (text, stack, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text + (type == LogType.Exception ? "\n" + stack : ""));
+			Action<string, string, LogType> print = (text, stack, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text + (type == LogType.Exception ? "\n" + stack : ""));
+			Debug.LogMessage += print;
 			Application.persistentDataPath = Path.GetFullPath(data ?? Path.Combine(Path.GetTempPath(), "ValedoHome"));
 			if (platform == "Android")
 			{
@@ -60,6 +61,7 @@ namespace ValedoHome.Host
 			Boot();
 			EngineHost.Run(frames, 1f / 60f);
 			EngineHost.ApplicationQuit();
+			Debug.LogMessage -= print;
 			return 0;
 		}
 
@@ -130,7 +132,7 @@ namespace ValedoHome.Host
 			{
 				if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
 				Type t = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
-				if (!t.IsClass || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t) || !t.IsSerializable || typeof(Delegate).IsAssignableFrom(t)) continue;
+				if (!t.IsClass || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t) || !t.IsDefined(typeof(SerializableAttribute), false) || typeof(Delegate).IsAssignableFrom(t)) continue;
 				object value = field.GetValue(target);
 				if (value == null) field.SetValue(target, value = field.FieldType.IsArray ? Array.CreateInstance(t, 0) : Activator.CreateInstance(t, true));
 				if (value is Array array)
