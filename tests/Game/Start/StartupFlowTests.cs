@@ -65,6 +65,40 @@ namespace Valedo.Tests.Game.Start
 		}
 
 		[Fact]
+		public void QuestionLabelFollowsTheProfilesAndWhereThePlayerCameFrom()
+		{
+			using (var scene = new StartScene())
+			{
+				scene.Boot();
+				Func<string> ask = () =>
+				{
+					GameObject go = Object("Question", null, false);
+					UILabel label = go.AddComponent<UILabel>();
+					StartupChoiceQuestionLabel question = go.AddComponent<StartupChoiceQuestionLabel>();
+					question.m_firstProfile = "first";
+					question.m_invalidProfileStart = "invalid start";
+					question.m_invalidProfileFrontend = "invalid frontend";
+					question.m_fromStart = "start";
+					question.m_fromFrontend = "frontend";
+					go.SetActive(true);
+					Frames(1);
+					return label.text;
+				};
+				Global.ms_enteredFrontend = false;
+				Assert.Equal("first", ask());
+				SaveGameManager save = SaveGameManager.Instance;
+				save.AddNewProfile(new SaveProfileBasicInfo { m_playerName = "Anna", m_validated = true }, string.Empty);
+				Assert.Equal("start", ask());
+				save.ActiveSaveProfile.m_basicInfo.m_validated = false;
+				save.AddNewProfile(new SaveProfileBasicInfo { m_playerName = "Ben", m_validated = true }, string.Empty);
+				save.ActiveSaveProfile.m_basicInfo.m_validated = false;
+				Global.ms_enteredFrontend = true;
+				Assert.Equal("invalid frontend", ask());
+				Global.ms_enteredFrontend = false;
+			}
+		}
+
+		[Fact]
 		public void YearPickerListsTheLast120Years()
 		{
 			using (var scene = new StartScene())
