@@ -1,0 +1,150 @@
+// The start: what Unity does at launch. Sets the platform and the data folder, loads the first scene of the build
+// ("Global Initialisation", which holds the game's global singletons), steps frames and prints the Debug log.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+namespace ValedoHome.Host
+{
+	public static class Program
+	{
+		/// <summary>The singletons the "Global Initialisation" scene holds, each on its own object; those not in the build are skipped.</summary>
+		public static readonly string[] GlobalSingletons =
+		{
+			"ValedoHome.SaveGameManager", "ValedoHome.ExerciseManager", "ValedoHome.SensorManager", "ValedoHome.InputManager",
+			"ValedoHome.DeviceManager", "ValedoHome.AnalyticsManager", "ValedoHome.AndroidBackButton", "ValedoHome.AudioManager",
+			"ValedoHome.MusicManager", "ValedoHome.AchievementManager", "ValedoHome.RewardsManager", "ValedoHome.ChallengeManager",
+			"ValedoHome.StretchManager", "ValedoHome.PushNotificationRegister", "ValedoHome.ScreenFade", "ValedoHome.ScreenLogger",
+		};
+
+		[DllImport("__Internal")] static extern void sim_addSensor(string uuid, int rssi, int battery);
+
+		public static int Main(string[] args)
+		{
+			int frames = 600;
+			string platform = null, data = null;
+			for (int i = 0; i + 1 < args.Length; i += 2)
+			{
+				switch (args[i])
+				{
+					case "--frames": frames = int.Parse(args[i + 1]); break;
+					case "--platform": platform = args[i + 1]; break;
+					case "--data": data = args[i + 1]; break;
+					default: Console.Error.WriteLine("usage: host [--frames N] [--platform Android|iPhone] [--data DIR]"); return 2;
+				}
+			}
+			Action<string, string, LogType> print = (text, stack, type) => Console.WriteLine(type == LogType.Log ? text : type + ": " + text + (type == LogType.Exception ? "\n" + stack : ""));
+			Debug.LogMessage += print;
+			Application.persistentDataPath = Path.GetFullPath(data ?? Path.Combine(Path.GetTempPath(), "ValedoHome"));
+			if (platform == "Android")
+			{
+				Application.platform = RuntimePlatform.Android;
+				com.com.belletro.AndroidSensorApi.Register();
+				com.belletro.valedohome.NativeBridge.Register();
+				com.belletro.valedohome.EmailPlugin.Register();
+				com.com.belletro.SimulatedSensors.Add("00:07:80:00:00:01", -50, 90);
+				com.com.belletro.SimulatedSensors.Add("00:07:80:00:00:02", -55, 85);
+			}
+			else if (platform == "iPhone")
+			{
+				Application.platform = RuntimePlatform.IPhonePlayer;
+				sim_addSensor("iOS-SENSOR-1", -50, 90);
+				sim_addSensor("iOS-SENSOR-2", -55, 85);
+			}
+			else if (platform != null)
+			{
+				Console.Error.WriteLine("unknown platform " + platform);
+				return 2;
+			}
+			Boot();
+			EngineHost.Run(frames, 1f / 60f);
+			EngineHost.ApplicationQuit();
+			Debug.LogMessage -= print;
+			return 0;
+		}
+
+		/// <summary>Registers the scene loaders and loads the first scene, as the player does when it starts.</summary>
+		public static void Boot()
+		{
+			EngineHost.RegisterScene("Global Initialisation", LoadGlobalInitialisation);
+			EngineHost.RegisterScene("PressStart", () => new GameObject("GlobalLoader").AddComponent<GlobalLoader>());
+			Application.LoadLevel("Global Initialisation");
+		}
+
+		static void LoadGlobalInitialisation()
+		{
+			var root = new GameObject("Globals");
+			UnityEngine.Object.DontDestroyOnLoad(root);
+			root.SetActive(false);
+			foreach (string name in GlobalSingletons)
+			{
+				Type type = typeof(GlobalLoader).Assembly.GetType(name);
+				if (type == null) { Debug.LogWarning("Global Initialisation: " + name + " is not in the build"); continue; }
+				var go = new GameObject(type.Name);
+				go.transform.parent = root.transform;
+				if (type == typeof(ScreenFade)) go.AddComponent<UIPanel>().alpha = 0f;
+				if (type == typeof(AnalyticsManager)) go.AddComponent<AnalyticsManager>().m_googleAnalytics = go.AddComponent<GoogleAnalyticsV3>();
+				else if (type.Name == "InputManager")
+				{
+					Component input = go.AddComponent(type);
+					type.GetField("m_sensorsInterface").SetValue(input, Add(go, "ValedoHome.SensorsInputInterface"));
+					type.GetField("m_tiltInterface").SetValue(input, Add(go, "ValedoHome.TiltInputInterface"));
+				}
+				else if (type == typeof(ExerciseManager)) FillExerciseTables(go.AddComponent<ExerciseManager>());
+				else go.AddComponent(type);
+			}
+			root.SetActive(true);
+			new GameObject("GlobalInitialisationManager").AddComponent<GlobalInitialisationManager>();
+		}
+
+		/// <summary>The ExerciseManager's tables as the scene holds them: every entry present, each mode in the group its name
+		/// starts with, each group in the village its name starts with; the placeholder modes and groups disabled.</summary>
+		static void FillExerciseTables(ExerciseManager manager)
+		{
+			FillSerialized(manager);
+			foreach (ExerciseManager.ExerciseMode mode in Enum.GetValues(typeof(ExerciseManager.ExerciseMode)))
+			{
+				var entry = manager.m_exerciseModeTable[(int)mode];
+				entry.exerciseMode = mode;
+				foreach (ExerciseManager.ExerciseGroup group in Enum.GetValues(typeof(ExerciseManager.ExerciseGroup)))
+					if (mode.ToString().StartsWith(group.ToString()) && group.ToString().Length > (mode.ToString().StartsWith(entry.m_exerciseGroup.ToString()) ? entry.m_exerciseGroup.ToString().Length : 0))
+						entry.m_exerciseGroup = group;
+				entry.m_enabled = !mode.ToString().StartsWith("Future");
+				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialSnitchGame) entry.m_gameType = ExerciseManager.GameType.Snitch;
+				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialMatch) entry.m_gameType = ExerciseManager.GameType.Match;
+				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialTadasana) entry.m_gameType = ExerciseManager.GameType.Tadasana;
+			}
+			foreach (ExerciseManager.ExerciseGroup group in Enum.GetValues(typeof(ExerciseManager.ExerciseGroup)))
+			{
+				var entry = manager.m_exerciseGroupTable[(int)group];
+				foreach (ExerciseManager.VillageExerciseGroup village in Enum.GetValues(typeof(ExerciseManager.VillageExerciseGroup)))
+					if (group.ToString().StartsWith(village.ToString())) entry.m_villageGroup = village;
+				entry.m_disabled = group.ToString().StartsWith("Future");
+			}
+		}
+
+		/// <summary>What Unity's deserialiser does for a component: no serializable class field or array element is left null.</summary>
+		static void FillSerialized(object target)
+		{
+			foreach (var field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+			{
+				if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+				Type t = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+				if (!t.IsClass || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t) || !t.IsDefined(typeof(SerializableAttribute), false) || typeof(Delegate).IsAssignableFrom(t)) continue;
+				object value = field.GetValue(target);
+				if (value == null) field.SetValue(target, value = field.FieldType.IsArray ? Array.CreateInstance(t, 0) : Activator.CreateInstance(t, true));
+				if (value is Array array)
+					for (int i = 0; i < array.Length; i++) { if (array.GetValue(i) == null) array.SetValue(Activator.CreateInstance(t, true), i); FillSerialized(array.GetValue(i)); }
+				else FillSerialized(value);
+			}
+		}
+
+		static Component Add(GameObject go, string typeName)
+		{
+			Type type = typeof(GlobalLoader).Assembly.GetType(typeName);
+			return type == null ? null : go.AddComponent(type);
+		}
+	}
+}
