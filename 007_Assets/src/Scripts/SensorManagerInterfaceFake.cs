@@ -153,9 +153,9 @@ public class SensorManagerInterfaceFake : SensorManagerInterface
 			// Gets the Version object from AssemblyName instance
 			string asmVersionString = assemblyName.Version.ToString();
 
-			versionDictionary.Add(Path.GetFileName(file), asmVersionString);
+			versionDictionary.Add(System.IO.Path.GetFileName(file), asmVersionString);
 
-			Debug.Log ("File name: " + Path.GetFileName(file));
+			Debug.Log ("File name: " + System.IO.Path.GetFileName(file));
 			Debug.Log ("Version String: " + asmVersionString);
 		}
 

@@ -157,19 +157,19 @@ namespace ValedoHome {
 				
 				if(pickupInfo.m_drawTwist && pickupInfo.m_pickupTwistMarkers != null)
 				{
-					Vector3 scale = new Vector3(0.5f, 0.5f, 0.5f);
+					Vector3 scale2 = new Vector3(0.5f, 0.5f, 0.5f);
 					
 					Transform markers = null;
 					markers = (Transform)Instantiate(pickupInfo.m_pickupTwistMarkers, Vector3.zero, rotation);
 					markers.parent = pickup;
 					markers.transform.localPosition = Vector3.right*3.5f;
-					markers.localScale = scale;
+					markers.localScale = scale2;
 
 					Transform markers_new = null;
 					markers_new = (Transform)Instantiate(pickupInfo.m_pickupTwistMarkers, Vector3.zero, rotation);
 					markers_new.parent = pickup;
 					markers_new.transform.localPosition = Vector3.right*-3.5f;
-					markers_new.localScale = scale;
+					markers_new.localScale = scale2;
 
 				}
 			}

@@ -211,7 +211,7 @@ namespace ValedoHome
             {
                 return new Vector2(0, offset.y);
             }
-            else if (cameraType == ExerciseManager.CameraModeType.Behind)
+            else if (cameraType == ExerciseManager.CameraModeType.TopDown)
             {
                 return new Vector2(offset.x, 0);
             }

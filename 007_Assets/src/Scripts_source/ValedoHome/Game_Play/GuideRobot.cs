@@ -448,7 +448,7 @@ namespace ValedoHome
 							
 							if (m_exerciseGroupData.m_holeInTheWall)
 							{
-								if (m_exerciseGroupData.m_cameraMode == ExerciseManager.ExerciseGroupTableEntry.CameraMode.OverwriteForward)
+								if (m_exerciseGroupData.m_cameraMode == ExerciseManager.CameraModeType.Side)
 								{
 									wigleAdjust = Quaternion.Euler(0, 0, toAddAngle);
 								}

@@ -15,7 +15,7 @@ namespace ValedoHome
             int numOfBombs = GameplayManager.Instance.NumberOfBombs();
             if (ExerciseManager.Instance.CurrentExerciseGroupData().m_holeInTheWall)
             {
-                if (ExerciseManager.Instance.CurrentExerciseGroupData().m_cameraMode == MainGameCameraController.CameraMode.FinalLeft)
+                if (ExerciseManager.Instance.CurrentExerciseGroupData().m_cameraMode == ExerciseManager.CameraModeType.Side)
                 {
                     numOfBombs = 0;
                 }

@@ -13,7 +13,7 @@ namespace ValedoHome
 		{
 			ExerciseManager.ExerciseGroup exerciseType = ExerciseManager.Instance.CurrentExerciseModeData().m_exerciseGroup;
 
-			if (exerciseType == ExerciseManager.ExerciseGroup.StandingTwist ||
+			if (exerciseType == ExerciseManager.ExerciseGroup.TwistTorso ||
 				exerciseType == ExerciseManager.ExerciseGroup.SittingTwist)
 				return m_twistKey;
 

@@ -1088,7 +1088,7 @@ namespace ValedoHome
         {
             PickupManager.PickupInfo pickupInfo;
             //this is an experimental hook to change the pickup type when you do twist exercises
-            if (m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.Twist ||
+            if (m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.TwistTorso ||
                 m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.TwistCombined ||
                 m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.SittingTwist ||
                 m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.SittingCombined)
@@ -1129,15 +1129,15 @@ namespace ValedoHome
         {
             bool holeInTheWall = m_exerciseGroupData.m_holeInTheWall;
             
-            if (m_barrierManager != null && m_exerciseModeData.m_useBarriers && cameraType != ExerciseManager.CameraModeType.Top)
+            if (m_barrierManager != null && m_exerciseModeData.m_useBarriers && cameraType != ExerciseManager.CameraModeType.TopDown)
             {
                 int numBarriers = m_obstaclePerSection[m_currentDifficultyTier] + 1 + 6;
                 for (int b = 0; b < numBarriers; b++)
                 {
                     float barrierT = (float)(b + 1) / (float)(numBarriers + 1);
-                    Vector2 barrierOffset = m_section.GetOffset(barrierT);
+                    Vector2 barrierOffset = m_section.GetOffset(barrierT, 0);
 
-                    if (cameraType == ExerciseManager.CameraModeType.Top)
+                    if (cameraType == ExerciseManager.CameraModeType.TopDown)
                     {
                         barrierOffset.y = 0;
                     }
@@ -1155,7 +1155,7 @@ namespace ValedoHome
                     Vector3 obstPos = path.GetPoint(barrierT, barrierOffset - barrierOffset.normalized * 6);
                     if (barrierOffset.sqrMagnitude < 0.01f)
                     {
-                        if (cameraType == ExerciseManager.CameraModeType.Top && !holeInTheWall)
+                        if (cameraType == ExerciseManager.CameraModeType.TopDown && !holeInTheWall)
                         {
                             // add a right barrier
                             obstPos = path.GetPoint(barrierT, Vector3.right * 6);
@@ -1277,7 +1277,7 @@ namespace ValedoHome
 
 
                     float obstacleT = (float)(i + 1) / (float)(numBombs + 1);//get the Percent of the way down the track
-                    Vector2 obstOffset = m_section.GetOffset(obstacleT);//get the curve position in x,y
+                    Vector2 obstOffset = m_section.GetOffset(obstacleT, 0);//get the curve position in x,y
                     if (cameraType == ExerciseManager.CameraModeType.Side)
                     {
                         obstOffset.x = 0;
@@ -1286,7 +1286,7 @@ namespace ValedoHome
                     {
                         obstOffset.x = 0;
                     }
-                    if (cameraType == ExerciseManager.CameraModeType.Top)
+                    if (cameraType == ExerciseManager.CameraModeType.TopDown)
                     {
                         obstOffset.y = 0;
                     }
@@ -1848,7 +1848,7 @@ namespace ValedoHome
                     gotObstacle = true;
                 }
 
-                if (m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.Twist ||
+                if (m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.TwistTorso ||
                     m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.TwistCombined ||
                     m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.SittingTwist ||
                     m_exerciseModeData.m_exerciseGroup == ExerciseManager.ExerciseGroup.SittingCombined ||
