@@ -8,6 +8,8 @@ using UnityEngine;
 
 namespace ValedoHome.Host
 {
+	using Path = System.IO.Path;
+
 	public static class Program
 	{
 		/// <summary>The singletons the "Global Initialisation" scene holds, each on its own object; those not in the build are skipped.</summary>

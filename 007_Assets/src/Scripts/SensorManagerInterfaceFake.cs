@@ -147,7 +147,7 @@ public class SensorManagerInterfaceFake : SensorManagerInterface
 				continue;
 			}
 
-			Assembly assembly = Assembly.ReflectionOnlyLoadFrom(file);
+			Assembly assembly = Assembly.LoadFrom(file);
 			// Gets an AssemblyName instance from the above assembly variable
 			AssemblyName assemblyName = assembly.GetName();
 			// Gets the Version object from AssemblyName instance

@@ -29,6 +29,8 @@ namespace Valedo.Tests.Game.Sensors
 			EngineHost.Reset();
 			RuntimePlatform platform = Application.platform;
 			Application.platform = RuntimePlatform.Android;
+			// A first start: no sensors remembered from an earlier run.
+			Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "valedo-sensors-" + Guid.NewGuid().ToString("N"));
 			AndroidSensorApi.Register();
 			SimulatedSensors.Clear();
 			SimulatedSensors.Add(First, 30, 80);
@@ -64,6 +66,7 @@ namespace Valedo.Tests.Game.Sensors
 				EngineHost.Reset();
 				SimulatedSensors.Clear();
 				Application.platform = platform;
+				System.IO.Directory.Delete(Application.persistentDataPath, true);
 			}
 		}
 	}
