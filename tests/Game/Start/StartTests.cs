@@ -24,6 +24,8 @@ namespace Valedo.Tests.Game.Start
 				Assert.NotNull(DeviceManager.Instance);
 				Assert.NotNull(AnalyticsManager.Instance);
 				Assert.NotNull(AndroidBackButton.Instance);
+				Assert.NotNull(SensorManager.Instance);
+				Assert.NotNull(InputManager.Instance);
 				Assert.True(EngineHost.QuitRequested);
 				Assert.True(System.IO.File.Exists(System.IO.Path.Combine(scene.m_data, "PlayerPrefs.txt")));
 			}

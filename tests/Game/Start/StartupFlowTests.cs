@@ -200,5 +200,46 @@ namespace Valedo.Tests.Game.Start
 				Assert.True(save.ActiveSaveProfileIsTrialUser);
 			}
 		}
+
+		[Fact]
+		public void StartupChoiceLoadsTheFlowAtTheChosenPosition()
+		{
+			using (var scene = new StartScene())
+			{
+				scene.Boot();
+				UILabel label = null;
+				// The "StartupChoices" scene: the flow manager with an action list per position, each writing its name.
+				EngineHost.RegisterScene("StartupChoices", () =>
+				{
+					label = Object("Label").AddComponent<UILabel>();
+					GameObject go = Object("StartupFlowManager", null, false);
+					StartupFlowManager flow = go.AddComponent<StartupFlowManager>();
+					flow.m_startupActions = new GameObject[4];
+					foreach (Global.StartupFlowPosition position in Enum.GetValues(typeof(Global.StartupFlowPosition)))
+					{
+						GameObject list = Object(position.ToString());
+						ValedoHome.Actions.NGUILabelSetText set = list.AddComponent<ValedoHome.Actions.NGUILabelSetText>();
+						set.m_label = label;
+						set.m_text = position.ToString();
+						flow.m_startupActions[(int)position] = list;
+					}
+					go.SetActive(true);
+				});
+				try
+				{
+					GameObject choice = Object("ManageProfilesButton");
+					choice.AddComponent<ValedoHome.Actions.DisplayStartupChoice>().m_choice = Global.StartupFlowPosition.ManageProfiles;
+					ActionListManager.Execute(choice, false, true);
+					for (int i = 0; i < 500 && (label == null || label.text != "ManageProfiles"); i++) Frames(1);
+
+					Assert.Equal("StartupChoices", Application.loadedLevelName);
+					Assert.Equal("ManageProfiles", label.text);
+				}
+				finally
+				{
+					Global.ms_startupFlowPosition = Global.StartupFlowPosition.ChooseProfile;
+				}
+			}
+		}
 	}
 }
