@@ -3,14 +3,9 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Belletro.IMUSensorAPI.Android.SensorControl.Input;
-using Belletro.IMUSensorAPI.ValedoHome.Facade.DataTypes;
-using Belletro.IMUSensorAPI.ValedoHome.Facade.DataTypes.SaveGameTypes;
 using Belletro.IMUSensorAPI;
 using ValedoHome;
-using ValedoHome.Assets.Scripts.Utilities;
 using Global = ValedoHome.Global;
-using Belletro.IMUSensorAPI.Infrastructure.Storage;
 
 namespace ValedoHome
 {
