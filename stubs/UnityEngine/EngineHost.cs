@@ -62,6 +62,7 @@ namespace UnityEngine
 				ProcessDestroys();
 				RunStarts();
 				CallAll("LateUpdate");
+				Render();
 				Resume(Phase.EndOfFrame);
 				ProcessDestroys();
 			}
@@ -264,6 +265,17 @@ namespace UnityEngine
 		{
 			foreach (var mb in Live(true))
 				if (mb.m_started && !mb.m_destroyed && mb.m_enabled && mb.gameObject.activeInHierarchy) Call(mb, method);
+		}
+
+		// Each active camera "renders" (nothing is drawn): its behaviours get OnPostRender, as after a real render.
+		static void Render()
+		{
+			foreach (Camera camera in Camera.allCameras)
+				foreach (var c in camera.gameObject.m_components.ToArray())
+				{
+					var mb = c as MonoBehaviour;
+					if (mb != null && mb.m_started && mb.m_enabled && !mb.m_destroyed && camera.gameObject.activeInHierarchy) Call(mb, "OnPostRender");
+				}
 		}
 
 		static void Broadcast(string method, object arg)

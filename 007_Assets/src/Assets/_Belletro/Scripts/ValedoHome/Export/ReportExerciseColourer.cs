@@ -72,7 +72,7 @@ namespace ValedoHome
             Color applyColour;
             if (played)
             {
-                ExerciseManager.VillageGroup villageGroup = ExerciseManager.Instance.GetVillageGroupFromExerciseGroup(m_exerciseGroup);
+                ExerciseManager.VillageExerciseGroup villageGroup = ExerciseManager.Instance.GetVillageGroupFromExerciseGroup(m_exerciseGroup);
                 applyColour = ExerciseManager.Instance.VillageGroupData(villageGroup).m_colour;
             }
             else

@@ -291,7 +291,7 @@ namespace ValedoHome
 			{
 				//Create filename from string and send to Android device
 				string filename = Localization.Localize( m_filenameKey , m_pdfDocument.info.Author, m_creationTime);
-				char[] invalids = Path.GetInvalidFileNameChars();
+				char[] invalids = System.IO.Path.GetInvalidFileNameChars();
 				foreach(char ch in invalids)
 				{
 					filename = filename.Replace(ch, '_');
@@ -299,10 +299,10 @@ namespace ValedoHome
 				filename += ".pdf";
 
 				bool forceLocalTemporaryFile = false;
-				string tempPath = Path.Combine(Application.persistentDataPath, filename);
+				string tempPath = System.IO.Path.Combine(Application.persistentDataPath, filename);
 				if (!forceLocalTemporaryFile)
 				{
-					tempPath = Path.Combine(Path.Combine(AndroidSharePlugin.GetStorageDirectory(), "Download"), filename);
+					tempPath = System.IO.Path.Combine(System.IO.Path.Combine(AndroidSharePlugin.GetStorageDirectory(), "Download"), filename);
 				}
 
 				try 
