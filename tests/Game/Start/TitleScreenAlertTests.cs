@@ -42,7 +42,7 @@ namespace Valedo.Tests.Game.Start
 				scene.Boot();
 				string file = Path.Combine(scene.m_data, "alerts.json");
 				File.WriteAllText(file, "{\"alerts\":[{\"id\":7,\"requiredVersion\":\"99.0.0.0\",\"text\":{\"English\":\"Please update\"}}," +
-					"{\"id\":3,\"text\":{\"german\":\"Hallo\",\"english\":\"Hello\"}},{\"id\":4,\"text\":{\"french\":\"Salut\"}}]}");
+					"{\"id\":5,\"requiredVersion\":\"0.9.0.0\",\"text\":{\"English\":\"Already up to date\"}},{\"id\":3,\"text\":{\"german\":\"Hallo\",\"english\":\"Hello\"}},{\"id\":4,\"text\":{\"french\":\"Salut\"}}]}");
 				var screen = new AlertScreen("file://" + file);
 
 				Assert.True(screen.m_window.activeSelf);

@@ -55,6 +55,7 @@ namespace ValedoHome
 				int column = ms_languageColumns[(int)ms_currentLanguage];
 				text = column > 0 && column < entry.Length && entry[column].Length > 0 ? entry[column] : entry[1];
 			}
+			text = Global.ReplaceCommandStrings(text);
 			return (args == null || args.Length == 0 || text == null) ? text : string.Format(CurrentCulture, text, args);
 		}
 
