@@ -46,6 +46,7 @@ namespace ValedoHome.Host
 				com.com.belletro.AndroidSensorApi.Register();
 				com.belletro.valedohome.NativeBridge.Register();
 				com.belletro.valedohome.EmailPlugin.Register();
+				com.belletro.valedohome.SharePlugin.Register();
 				com.com.belletro.SimulatedSensors.Add("00:07:80:00:00:01", -50, 90);
 				com.com.belletro.SimulatedSensors.Add("00:07:80:00:00:02", -55, 85);
 			}
