@@ -432,6 +432,12 @@ namespace ValedoHome
 			}
 		}
 		
+		// Global broadcasts this once the scene's begin-scene blockers are gone: the intro starts a few frames later
+		private void OnBeginScene()
+		{
+			m_gameStartFrame = 0;
+		}
+		
 		private void OnDisplayInGameHUD(bool display, bool immediate)
 		{
 			ActionListManager.Execute(display == true ? m_showHUDActionList : m_hideHUDActionList, immediate, true);

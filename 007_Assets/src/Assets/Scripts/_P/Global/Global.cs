@@ -46,7 +46,7 @@ namespace ValedoHome
 		private static int ms_beginSceneBlockers = 0;
 		private static SceneDriver ms_sceneDriver;
 
-		// Hidden object that waits out the hold and the begin-scene blockers before fading a new scene in
+		// Hidden object that waits out the hold and the begin-scene blockers, tells the scene it begins and fades it in
 		private class SceneDriver : MonoBehaviour
 		{
 			public IEnumerator FadeIn(float holdSeconds, float fadeInSeconds)
@@ -56,6 +56,7 @@ namespace ValedoHome
 				{
 					yield return null;
 				}
+				BroadcastMessage("OnBeginScene");
 				ScreenFade.StartFade(0f, 0f, fadeInSeconds, null);
 			}
 		}
