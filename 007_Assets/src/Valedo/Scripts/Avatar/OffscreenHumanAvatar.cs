@@ -229,8 +229,8 @@ namespace ValedoHome
                     useSensorY = m_exerciseGroupData.m_cameraMode != ExerciseManager.CameraModeType.TopDown;
 
                     // If the x-axis uses a Hip bar sensor then show the bar
-                    if ((useSensorX       && sensorInputX.m_sensorType == ExerciseManager.SensorType.HipBar) ||
-                        (useSensorY       && sensorInputY.m_sensorType == ExerciseManager.SensorType.HipBar))
+                    if ((useSensorX       && sensorInputX.m_sensorType == ExerciseManager.SensorType.Pelvis) ||
+                        (useSensorY       && sensorInputY.m_sensorType == ExerciseManager.SensorType.Pelvis))
                     {
                         m_hipBar.SetActive(true);
                     }
