@@ -28,7 +28,7 @@ namespace ValedoHome
 
 		private float m_initialLeadInTime = -1f;
 
-		Challenge.ChallengeFootStandType stance = Challenge.ChallengeFootStandType.None;
+		Challenge.ChallengeFootStandType stance = Challenge.ChallengeFootStandType.Normal;
 
 		[SerializeField]
 		private GameObject m_IKLimbRightLeg;
@@ -59,7 +59,7 @@ namespace ValedoHome
 					var sideMode = (m_exerciseGroupData.m_cameraMode != ExerciseManager.CameraModeType.Side);
 					var topDown = (m_exerciseGroupData.m_cameraMode != ExerciseManager.CameraModeType.TopDown);
 
-					if ((sideMode && xAxis.m_sensorType == ExerciseManager.SensorType.Hips) || (topDown && yAxis.m_sensorType == ExerciseManager.SensorType.Hips))
+					if ((sideMode && xAxis.m_sensorType == ExerciseManager.SensorType.Pelvis) || (topDown && yAxis.m_sensorType == ExerciseManager.SensorType.Pelvis))
 						m_hipBar.SetActive(true);
 					else
 						m_hipBar.SetActive(false);
@@ -130,12 +130,12 @@ namespace ValedoHome
 			m_3DObject.transform.localPosition = new Vector3(0f, m_exerciseGroupData.m_tutorialYOffset, 0f);
 
 			stance = ExerciseManager.Instance.CurrentExerciseGroupData().GetFootStand();
-			if (stance == Challenge.ChallengeFootStandType.None && ExerciseManager.Instance.CurrentExerciseChallenge() != null)
+			if (stance == Challenge.ChallengeFootStandType.Normal && ExerciseManager.Instance.CurrentExerciseChallenge() != null)
 			{
 				stance = ExerciseManager.Instance.CurrentExerciseChallenge().RequiredFootStand;
 			}
 
-			if (stance != Challenge.ChallengeFootStandType.None)
+			if (stance != Challenge.ChallengeFootStandType.Normal)
 			{
 				if (m_IKLimbRightLeg != null)
 				{
@@ -171,7 +171,7 @@ namespace ValedoHome
 
 		protected virtual void OnEnable()
 		{
-			if (stance != Challenge.ChallengeFootStandType.None)
+			if (stance != Challenge.ChallengeFootStandType.Normal)
 			{
 				if (m_IKLimbAnimator != null)
 				{
