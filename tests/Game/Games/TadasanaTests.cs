@@ -1,5 +1,3 @@
-using System;
-using System.Diagnostics;
 using UnityEngine;
 using ValedoHome;
 using Valedo.Tests.Game.Start;
@@ -20,7 +18,7 @@ namespace Valedo.Tests.Game.Games
 		public UILabel m_countDown;
 		public TowerFollowCamera m_camera;
 
-		static T With<T>(string name, Transform parent = null) where T : Component { return Object(name, parent).AddComponent<T>(); }
+		static T With<T>(string name, Transform parent = null) where T : Component { return MiniGameScene.With<T>(name, parent); }
 
 		static BoxCollider Box(GameObject go, Vector3 size) { BoxCollider box = go.AddComponent<BoxCollider>(); box.size = size; return box; }
 
@@ -46,11 +44,7 @@ namespace Valedo.Tests.Game.Games
 			SaveGameManager.Instance.StartNewSessionGame();
 
 			GameObject root = Object("Scene", null, false);
-			m_gameplay = With<GameplayManagerGeneric>("GameplayManagerGeneric", root.transform);
-			m_gameplay.m_labelGameCombo = With<UILabel>("Combo", root.transform);
-			m_gameplay.m_labelGameScore = With<UILabel>("Score", root.transform);
-			m_gameplay.m_spriteComboGuageFill = With<UISprite>("ComboFill", root.transform);
-			m_gameplay.m_comboGuageColors = new Color[0];
+			m_gameplay = MiniGameScene.Session(root.transform);
 
 			GUIPanel_Tadasana panel = With<GUIPanel_Tadasana>("GUIPanel", root.transform);
 			m_countDown = With<UILabel>("CountDown", root.transform);
@@ -123,15 +117,6 @@ namespace Valedo.Tests.Game.Games
 			root.SetActive(true);
 		}
 
-		public static void FramesUntil(Func<bool> condition, string what, float seconds = 0.05f)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!condition())
-			{
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
-				EngineHost.Step(seconds);
-			}
-		}
 	}
 
 	[Collection("EngineHost")]
@@ -148,15 +133,15 @@ namespace Valedo.Tests.Game.Games
 				SaveSessionGame game = SaveGameManager.Instance.CurrentSessionGame;
 
 				// The countdown runs while the player stands still, then the items start dropping onto the tower
-				TadasanaScene.FramesUntil(() => scene.m_countDown.text == "3", "the countdown");
-				TadasanaScene.FramesUntil(() => scene.m_manager.IsCountDownCompleted, "the end of the countdown");
+				MiniGameScene.FramesUntil(() => scene.m_countDown.text == "3", "the countdown");
+				MiniGameScene.FramesUntil(() => scene.m_manager.IsCountDownCompleted, "the end of the countdown");
 				Assert.True(scene.m_gameplay.HasGameStarted());
-				TadasanaScene.FramesUntil(() => game.m_gameScore >= 20, "two items on the tower");
+				MiniGameScene.FramesUntil(() => game.m_gameScore >= 20, "two items on the tower");
 				Assert.True(game.m_highestTower > 1f);
 				Assert.True(scene.m_camera.transform.position.y > 15f);	// the camera climbs with the tower
 
 				// After the game length the game completes and the session game is saved with its tower
-				TadasanaScene.FramesUntil(scene.m_gameplay.HasGameFinished, "the end of the game");
+				MiniGameScene.FramesUntil(scene.m_gameplay.HasGameFinished, "the end of the game");
 				Assert.Equal(SaveSessionGame.EndReason.Complete, game.m_endReason);
 				Assert.True(Global.ms_showResultsScreen);
 				Assert.Equal(game.m_highestTower, scene.m_manager.GetHighestTower());
@@ -172,16 +157,16 @@ namespace Valedo.Tests.Game.Games
 				try
 				{
 					var scene = new TadasanaScene(1);
-					TadasanaScene.FramesUntil(scene.m_gameplay.HasGameStarted, "the start of the game");
-					TadasanaScene.FramesUntil(() => !scene.m_manager.IsCountingDown, "the failed countdown");
+					MiniGameScene.FramesUntil(scene.m_gameplay.HasGameStarted, "the start of the game");
+					MiniGameScene.FramesUntil(() => !scene.m_manager.IsCountingDown, "the failed countdown");
 					Assert.Equal("5", scene.m_countDown.text);
 					Frames(200, 0.05f);
 					Assert.False(scene.m_manager.IsCountDownCompleted);
 					Assert.Equal(0u, SaveGameManager.Instance.CurrentSessionGame.m_score);
 
 					Input.SetAxis("SensorTorsoTransverse", 0f);
-					TadasanaScene.FramesUntil(() => scene.m_manager.IsCountingDown, "the countdown to start again");
-					TadasanaScene.FramesUntil(() => scene.m_manager.IsCountDownCompleted, "the end of the countdown");
+					MiniGameScene.FramesUntil(() => scene.m_manager.IsCountingDown, "the countdown to start again");
+					MiniGameScene.FramesUntil(() => scene.m_manager.IsCountDownCompleted, "the end of the countdown");
 				}
 				finally
 				{
