@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Belletro.Common.Diagnostics;
 
 namespace ValedoHome
 {

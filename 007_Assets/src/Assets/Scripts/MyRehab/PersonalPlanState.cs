@@ -1,0 +1,9 @@
+namespace ValedoHome
+{
+    // The state of the personal plan screen
+    public enum PersonalPlanState
+    {
+        Normal,
+        EditMode
+    }
+}
