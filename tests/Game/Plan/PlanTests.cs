@@ -50,6 +50,7 @@ namespace Valedo.Tests.Game.Plan
 				Frames(2);
 				scene.Boot();
 				Assert.Equal(DateTime.Today, SaveGameManager.Instance.ActiveSaveProfile.GetCurrentPlannerState().StartDate);
+				Assert.False(scene.Logged("Exception"), string.Join("\n", scene.m_log));
 			}
 		}
 
@@ -100,6 +101,7 @@ namespace Valedo.Tests.Game.Plan
 				widgets.SetActive(false);
 				widgets.SetActive(true);
 				Assert.Equal("1 h 2 min", exercisesLabel.text);	// "{0} h {1} min": done, of all in the week
+				Assert.False(scene.Logged("Exception"), string.Join("\n", scene.m_log));
 			}
 		}
 	}
