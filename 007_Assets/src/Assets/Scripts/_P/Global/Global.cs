@@ -56,7 +56,7 @@ namespace ValedoHome
 				{
 					yield return null;
 				}
-				BroadcastMessage("OnBeginScene");
+				Global.BroadcastMessage("OnBeginScene");
 				ScreenFade.StartFade(0f, 0f, fadeInSeconds, null);
 			}
 		}
