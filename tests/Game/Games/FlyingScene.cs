@@ -33,7 +33,7 @@ namespace Valedo.Tests.Game.Games
 
 		public GameplayManager m_gameplay;
 		public Player m_player;
-		public UILabel m_score, m_combo, m_pickups, m_timeLeft, m_pointsLabel, m_introDone, m_gameDone, m_powerUpName;
+		public UILabel m_score, m_scoreCountUp, m_combo, m_pickups, m_timeLeft, m_pointsLabel, m_introDone, m_gameDone, m_powerUpName;
 		public UISprite m_fuelFill, m_powerUpIcon, m_barBackground, m_bar;
 		public ExerciseCameraGroup m_cameras;
 
@@ -151,7 +151,7 @@ namespace Valedo.Tests.Game.Games
 			m_player.m_fuelPerSecondOffPathGampaly = -10f;
 			m_player.m_pathFollower = Object("PathFollower", root.transform);
 			m_player.m_scoreLabel = m_score = With<UILabel>("Score", root.transform);
-			m_player.m_scoreCountUpLabel = With<UILabel>("ScoreCountUp", root.transform);
+			m_player.m_scoreCountUpLabel = m_scoreCountUp = With<UILabel>("ScoreCountUp", root.transform);
 			m_player.m_scoreLastScoreLabel = With<UILabel>("ScoreLast", root.transform);
 			m_player.m_scoreTickLabel = With<UILabel>("ScoreTick", root.transform);
 			m_player.m_scoreTickLabelPos = With<UILabel>("ScoreTickPos", root.transform);

@@ -66,6 +66,24 @@ namespace Valedo.Tests.Game.Games
 			}
 		}
 
+		[Fact]
+		public void TheShippedRecordingsServeTheirExerciseForSensorsAndForGuestsAndNoOtherExercise()
+		{
+			using (var start = new StartScene())
+			{
+				start.Boot();
+				ExerciseManager exercises = ExerciseManager.Instance;
+				// Recorded with sensors; a guest plays on touch and, with no touch recordings shipped, gets the sensor ones
+				foreach (bool sensors in new[] { true, false })
+				{
+					ExerciseSectionFile[] sections = exercises.RecordedSectionsForExerciseMode(ExerciseManager.ExerciseMode.FlexionLateralPrecision1, sensors);
+					Assert.Equal(2, sections.Length);
+					Assert.All(sections, section => Assert.True(Section.HasDifficultyFlag(section, 1) && section.m_sections[0].points.Length == ExerciseSectionFile.NoofExerciseSectionFileRecordPoints));
+				}
+				Assert.Empty(exercises.RecordedSectionsForExerciseMode(ExerciseManager.ExerciseMode.TwistTorsoPrecision1, true));
+			}
+		}
+
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]
@@ -90,6 +108,117 @@ namespace Valedo.Tests.Game.Games
 					Frames(50, Step);
 					if (guest) Assert.True(scene.Offset > 0.9f * scene.m_gameplay.m_pathXsize);
 					else Assert.True(Mathf.Abs(scene.Offset) < 0.5f);
+				}
+				finally
+				{
+					Release();
+				}
+			}
+		}
+		static int Combo(Player player)
+		{
+			int combo;
+			float percent;
+			player.GetCombo(out combo, out percent);
+			return combo;
+		}
+
+		[Fact]
+		public void FollowingTheLineScoresAndRaisesTheComboLeavingItDropsTheCombo()
+		{
+			using (var start = new StartScene())
+			{
+				var scene = Start(start);
+				Player player = scene.m_player;
+				SaveSessionGame game = SaveGameManager.Instance.CurrentSessionGame;
+				try
+				{
+					// On the recorded line the score counts up and the combo meter fills to the next multiplier; gems are picked up
+					FollowUntil(scene, () => Combo(player) == 2, "the combo to rise");
+					Assert.Equal("2", scene.m_combo.text);
+					Assert.Equal(player.m_comboColor[1], scene.m_fuelFill.color);
+					Assert.True(player.m_score > 0);
+					Assert.InRange(int.Parse(scene.m_scoreCountUp.text.Substring(1)), 1, player.m_score);	// "+points" on the line so far
+					Assert.Equal(player.m_score, game.m_gameScore);
+					Assert.True(game.m_timeOnLineSeconds > 0f);
+					Assert.Equal(2, game.m_maximumScoreMultiplier);
+					Assert.True(game.m_noofPickups > 0);
+					Assert.Equal(player.m_pickupCount + "/10", scene.m_pickups.text);
+
+					// Leaning away from the line: the meter runs down and the combo drops back
+					Action leanAway = () => FlyingScene.Lean(player.m_path.Get2DPoint(player.m_pathT).x >= 0f ? -1f : 1f);
+					MiniGameScene.FramesUntil(() => Combo(player) == 1, "the combo to drop", Step, leanAway);
+					Assert.Equal("1", scene.m_combo.text);
+					MiniGameScene.FramesUntil(() => int.Parse(scene.m_score.text) > 0, "the points counted up on the line in the score", Step, leanAway);
+					Assert.True(game.m_timeOffLineSeconds > 0f);
+				}
+				finally
+				{
+					Release();
+				}
+			}
+		}
+
+		[Fact]
+		public void TheTenthGemIsAPowerUpThatSpinsTheIconRouletteAndGivesBonusPoints()
+		{
+			using (var start = new StartScene())
+			{
+				var scene = Start(start);
+				Player player = scene.m_player;
+				try
+				{
+					// Nine gems picked up: the next one the guide robot drops is the power-up gem
+					FollowUntil(scene, () => player.m_pickupCount == 9, "nine gems");
+					int before = 0;
+					FollowUntil(scene, () => player.m_pickupCount == 0, "the tenth gem");
+					Assert.Equal("0/10", scene.m_pickups.text);
+
+					// The roulette spins through the icons, then the only power-up that helps here (no bombs around) is picked
+					MiniGameScene.FramesUntil(() => scene.m_pointsLabel.text != null && scene.m_pointsLabel.text.StartsWith("+"), "the power-up", Step,
+						() => { before = player.m_score; scene.FollowLine(); });
+					int bonus = 1000 * Combo(player);
+					Assert.Equal("+" + bonus, scene.m_pointsLabel.text);
+					Assert.True(player.m_score - before >= bonus);
+					Assert.Equal("icon_PowerUpPoints", scene.m_powerUpIcon.spriteName);
+					Assert.Equal("POWERUP_POINTS", player.m_powerNameLabel.key);
+					Assert.False(player.HasShield());
+				}
+				finally
+				{
+					Release();
+				}
+			}
+		}
+
+		[Fact]
+		public void AfterTheLastSectionTheGameIsRecordedAsCompleteAndTheOutroPlays()
+		{
+			using (var start = new StartScene())
+			{
+				var scene = Start(start);
+				Player player = scene.m_player;
+				SaveSessionGame game = SaveGameManager.Instance.CurrentSessionGame;
+				try
+				{
+					// The three sections of a one-minute game flown to the finish
+					FollowUntil(scene, () => game.m_endReason == SaveSessionGame.EndReason.Complete, "the end of the game");
+					Assert.True(game.m_whenCompleted >= game.m_whenPlayed);
+					Assert.Equal((uint)player.m_score, game.m_score);
+					Assert.True(game.m_score > 0);
+					Assert.True(game.m_maxCombo >= 1);
+					Assert.Equal(player.m_score / (float)game.m_highscore, game.m_highscorePercentage);
+					Assert.Equal(0, game.m_noofObstaclesHit);
+					Assert.True(Global.ms_showResultsScreen);
+					Assert.Equal(1, game.m_startingDifficulty);
+
+					// The sensors' movement quality of the flight: the desktop sensors rate smoothness only
+					Assert.InRange(game.m_sensorSmoothness, 0f, 1f);
+					Assert.Equal(game.m_sensorSmoothness, game.m_sensorMPI);
+
+					// The outro plays, then the game-complete actions run
+					Assert.True(player.IsOutroCutscene);
+					MiniGameScene.FramesUntil(() => scene.m_gameDone.text == "DONE", "the game-complete actions", Step);
 				}
 				finally
 				{
