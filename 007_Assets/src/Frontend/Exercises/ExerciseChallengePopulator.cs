@@ -235,7 +235,7 @@ namespace ValedoHome
 			}
 			
 			
-			if(m_currentChallenge.RequiredFootStand != Challenge.ChallengeRequiredFootstance.None)
+			if(m_currentChallenge.RequiredFootStand != Challenge.ChallengeFootStandType.None)
 			{
 				challengeDescriptionLabel.text += " " + Localization.Localize("CHALLENGE_FOOTSTAND_"+m_currentChallenge.RequiredFootStand.ToString().ToUpper());
 			

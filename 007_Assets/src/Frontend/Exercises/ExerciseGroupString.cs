@@ -1,5 +1,4 @@
 using UnityEngine;
-using Belletro.Common.Diagnostics;
 
 namespace ValedoHome
 {

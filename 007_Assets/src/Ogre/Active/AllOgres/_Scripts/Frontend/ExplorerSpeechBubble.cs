@@ -1,5 +1,4 @@
 using UnityEngine;
-using VDH.Localisation;
 
 namespace ValedoHome {
     //########## CLASS DESCRIPTION ##########

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using VDH.Localisation;
 
 namespace ValedoHome
 {
@@ -141,11 +140,11 @@ namespace ValedoHome
 		{
 			if (Choice() == "EXERCISEMODENAME_STA2")
 			{
-				return (int)ExerciseManager.ExerciseMode.Pretzel;
+				return (int)ExerciseManager.ExerciseMode.TwistTorsoStable2;
 			}
 			else if (Choice() == "EXERCISEMODENAME_PRE2")
 			{
-				return (int)ExerciseManager.ExerciseMode.Vertical;
+				return (int)ExerciseManager.ExerciseMode.TwistTorsoPrecision2;
 			}
 
 			return 0;

@@ -29,7 +29,8 @@ namespace ValedoHome
 			DominantFoot,
 			TipToes,
 			Kneeling,
-			Sitting
+			Sitting,
+			None
 		}
 
 		public enum ChallengeValueType
