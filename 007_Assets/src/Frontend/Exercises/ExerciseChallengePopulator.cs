@@ -235,7 +235,7 @@ namespace ValedoHome
 			}
 			
 			
-			if(m_currentChallenge.RequiredFootStand != Challenge.ChallengeFootStandType.None)
+			if(m_currentChallenge.RequiredFootStand != Challenge.ChallengeFootStandType.Normal)
 			{
 				challengeDescriptionLabel.text += " " + Localization.Localize("CHALLENGE_FOOTSTAND_"+m_currentChallenge.RequiredFootStand.ToString().ToUpper());
 			

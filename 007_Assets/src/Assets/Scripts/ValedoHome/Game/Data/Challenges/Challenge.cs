@@ -29,8 +29,7 @@ namespace ValedoHome
 			DominantFoot,
 			TipToes,
 			Kneeling,
-			Sitting,
-			None
+			Sitting
 		}
 
 		public enum ChallengeValueType
