@@ -58,7 +58,7 @@ namespace Valedo.Tests.Game.Exercises
 	[Collection("EngineHost")]
 	public class ExerciseSetupTests
 	{
-		static void FlexionLateralModes(ExerciseManager manager)
+		internal static void FlexionLateralModes(ExerciseManager manager)
 		{
 			string[] titles = { "EXERCISEMODENAME_PRE1", "EXERCISEMODENAME_PRE2", "EXERCISEMODENAME_STA1", "EXERCISEMODENAME_STA2" };
 			for (int i = 0; i < titles.Length; i++)
