@@ -16,7 +16,7 @@ namespace ValedoHome.Host
 		public static readonly string[] GlobalSingletons =
 		{
 			"ValedoHome.SaveGameManager", "ValedoHome.ExerciseManager", "ValedoHome.SensorManager", "ValedoHome.InputManager",
-			"ValedoHome.DeviceManager", "ValedoHome.AnalyticsManager", "ValedoHome.AndroidBackButton", "ValedoHome.AudioManager",
+			"ValedoHome.DeviceManager", "ValedoHome.AnalyticsManager", "ValedoHome.AndroidBackButton", "AudioController", "ValedoHome.AudioManager",
 			"ValedoHome.MusicManager", "ValedoHome.AchievementManager", "ValedoHome.RewardsManager", "ValedoHome.ChallengeManager",
 			"ValedoHome.StretchManager", "ValedoHome.PushNotificationRegister", "ValedoHome.ScreenFade", "ValedoHome.ScreenLogger",
 		};

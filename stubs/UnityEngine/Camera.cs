@@ -26,7 +26,7 @@ namespace UnityEngine
 		public RenderTexture targetTexture { get; set; }
 		public float[] layerCullDistances { get; set; } = new float[32];
 
-		public static Camera current { get { return null; } }
+		public static Camera current { get; internal set; }
 		public static Camera main
 		{
 			get

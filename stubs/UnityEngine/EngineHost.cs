@@ -88,7 +88,9 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (var go in s_gameObjects.ToArray()) if (!go.m_destroyed && go.transform.m_parent == null) DestroyNow(go);
+			// Objects made while tearing down (an OnDestroy reaching a singleton) are torn down too.
+			for (int pass = 0; pass < 4 && s_gameObjects.Exists(go => !go.m_destroyed); pass++)
+				foreach (var go in s_gameObjects.ToArray()) if (!go.m_destroyed && go.transform.m_parent == null) DestroyNow(go);
 			s_gameObjects.Clear();
 			s_coroutines.Clear();
 			s_invokes.Clear();
@@ -267,15 +269,50 @@ namespace UnityEngine
 				if (mb.m_started && !mb.m_destroyed && mb.m_enabled && mb.gameObject.activeInHierarchy) Call(mb, method);
 		}
 
-		// Each active camera "renders" (nothing is drawn): its behaviours get OnPostRender, as after a real render.
+		// Each active camera "renders" (nothing is drawn) with the callbacks of a real render: OnPreCull on its behaviours,
+		// OnWillRenderObject on those of each enabled renderer in its culling mask (Camera.current set), OnRenderImage along
+		// its image effects (temporary textures, the last into its target), then OnPostRender.
 		static void Render()
 		{
 			foreach (Camera camera in Camera.allCameras)
+			{
+				CallRendering(camera.gameObject, "OnPreCull");
+				Camera.current = camera;
+				foreach (var go in s_gameObjects.ToArray())
+					if (go.activeInHierarchy && (camera.cullingMask & (1 << go.layer)) != 0 && go.m_components.Exists(c => c is Renderer && ((Renderer)c).enabled)) CallRendering(go, "OnWillRenderObject");
+				var effects = new List<KeyValuePair<MonoBehaviour, MethodInfo>>();
 				foreach (var c in camera.gameObject.m_components.ToArray())
 				{
 					var mb = c as MonoBehaviour;
-					if (mb != null && mb.m_started && mb.m_enabled && !mb.m_destroyed && camera.gameObject.activeInHierarchy) Call(mb, "OnPostRender");
+					if (mb == null || !mb.m_started || !mb.m_enabled || mb.m_destroyed) continue;
+					for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+					{
+						var m = t.GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+						if (m != null) { effects.Add(new KeyValuePair<MonoBehaviour, MethodInfo>(mb, m)); break; }
+					}
 				}
+				RenderTexture source = RenderTexture.GetTemporary(camera.pixelWidth, camera.pixelHeight, 24, RenderTextureFormat.Default);
+				for (int i = 0; i < effects.Count; i++)
+				{
+					RenderTexture dest = i == effects.Count - 1 ? camera.targetTexture : RenderTexture.GetTemporary(source.width, source.height, 24, RenderTextureFormat.Default);
+					try { effects[i].Value.Invoke(effects[i].Key, new object[] { source, dest }); }
+					catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+					RenderTexture.ReleaseTemporary(source);
+					source = dest;
+				}
+				if (source != camera.targetTexture) RenderTexture.ReleaseTemporary(source);
+				Camera.current = null;
+				CallRendering(camera.gameObject, "OnPostRender");
+			}
+		}
+
+		static void CallRendering(GameObject go, string method)
+		{
+			foreach (var c in go.m_components.ToArray())
+			{
+				var mb = c as MonoBehaviour;
+				if (mb != null && mb.m_started && mb.m_enabled && !mb.m_destroyed && go.activeInHierarchy) Call(mb, method);
+			}
 		}
 
 		static void Broadcast(string method, object arg)
