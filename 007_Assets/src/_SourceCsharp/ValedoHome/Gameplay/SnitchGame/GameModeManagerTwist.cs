@@ -173,6 +173,7 @@ namespace ValedoHome
         {
             for (int i = 0; i < m_runes.Length; ++i)
             {
+                m_runes[i].m_glowRender.material.SetColor("_Color", GetRuneGlowColour(i, (i == runeIndex) ? 1.0f : 0.0f));
             }
         }
 
