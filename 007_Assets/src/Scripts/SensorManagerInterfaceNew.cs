@@ -72,8 +72,12 @@ public class SensorManagerInterfaceNew : SensorManagerInterface, IControllerDele
 	private string m_movementMode = null;
 	private int m_difficulty = 1;
 
-	// Latest violation levels reported, by [sensor type, violation type].
+	// Latest violation levels reported, by [sensor type, violation type], and when each type was last reported.
 	private SensorManager.MovementViolationLevel[,] m_violationLevels = new SensorManager.MovementViolationLevel[3, 2];
+	private float[] m_violationReportTimes = new float[2];
+
+	// The library reports a violation every 0.25 s while a rule is broken, and nothing once none is: a level holds this long.
+	private const float VIOLATION_HOLD_SECONDS = 0.5f;
 
 	// Squats detected this frame.
 	private bool m_jumpUp = false;
@@ -132,6 +136,15 @@ public class SensorManagerInterfaceNew : SensorManagerInterface, IControllerDele
 				callback = m_pendingCallbacks.Dequeue();
 			}
 			callback();
+		}
+
+		// Violations not reported again are over.
+		for (int type = 0; type < m_violationReportTimes.Length; ++type)
+		{
+			if (Time.realtimeSinceStartup - m_violationReportTimes[type] > VIOLATION_HOLD_SECONDS)
+			{
+				ClearViolations((SensorManager.MovementViolationType)type);
+			}
 		}
 
 		bool twoSensorsConnected = AreTwoSensorsConnected();
@@ -867,6 +880,7 @@ public class SensorManagerInterfaceNew : SensorManagerInterface, IControllerDele
 		Post(() =>
 		{
 			ClearViolations(SensorManager.MovementViolationType.Smoothness);
+			m_violationReportTimes[(int)SensorManager.MovementViolationType.Smoothness] = Time.realtimeSinceStartup;
 			foreach (KeyValuePair<string, SmoothnessViolation> violation in violatingRulesSensors)
 			{
 				SetViolation(violation.Key, SensorManager.MovementViolationType.Smoothness, violation.Value.ViolationDegree);
@@ -879,6 +893,7 @@ public class SensorManagerInterfaceNew : SensorManagerInterface, IControllerDele
 		Post(() =>
 		{
 			ClearViolations(SensorManager.MovementViolationType.Isolation);
+			m_violationReportTimes[(int)SensorManager.MovementViolationType.Isolation] = Time.realtimeSinceStartup;
 			foreach (KeyValuePair<string[], IsolationViolation> violation in violatingRulesSensors)
 			{
 				ViolationDegree degree = (ViolationDegree)Math.Max((int)violation.Value.SagittalViolationDegree, Math.Max((int)violation.Value.LateralViolationDegree, (int)violation.Value.AxialViolationDegree));
