@@ -26,6 +26,7 @@ namespace Valedo.Tests.Game.Sensors
 			if (m_phone)
 			{
 				AndroidSensorApi.Register();
+				com.belletro.valedohome.NativeBridge.Register();
 				SimulatedSensors.Clear();
 				SimulatedSensors.Add(First, -50, 80);
 				SimulatedSensors.Add(Second, -55, 70);
