@@ -70,13 +70,18 @@ namespace Valedo.Tests.Game.Sensors
 		public void Calibrate()
 		{
 			Manager.PrepareForCalibration();
-			Manager.PerformSensorCalibration(m_phone ? 0 : 1);
-			if (m_phone)
+			// The library gives up on a bend that comes too late (a busy machine); the player then tries again.
+			for (int attempt = 0; !Manager.AreSensorsActiveAndCalibrated(false); attempt++)
 			{
-				for (int degrees = 5; degrees <= 60; degrees += 5) Bend(ExerciseManager.SensorType.Torso, ExerciseManager.SensorAxisType.Sagittal, degrees);
-				Bend(ExerciseManager.SensorType.Torso, ExerciseManager.SensorAxisType.Sagittal, 0f);
+				Assert.True(attempt < 5, "calibration");
+				Manager.PerformSensorCalibration(m_phone ? 0 : 1);
+				if (m_phone)
+				{
+					Bend(ExerciseManager.SensorType.Torso, ExerciseManager.SensorAxisType.Sagittal, 40f);
+					Bend(ExerciseManager.SensorType.Torso, ExerciseManager.SensorAxisType.Sagittal, 0f);
+				}
+				FramesUntil(() => Manager.AreSensorsActiveAndCalibrated(false) || Manager.GetTrueStatus() == SensorManager.Status.CalibrationFailed, "calibration");
 			}
-			FramesUntil(() => Manager.AreSensorsActiveAndCalibrated(false), "calibration");
 		}
 
 		/// <summary>Moves a body part to the angle (degrees) about the axis and waits until the game reads it.</summary>

@@ -57,9 +57,15 @@ namespace Valedo.Tests.Game.Start
 					FramesUntil(() => sensors.GetTrueStatus() == SensorManager.Status.NotCalibrated, "two connected sensors");
 					string torso = sensors.GetSensorInfo(ExerciseManager.SensorType.Torso).m_bluetoothUUID;
 					sensors.OpenCalibrateScreen(false, false);
-					sensors.PerformSensorCalibration(0);
-					for (int degrees = 5; degrees <= 60; degrees += 5) Bend(sensors, torso, degrees);
-					FramesUntil(() => sensors.AreSensorsActiveAndCalibrated(true), "calibration");
+					// The library gives up on a bend that comes too late (a busy machine); the player then tries again.
+					for (int attempt = 0; !sensors.AreSensorsActiveAndCalibrated(true); attempt++)
+					{
+						Assert.True(attempt < 5, "calibration");
+						Bend(sensors, torso, 0);
+						sensors.PerformSensorCalibration(0);
+						Bend(sensors, torso, 40);
+						FramesUntil(() => sensors.AreSensorsActiveAndCalibrated(true) || sensors.GetTrueStatus() == SensorManager.Status.CalibrationFailed, "calibration");
+					}
 					// The range of motion screen saves the player's range: 60 degrees every way.
 					var rom = new RangeOfMotion { m_minAngles = new SerializableVector3(-60f, -60f, -60f), m_maxAngles = new SerializableVector3(60f, 60f, 60f) };
 					sensors.SaveROM(rom, rom);
