@@ -15,18 +15,6 @@ namespace Valedo.Tests.Game.Games
 	{
 		const string First = "D4:CA:6E:00:03:01", Second = "D4:CA:6E:00:03:02";
 
-		// Polls with a short real pause: the squat recogniser reads the sensor on its own thread.
-		static void SensorFramesUntil(Func<bool> condition, string what)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!condition())
-			{
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
-				EngineHost.Step(0.02f);
-				System.Threading.Thread.Sleep(5);
-			}
-		}
-
 		[Fact]
 		public void OnAPhoneASquatOfThePelvisSensorIsAJumpDownThenUpOnceTheGameIsPlaying()
 		{
@@ -41,10 +29,10 @@ namespace Valedo.Tests.Game.Games
 					scene.Boot(RuntimePlatform.Android);
 					SaveGameManager.Instance.AddNewProfile(new SaveProfileBasicInfo { m_playerName = "Anna", m_validated = true }, string.Empty);
 					SensorManager sensors = SensorManager.Instance;
-					SensorFramesUntil(() => sensors.GetAllSensorInfo().Length == 2, "discovery");
+					Sensors.SensorScene.FramesUntil(() => sensors.GetAllSensorInfo().Length == 2, "discovery");
 					sensors.ConnectSensor(First);
 					sensors.ConnectSensor(Second);
-					SensorFramesUntil(() => sensors.GetTrueStatus() == SensorManager.Status.NotCalibrated, "two connected sensors");
+					Sensors.SensorScene.FramesUntil(() => sensors.GetTrueStatus() == SensorManager.Status.NotCalibrated, "two connected sensors");
 					string torso = sensors.GetSensorInfo(ExerciseManager.SensorType.Torso).m_bluetoothUUID;
 					string pelvis = sensors.GetSensorInfo(ExerciseManager.SensorType.Pelvis).m_bluetoothUUID;
 					// Calibrate: stand straight a moment, then bend forward (the library gives up on a late bend; so does the player, and tries again)
@@ -79,12 +67,12 @@ namespace Valedo.Tests.Game.Games
 					sensors.SetGameGameplayActive(true);
 					Frames(10);
 					SimulatedSensors.SetVelocity(pelvis, 0f, 0f, -1.5f);
-					SensorFramesUntil(() => InputManager.Instance.GetJumpDetected(false), "the squat down");
+					Sensors.SensorScene.FramesUntil(() => InputManager.Instance.GetJumpDetected(false), "the squat down");
 					Assert.False(InputManager.Instance.GetJumpDetected(true));
 					SimulatedSensors.SetVelocity(pelvis, 0f, 0f, 0f);
-					SensorFramesUntil(() => !InputManager.Instance.GetJumpDetected(false), "the frame after");
+					Sensors.SensorScene.FramesUntil(() => !InputManager.Instance.GetJumpDetected(false), "the frame after");
 					SimulatedSensors.SetVelocity(pelvis, 0f, 0f, 1.5f);
-					SensorFramesUntil(() => InputManager.Instance.GetJumpDetected(true), "the squat up");
+					Sensors.SensorScene.FramesUntil(() => InputManager.Instance.GetJumpDetected(true), "the squat up");
 				}
 				finally
 				{

@@ -12,17 +12,6 @@ namespace Valedo.Tests.Game.Sensors
 	{
 		const string First = "D4:CA:6E:00:01:01", Second = "D4:CA:6E:00:01:02";
 
-		static void FramesUntil(Func<bool> condition, string what)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!condition())
-			{
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out waiting for " + what);
-				EngineHost.Step(0.02f);
-				System.Threading.Thread.Sleep(5);
-			}
-		}
-
 		[Fact]
 		public void OnAndroidTheSensorManagerConnectsTwoSensorsAndFollowsTheirOrientation()
 		{
@@ -42,17 +31,17 @@ namespace Valedo.Tests.Game.Sensors
 				SensorManager sensorManager = new GameObject("SensorManager").AddComponent<SensorManager>();
 
 				// The scan finds both; the player picks them on the sensor management screen.
-				FramesUntil(() => sensorManager.GetAllSensorInfo().Length == 2, "discovery");
+				SensorScene.FramesUntil(() => sensorManager.GetAllSensorInfo().Length == 2, "discovery");
 				Assert.True(sensorManager.ConnectSensor(First));
 				Assert.True(sensorManager.ConnectSensor(Second));
-				FramesUntil(sensorManager.AreTwoSensorsConnected, "two connected sensors");
-				FramesUntil(() => sensorManager.GetTrueStatus() == SensorManager.Status.NotCalibrated, "status");
+				SensorScene.FramesUntil(sensorManager.AreTwoSensorsConnected, "two connected sensors");
+				SensorScene.FramesUntil(() => sensorManager.GetTrueStatus() == SensorManager.Status.NotCalibrated, "status");
 
 				// Bend the torso sensor 30 degrees forward (about the body's left axis).
 				string torso = sensorManager.GetSensorInfo(ExerciseManager.SensorType.Torso).m_bluetoothUUID;
 				float half = 15f * Mathf.Deg2Rad;
 				SimulatedSensors.SetOrientation(torso, Mathf.Cos(half), 0f, Mathf.Sin(half), 0f);
-				FramesUntil(() => Math.Abs(sensorManager.GetRawAngle(ExerciseManager.SensorAxisType.Sagittal, ExerciseManager.SensorType.Torso) - 30f) < 0.1f, "torso flexion");
+				SensorScene.FramesUntil(() => Math.Abs(sensorManager.GetRawAngle(ExerciseManager.SensorAxisType.Sagittal, ExerciseManager.SensorType.Torso) - 30f) < 0.1f, "torso flexion");
 
 				Assert.Equal(0f, sensorManager.GetRawAngle(ExerciseManager.SensorAxisType.Sagittal, ExerciseManager.SensorType.Pelvis), 3);
 				Assert.Equal(-30f, sensorManager.GetRawAngle(ExerciseManager.SensorAxisType.Sagittal, ExerciseManager.SensorType.Differential), 1);

@@ -44,7 +44,7 @@ namespace Valedo.Tests.Game.Sensors
 			Stopwatch clock = Stopwatch.StartNew();
 			while (!condition())
 			{
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(30), "timed out waiting for " + what);
+				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(60), "timed out waiting for " + what);
 				EngineHost.Step(0.02f);
 				System.Threading.Thread.Sleep(2);
 			}

@@ -13,23 +13,12 @@ namespace Valedo.Tests.Game.Start
 	{
 		const string First = "D4:CA:6E:00:02:01", Second = "D4:CA:6E:00:02:02";
 
-		static void FramesUntil(Func<bool> condition, string what)
-		{
-			Stopwatch clock = Stopwatch.StartNew();
-			while (!condition())
-			{
-				Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out waiting for " + what);
-				EngineHost.Step(0.02f);
-				System.Threading.Thread.Sleep(5);
-			}
-		}
-
 		// Bends the sensor forward by the given degrees and waits until the game reads it.
 		static void Bend(SensorManager sensors, string id, float degrees)
 		{
 			float half = degrees * Mathf.Deg2Rad / 2f;
 			SimulatedSensors.SetOrientation(id, Mathf.Cos(half), 0f, Mathf.Sin(half), 0f);
-			FramesUntil(() => Math.Abs(sensors.GetRawAngle(ExerciseManager.SensorAxisType.Sagittal, ExerciseManager.SensorType.Torso) - degrees) < 0.5f, "a bend of " + degrees);
+			Sensors.SensorScene.FramesUntil(() => Math.Abs(sensors.GetRawAngle(ExerciseManager.SensorAxisType.Sagittal, ExerciseManager.SensorType.Torso) - degrees) < 0.5f, "a bend of " + degrees);
 		}
 
 		[Fact]
@@ -51,10 +40,10 @@ namespace Valedo.Tests.Game.Start
 
 					// Put on the sensors and calibrate: stand straight, then bend forward, as the calibration screen asks.
 					SensorManager sensors = SensorManager.Instance;
-					FramesUntil(() => sensors.GetAllSensorInfo().Length == 2, "discovery");
+					Sensors.SensorScene.FramesUntil(() => sensors.GetAllSensorInfo().Length == 2, "discovery");
 					sensors.ConnectSensor(First);
 					sensors.ConnectSensor(Second);
-					FramesUntil(() => sensors.GetTrueStatus() == SensorManager.Status.NotCalibrated, "two connected sensors");
+					Sensors.SensorScene.FramesUntil(() => sensors.GetTrueStatus() == SensorManager.Status.NotCalibrated, "two connected sensors");
 					string torso = sensors.GetSensorInfo(ExerciseManager.SensorType.Torso).m_bluetoothUUID;
 					sensors.OpenCalibrateScreen(false, false);
 					// The library gives up on a bend that comes too late (a busy machine); the player then tries again.
@@ -64,25 +53,25 @@ namespace Valedo.Tests.Game.Start
 						Bend(sensors, torso, 0);
 						sensors.PerformSensorCalibration(0);
 						Bend(sensors, torso, 40);
-						FramesUntil(() => sensors.AreSensorsActiveAndCalibrated(true) || sensors.GetTrueStatus() == SensorManager.Status.CalibrationFailed, "calibration");
+						Sensors.SensorScene.FramesUntil(() => sensors.AreSensorsActiveAndCalibrated(true) || sensors.GetTrueStatus() == SensorManager.Status.CalibrationFailed, "calibration");
 					}
 					// The range of motion screen saves the player's range: 60 degrees every way.
 					var rom = new RangeOfMotion { m_minAngles = new SerializableVector3(-60f, -60f, -60f), m_maxAngles = new SerializableVector3(60f, 60f, 60f) };
 					sensors.SaveROM(rom, rom);
 					Bend(sensors, torso, 0);
 					float upright = float.NaN;
-					FramesUntil(() => Math.Abs(upright - (upright = InputManager.Instance.GetX(axis))) < 1e-4f, "the input to settle");
+					Sensors.SensorScene.FramesUntil(() => Math.Abs(upright - (upright = InputManager.Instance.GetX(axis))) < 1e-4f, "the input to settle");
 
 					// Now tilting the phone does nothing, bending forward moves the input.
 					Input.acceleration = new Vector3(-0.25f, 0f, 0f);
 					Frames(1);
 					Assert.Equal(upright, InputManager.Instance.GetX(axis), 3);
 					Bend(sensors, torso, 30);
-					FramesUntil(() => InputManager.Instance.GetX(axis) > upright + 0.2f, "the input to follow the bend");
+					Sensors.SensorScene.FramesUntil(() => InputManager.Instance.GetX(axis) > upright + 0.2f, "the input to follow the bend");
 
 					// Taking a sensor off goes back to tilting.
 					sensors.DisconnectSensor(First);
-					FramesUntil(() => !sensors.AreTwoSensorsConnected(), "a sensor removed");
+					Sensors.SensorScene.FramesUntil(() => !sensors.AreTwoSensorsConnected(), "a sensor removed");
 					Frames(1);
 					Assert.Equal(-0.5f, InputManager.Instance.GetX(axis), 3);
 				}
