@@ -103,7 +103,8 @@ namespace ValedoHome.Host
 		}
 
 		/// <summary>The ExerciseManager's tables as the scene holds them: every entry present, each mode in the group its name
-		/// starts with, each group in the village its name starts with; the placeholder modes and groups disabled.</summary>
+		/// starts with, each group in the village its name starts with; the placeholder modes and groups disabled; the sensor
+		/// movement names those of MovementRestrictionRules.xml (village, group, mode).</summary>
 		static void FillExerciseTables(ExerciseManager manager)
 		{
 			FillSerialized(manager);
@@ -115,6 +116,7 @@ namespace ValedoHome.Host
 					if (mode.ToString().StartsWith(group.ToString()) && group.ToString().Length > (mode.ToString().StartsWith(entry.m_exerciseGroup.ToString()) ? entry.m_exerciseGroup.ToString().Length : 0))
 						entry.m_exerciseGroup = group;
 				entry.m_enabled = !mode.ToString().StartsWith("Future");
+				entry.m_sensorMovementMode = mode.ToString();
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialSnitchGame) entry.m_gameType = ExerciseManager.GameType.Snitch;
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialMatch) entry.m_gameType = ExerciseManager.GameType.Match;
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialTadasana) entry.m_gameType = ExerciseManager.GameType.Tadasana;
@@ -125,7 +127,10 @@ namespace ValedoHome.Host
 				foreach (ExerciseManager.VillageExerciseGroup village in Enum.GetValues(typeof(ExerciseManager.VillageExerciseGroup)))
 					if (group.ToString().StartsWith(village.ToString())) entry.m_villageGroup = village;
 				entry.m_disabled = group.ToString().StartsWith("Future");
+				entry.m_sensorSubMovementName = group.ToString();
 			}
+			foreach (ExerciseManager.VillageExerciseGroup village in Enum.GetValues(typeof(ExerciseManager.VillageExerciseGroup)))
+				manager.m_villageGroupTable[(int)village].m_sensorMovementName = village.ToString();
 		}
 
 		/// <summary>What Unity's deserialiser does for a component: no serializable class field or array element is left null.</summary>
