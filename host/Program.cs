@@ -47,8 +47,8 @@ namespace ValedoHome.Host
 				com.belletro.valedohome.NativeBridge.Register();
 				com.belletro.valedohome.EmailPlugin.Register();
 				com.belletro.valedohome.SharePlugin.Register();
-				com.com.belletro.SimulatedSensors.Add("00:07:80:00:00:01", -50, 90);
-				com.com.belletro.SimulatedSensors.Add("00:07:80:00:00:02", -55, 85);
+				com.com.belletro.SimulatedSensors.Add("00:07:80:00:00:01", 30, 90);
+				com.com.belletro.SimulatedSensors.Add("00:07:80:00:00:02", 25, 85);
 			}
 			else if (platform == "iPhone")
 			{

@@ -110,6 +110,13 @@ namespace Valedo.Tests.Android
                 // the poll that warned of the radio saw the battery still low, and did not warn again
                 Assert.Equal(battery + 1, rig.Count("battery low " + Trunk));
                 Assert.Equal(1, rig.Sensor(Trunk).Rssi);
+
+                // the raw signal maps to strengths 1 to 4 over the quality thresholds (12, 18, 23, 33)
+                foreach (var rawAndStrength in new[] { (20, 2), (30, 3), (40, 4) })
+                {
+                    SimulatedSensors.SetRssi(Trunk, rawAndStrength.Item1);
+                    WaitFor(() => rig.Sensor(Trunk).Rssi == rawAndStrength.Item2, "signal strength " + rawAndStrength.Item2);
+                }
             }
         }
 

@@ -407,7 +407,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
             {
                 lock (_lock)
                 {
-                    if (_rssi > _rssiQuality[1])
+                    if (_rssi > _rssiQuality[3])
                     {
                         _rssiStrength = 4;
                     }
@@ -415,7 +415,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
                     {
                         _rssiStrength = 3;
                     }
-                    else if (_rssi > _rssiQuality[3])
+                    else if (_rssi > _rssiQuality[1])
                     {
                         _rssiStrength = 2;
                     }
