@@ -694,13 +694,18 @@ public class SensorManagerInterfaceNew : SensorManagerInterface, IControllerDele
 		{
 			if (info.m_state == SensorManager.SensorState.Connected)
 			{
-				SavedSensorData.SensorData data = new SavedSensorData.SensorData();
-				data.m_blueToothID = info.m_bluetoothUUID;
-				data.m_sensorID = info.m_serialNumber;
-				connectedSensorData.Add(data);
+				connectedSensorData.Add(ToSensorData(info));
 			}
 		}
 		return connectedSensorData.ToArray();
+	}
+
+	private static SavedSensorData.SensorData ToSensorData(SensorManager.SensorInfo info)
+	{
+		SavedSensorData.SensorData data = new SavedSensorData.SensorData();
+		data.m_blueToothID = info.m_bluetoothUUID;
+		data.m_sensorID = info.m_serialNumber;
+		return data;
 	}
 
 	private int GetSignalStrengthFrame(float strength)
@@ -782,10 +787,7 @@ public class SensorManagerInterfaceNew : SensorManagerInterface, IControllerDele
 			}
 			SetSensorState(info, SensorManager.SensorState.Connected);
 
-			SavedSensorData.SensorData data = new SavedSensorData.SensorData();
-			data.m_blueToothID = info.m_bluetoothUUID;
-			data.m_sensorID = info.m_serialNumber;
-			SaveGameManager.Instance.SensorData.RememberSensor(data, GetConnectedSensorData());
+			SaveGameManager.Instance.SensorData.RememberSensor(ToSensorData(info), GetConnectedSensorData());
 			SaveGameManager.Instance.CommitSaveGame();
 			DispatchRegisteredSensorsChangedEvent();
 		});
