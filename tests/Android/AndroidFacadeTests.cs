@@ -127,7 +127,7 @@ namespace Valedo.Tests.Android
             using (var rig = new AndroidRig())
             {
                 rig.Connect(Trunk);
-                var monitor = new SensorInactivityMonitor(rig.Sensor(Trunk), rig, 300, 0.1f, rig);
+                var monitor = new SensorInactivityMonitor(rig.Sensor(Trunk), rig, 300, 0.1f, rig.Logger);
 
                 WaitFor(() => rig.Count("inactive " + Trunk) >= 1, "inactivity report");
                 monitor.Terminate();
@@ -181,7 +181,7 @@ namespace Valedo.Tests.Android
             using (var rig = new AndroidRig())
             {
                 rig.Connect(Trunk);
-                var calibrator = new ForwardFlexionCalibratorAdapter(rig, rig, new SensorContext(rig.Controller), rig);
+                var calibrator = new ForwardFlexionCalibratorAdapter(rig, rig, new SensorContext(rig.Controller), rig.Logger);
 
                 Assert.Throws<TooFewSensorToCalibrateException>(() => calibrator.CalibrateSensors(rig.Facade.ConnectedSensors.ToList(), 0));
             }
@@ -271,7 +271,7 @@ namespace Valedo.Tests.Android
                 WaitFor(() => !SimulatedSensors.Find(pelvis).isBroadcastingVelocities(), "velocities off");
 
                 SimulatedSensors.SetVelocity(Trunk, 2f, 0f, 0f);
-                new ShakeIdentifier(rig, rig).IdentifySensor(rig.Facade.ConnectedSensors.ToList());
+                new ShakeIdentifier(rig, rig.Logger).IdentifySensor(rig.Facade.ConnectedSensors.ToList());
                 Assert.Equal(1, rig.Count("identified " + Trunk));
 
                 rig.Sensor(Trunk).BlinkingPattern = BlinkingPatternEnum.TwoHz;

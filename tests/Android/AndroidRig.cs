@@ -25,12 +25,13 @@ namespace Valedo.Tests.Android
     }
 
     /// <summary>The facade on an AndroidController over the Java library stand-in, recording every delegate call as a line.</summary>
-    sealed class AndroidRig : IControllerDelegate, ICalibratorDelegate, IIdentifierDelegate, IMovementMonitorDelegate, IGestureRecognizerDelegate, ILogger, IDisposable
+    sealed class AndroidRig : IControllerDelegate, ICalibratorDelegate, IIdentifierDelegate, IMovementMonitorDelegate, IGestureRecognizerDelegate, IDisposable
     {
         public const string Trunk = "D4:CA:6E:00:00:01", Pelvis = "D4:CA:6E:00:00:02", Third = "D4:CA:6E:00:00:03";
 
         public readonly AndroidController Controller;
         public readonly SensorManagementValedoHomeFacade Facade;
+        public readonly ILogger Logger = new SilentLogger();
         public Dictionary<string, int> Discovered;
         readonly List<string> m_Events = new List<string>();
 
@@ -41,8 +42,8 @@ namespace Valedo.Tests.Android
             SimulatedSensors.Add(Trunk, 30, 80);
             SimulatedSensors.Add(Pelvis, 25, 70);
             SimulatedSensors.Add(Third, 20, 60);
-            Controller = new AndroidController(this, this);
-            Facade = new SensorManagementValedoHomeFacade(Controller, this, this, this, this, this);
+            Controller = new AndroidController(this, Logger);
+            Facade = new SensorManagementValedoHomeFacade(Controller, this, this, this, this, Logger);
             Facade.Initialize();
         }
 
@@ -123,14 +124,5 @@ namespace Valedo.Tests.Android
             foreach (var v in violatingRulesSensors)
                 Event("isolation " + string.Join("+", v.Key) + " sagittal " + v.Value.SagittalViolationDegree);
         }
-
-        public void Info(string messageFormat, params object[] parameters) { }
-        public void Warn(string messageFormat, params object[] parameters) { }
-        public void Error(string messageFormat, Exception exc, params object[] parameters) { }
-        public void Info(string caption, string messageFormat, params object[] parameters) { }
-        public void Warn(string caption, string messageFormat, params object[] parameters) { }
-        public void Error(string caption, string messageFormat, Exception exc, params object[] parameters) { }
-        public void TraceStart(string messageFormat, params object[] parameters) { }
-        public void TraceStop(string messageFormat, params object[] parameters) { }
     }
 }

@@ -40,12 +40,13 @@ namespace Valedo.Tests.IOS
         const string A = "6F1C2A10-0001", B = "6F1C2A10-0002", C = "6F1C2A10-0003";
 
         readonly Events ev = new Events();
+        readonly SilentLogger logger = new SilentLogger();
         readonly SensorManagementValedoHomeFacade facade;
 
         public IOSControllerTests()
         {
             sim_reset();
-            facade = new SensorManagementValedoHomeFacade(new IOSController(ev, ev), ev, ev, ev, ev, ev);
+            facade = new SensorManagementValedoHomeFacade(new IOSController(ev, logger), ev, ev, ev, ev, logger);
             facade.Initialize();
             Wait(facade.IsRadioReady);
         }
@@ -205,7 +206,7 @@ namespace Valedo.Tests.IOS
             Assert.Empty(facade.ConnectedSensors);
         }
 
-        class Events : IControllerDelegate, ICalibratorDelegate, IIdentifierDelegate, IMovementMonitorDelegate, IGestureRecognizerDelegate, ILogger
+        class Events : IControllerDelegate, ICalibratorDelegate, IIdentifierDelegate, IMovementMonitorDelegate, IGestureRecognizerDelegate
         {
             public readonly ConcurrentDictionary<string, int> Discovered = new ConcurrentDictionary<string, int>();
             public readonly ConcurrentQueue<string> Connected = new ConcurrentQueue<string>(), FailedToConnect = new ConcurrentQueue<string>(),
@@ -228,14 +229,6 @@ namespace Valedo.Tests.IOS
             public void OnSmoothnessViolation(Dictionary<string, SmoothnessViolation> violations) { }
             public void OnIsolationViolation(Dictionary<string[], IsolationViolation> violations) { }
             public void OnGestureDetected(GestureDirection direction) { }
-            public void Info(string messageFormat, params object[] parameters) { }
-            public void Warn(string messageFormat, params object[] parameters) { }
-            public void Error(string messageFormat, Exception exc, params object[] parameters) { }
-            public void Info(string caption, string messageFormat, params object[] parameters) { }
-            public void Warn(string caption, string messageFormat, params object[] parameters) { }
-            public void Error(string caption, string messageFormat, Exception exc, params object[] parameters) { }
-            public void TraceStart(string messageFormat, params object[] parameters) { }
-            public void TraceStop(string messageFormat, params object[] parameters) { }
         }
     }
 }
