@@ -18,6 +18,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
 		static readonly List<string> s_sceneOrder = new List<string>();
 		static readonly Dictionary<string, MethodInfo[]> s_methods = new Dictionary<string, MethodInfo[]>();
+		static readonly Dictionary<Type, MethodInfo> s_renderImageMethods = new Dictionary<Type, MethodInfo>();
 		static readonly List<KeyValuePair<string, AsyncOperation>> s_pendingLoads = new List<KeyValuePair<string, AsyncOperation>>();
 		static float s_fixedAccumulator;
 
@@ -285,11 +286,8 @@ namespace UnityEngine
 				{
 					var mb = c as MonoBehaviour;
 					if (mb == null || !mb.m_started || !mb.m_enabled || mb.m_destroyed) continue;
-					for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-					{
-						var m = t.GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
-						if (m != null) { effects.Add(new KeyValuePair<MonoBehaviour, MethodInfo>(mb, m)); break; }
-					}
+					var m = RenderImageMethod(c.GetType());
+					if (m != null) effects.Add(new KeyValuePair<MonoBehaviour, MethodInfo>(mb, m));
 				}
 				RenderTexture source = RenderTexture.GetTemporary(camera.pixelWidth, camera.pixelHeight, 24, RenderTextureFormat.Default);
 				for (int i = 0; i < effects.Count; i++)
@@ -304,6 +302,16 @@ namespace UnityEngine
 				Camera.current = null;
 				CallRendering(camera.gameObject, "OnPostRender");
 			}
+		}
+
+		// OnRenderImage(source, destination) of the type, looked up once (Methods takes one argument at most).
+		static MethodInfo RenderImageMethod(Type type)
+		{
+			MethodInfo found;
+			if (s_renderImageMethods.TryGetValue(type, out found)) return found;
+			for (var t = type; found == null && t != typeof(MonoBehaviour); t = t.BaseType)
+				found = t.GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+			return s_renderImageMethods[type] = found;
 		}
 
 		static void CallRendering(GameObject go, string method)
