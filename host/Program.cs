@@ -96,6 +96,12 @@ namespace ValedoHome.Host
 					type.GetField("m_tiltInterface").SetValue(input, Add(go, "ValedoHome.TiltInputInterface"));
 				}
 				else if (type == typeof(ExerciseManager)) FillExerciseTables(go.AddComponent<ExerciseManager>());
+				else if (type == typeof(AchievementManager)) FillAchievements(go.AddComponent<AchievementManager>());
+				else if (type == typeof(RewardsManager)) go.AddComponent<RewardsManager>().m_rewardCategory.Add(new RewardsManager.RewardCategory { m_rewards =
+				{
+					new RewardsManager.Reward { m_saveID = "reward1", m_RequiredUnlocks = 1, m_description = "REWARD_1", m_unlockDescription = "REWARD_1_UNLOCKED" },
+					new RewardsManager.Reward { m_saveID = "reward2", m_RequiredUnlocks = 3, m_description = "REWARD_2", m_unlockDescription = "REWARD_2_UNLOCKED" },
+				} });
 				else go.AddComponent(type);
 			}
 			root.SetActive(true);
@@ -104,7 +110,8 @@ namespace ValedoHome.Host
 
 		/// <summary>The ExerciseManager's tables as the scene holds them: every entry present, each mode in the group its name
 		/// starts with, each group in the village its name starts with; the placeholder modes and groups disabled; the sensor
-		/// movement names those of MovementRestrictionRules.xml (village, group, mode).</summary>
+		/// movement names those of MovementRestrictionRules.xml (village, group, mode); the special games' scenes and types, the
+		/// other groups (path and jumping) in "In-Game".</summary>
 		static void FillExerciseTables(ExerciseManager manager)
 		{
 			FillSerialized(manager);
@@ -120,6 +127,7 @@ namespace ValedoHome.Host
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialSnitchGame) entry.m_gameType = ExerciseManager.GameType.Snitch;
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialMatch) entry.m_gameType = ExerciseManager.GameType.Match;
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialTadasana) entry.m_gameType = ExerciseManager.GameType.Tadasana;
+				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialMiniSquat) entry.m_gameType = ExerciseManager.GameType.Jumping;
 			}
 			foreach (ExerciseManager.ExerciseGroup group in Enum.GetValues(typeof(ExerciseManager.ExerciseGroup)))
 			{
@@ -128,21 +136,59 @@ namespace ValedoHome.Host
 					if (group.ToString().StartsWith(village.ToString())) entry.m_villageGroup = village;
 				entry.m_disabled = group.ToString().StartsWith("Future");
 				entry.m_sensorSubMovementName = group.ToString();
+				switch (group)
+				{
+					case ExerciseManager.ExerciseGroup.SpecialMatch: entry.m_sceneName = "In-Game-Match"; break;
+					case ExerciseManager.ExerciseGroup.SpecialSnitchGame: entry.m_sceneName = "In-Game-Snitch"; break;
+					case ExerciseManager.ExerciseGroup.SpecialTadasana: entry.m_sceneName = "In-Game-Tadasana"; break;
+					case ExerciseManager.ExerciseGroup.SpecialBoat: break;
+					default: if (!entry.m_disabled) entry.m_sceneName = "In-Game"; break;
+				}
 			}
 			foreach (ExerciseManager.VillageExerciseGroup village in Enum.GetValues(typeof(ExerciseManager.VillageExerciseGroup)))
 				manager.m_villageGroupTable[(int)village].m_sensorMovementName = village.ToString();
 		}
 
-		/// <summary>What Unity's deserialiser does for a component: no serializable class field or array element is left null.</summary>
+		/// <summary>The achievement table as the scene holds it: two categories of three chains (three unlocks in a category make
+		/// the next tier available), each chain two achievements on one statistic, found by name; keys ACHIEVEMENT_{id}[_DESCRIPTION|_HOWTO].</summary>
+		static void FillAchievements(AchievementManager manager)
+		{
+			var table = new[]
+			{
+				new[] { ("GAMES", "PlayCountCompletedGames", 1f, 10f), ("EXERCISES", "NoofExerciseGroupsPlayed", 1f, 5f), ("MINUTES", "TotalPlayTimeAllGames", 600f, 3600f) },
+				new[] { ("SCORE", "MaxScore", 1000f, 10000f), ("COMBO", "MaxComboAnyGame", 2f, 4f), ("GEMS", "PickupsAllGames", 10f, 100f) },
+			};
+			for (int c = 0; c < table.Length; c++)
+			{
+				var category = new AchievementManager.AchievementCategory();
+				typeof(AchievementManager.AchievementCategory).GetField("m_name", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(category, "ACHIEVEMENTCATEGORY_" + (c + 1));
+				foreach (var (id, statistic, first, second) in table[c])
+				{
+					var chain = new AchievementManager.AchievementChain();
+					int index = manager.Statistics.FindIndex(s => s.m_name == statistic);
+					for (int tier = 1; tier <= 2; tier++)
+					{
+						string key = "ACHIEVEMENT_" + id + tier;
+						chain.Achievements.Add(new AchievementManager.Achievement { m_name = key, m_description = key + "_DESCRIPTION", m_howToGet = key + "_HOWTO",
+							m_saveID = key.ToLowerInvariant(), m_tests = { new AchievementManager.Test { m_statistic = index, m_value = tier == 1 ? first : second } } });
+					}
+					category.Chains.Add(chain);
+				}
+				manager.m_achievementCategories.Add(category);
+			}
+		}
+
+		/// <summary>What Unity's deserialiser does for a component: no serializable class field, array or array element is left null.</summary>
 		static void FillSerialized(object target)
 		{
 			foreach (var field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			{
 				if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
 				Type t = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+				if (field.FieldType.IsArray && field.GetValue(target) == null) field.SetValue(target, Array.CreateInstance(t, 0));
 				if (!t.IsClass || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t) || !t.IsDefined(typeof(SerializableAttribute), false) || typeof(Delegate).IsAssignableFrom(t)) continue;
 				object value = field.GetValue(target);
-				if (value == null) field.SetValue(target, value = field.FieldType.IsArray ? Array.CreateInstance(t, 0) : Activator.CreateInstance(t, true));
+				if (value == null) field.SetValue(target, value = Activator.CreateInstance(t, true));
 				if (value is Array array)
 					for (int i = 0; i < array.Length; i++) { if (array.GetValue(i) == null) array.SetValue(Activator.CreateInstance(t, true), i); FillSerialized(array.GetValue(i)); }
 				else FillSerialized(value);

@@ -11,14 +11,6 @@ namespace Valedo.Tests.Game
 	[Collection("EngineHost")]
 	public class AchievementTests
 	{
-		static AchievementManager.Achievement Achievement(string saveID, string statistic, float value)
-		{
-			var achievement = new AchievementManager.Achievement { m_name = saveID.ToUpperInvariant(), m_saveID = saveID };
-			int index = AchievementManager.Instance.Statistics.FindIndex(s => s.m_name == statistic);
-			achievement.m_tests.Add(new AchievementManager.Test { m_statistic = index, m_value = value });
-			return achievement;
-		}
-
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]	// no achievements for guests
@@ -31,16 +23,10 @@ namespace Valedo.Tests.Game
 				if (!guest)
 					save.AddNewProfile(new SaveProfileBasicInfo { m_playerName = "Anna", m_validated = true }, string.Empty);
 
-				// The scene's achievement table (two categories, one chain each), its unlock popup label, a first-unlock trigger
+				// The achievement table and rewards that "Global Initialisation" holds; the scene's unlock popup labels, a first-unlock trigger
 				AchievementManager manager = AchievementManager.Instance;
-				foreach (AchievementManager.Achievement achievement in new[] { Achievement("firstgame", "PlayCountCompletedGames", 1), Achievement("score1000", "MaxScore", 1000) })
-				{
-					var chain = new AchievementManager.AchievementChain();
-					chain.Achievements.Add(achievement);
-					var category = new AchievementManager.AchievementCategory();
-					category.Chains.Add(chain);
-					manager.m_achievementCategories.Add(category);
-				}
+				RewardsManager rewards = RewardsManager.Instance;
+				Set(rewards, "m_unlockedRewardLabel", Object("RewardLabel").AddComponent<UILabel>());
 				manager.m_unlockLabel = Object("UnlockLabel").AddComponent<UILabel>();
 				GameObject firstList = Object("FirstUnlockActions");
 				NGUILabelSetText setText = firstList.AddComponent<NGUILabelSetText>();
@@ -62,12 +48,20 @@ namespace Valedo.Tests.Game
 				save.EndSessionGame();
 				Frames(3);
 
+				// The first game and exercise are unlocked and saved (not the score of 1000), the popup names the first; the first
+				// reward (one unlock) is shown and taken
 				Func<string, bool> unlocked = id => save.ActiveSaveProfile.m_achievementInfo.m_achievements.TryGetValue(id, out AchievementData data) && data.m_unlockTime > DateTime.MinValue;
-				Assert.Equal(!guest, unlocked("firstgame"));
-				Assert.False(unlocked("score1000"));
-				Assert.Equal(guest ? 0 : 1, manager.NoofUnlockedAchievements);
-				Assert.Equal(guest ? "" : "FIRSTGAME", manager.m_unlockLabel.text);
+				Assert.Equal(!guest, unlocked("achievement_games1"));
+				Assert.Equal(!guest, unlocked("achievement_exercises1"));
+				Assert.False(unlocked("achievement_score1"));
+				Assert.Equal(guest ? 0 : 2, manager.NoofUnlockedAchievements);
+				Assert.Equal(guest ? "" : "First game", manager.m_unlockLabel.text);
 				Assert.Equal(guest ? "" : "first!", setText.m_label.text);
+				Assert.Equal(guest ? "" : "You earned a new hat!", ((UILabel)Get(rewards, "m_unlockedRewardLabel")).text);
+				if (guest) return;
+				rewards.UnlockDisplayedReward();
+				Assert.True(rewards.IsUnlocked("reward1"));
+				Assert.False(rewards.IsAvailable("reward2"));
 			}
 		}
 	}

@@ -107,5 +107,17 @@ namespace Valedo.Tests.Game.Exercises
 				Assert.False(panel.m_start.activeSelf);
 			}
 		}
+
+		[Fact]
+		public void AGroupWithoutFootStandOverridesIsPlayedStandingNormally()
+		{
+			using (var scene = new StartScene())
+			{
+				scene.Boot();
+				SaveGameManager.Instance.AddNewProfile(new SaveProfileBasicInfo { m_playerName = "Anna", m_validated = true }, string.Empty);
+				SaveGameManager.Instance.StartNewSessionGame().m_startingDifficulty = 3;
+				Assert.Equal(ValedoHome.Challenge.ChallengeFootStandType.Normal, ExerciseManager.Instance.CurrentExerciseGroupData().GetFootStand());
+			}
+		}
 	}
 }

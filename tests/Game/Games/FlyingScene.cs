@@ -51,8 +51,8 @@ namespace Valedo.Tests.Game.Games
 		}
 
 		/// <summary>The player's profile (a named one, or the guest) wears two calibrated sensors and picks a one-minute
-		/// lateral flexion game; the exercise tables hold the group's scene, region, camera and sensor axes.</summary>
-		public static void Prepare(bool guest)
+		/// lateral flexion game (or the given exercise); the exercise tables hold the group's scene, region, camera and sensor axes.</summary>
+		public static void Prepare(bool guest, ExerciseManager.ExerciseMode mode = ExerciseManager.ExerciseMode.FlexionLateralPrecision1)
 		{
 			Frames(60, 0.05f);	// the title screen has faded in
 			if (guest) SaveGameManager.Instance.SetTrialUserProfileActive();
@@ -60,7 +60,7 @@ namespace Valedo.Tests.Game.Games
 			Assert.Equal(guest, SaveGameManager.Instance.ActiveSaveProfileIsTrialUser);
 
 			ExerciseManager exercises = ExerciseManager.Instance;
-			exercises.CurrentExerciseMode = ExerciseManager.ExerciseMode.FlexionLateralPrecision1;
+			exercises.CurrentExerciseMode = mode;
 			exercises.CurrentExerciseLengthMinutes = 1;
 			ExerciseManager.ExerciseGroupTableEntry group = exercises.CurrentExerciseGroupData();
 			group.m_sceneName = SceneName;

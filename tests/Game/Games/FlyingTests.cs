@@ -12,11 +12,11 @@ namespace Valedo.Tests.Game.Games
 	{
 		const float Step = FlyingScene.SecondsPerFrame;
 
-		static FlyingScene Start(StartScene start, bool guest = false)
+		static FlyingScene Start(StartScene start, bool guest = false, ExerciseManager.ExerciseMode mode = ExerciseManager.ExerciseMode.FlexionLateralPrecision1)
 		{
 			start.Boot();
 			Global.ms_showResultsScreen = false;
-			FlyingScene.Prepare(guest);
+			FlyingScene.Prepare(guest, mode);
 			var scene = new FlyingScene();
 			scene.LoadAndPlayIntro();
 			return scene;
@@ -80,7 +80,54 @@ namespace Valedo.Tests.Game.Games
 					Assert.Equal(2, sections.Length);
 					Assert.All(sections, section => Assert.True(Section.HasDifficultyFlag(section, 1) && section.m_sections[0].points.Length == ExerciseSectionFile.NoofExerciseSectionFileRecordPoints));
 				}
-				Assert.Empty(exercises.RecordedSectionsForExerciseMode(ExerciseManager.ExerciseMode.TwistTorsoPrecision1, true));
+				Assert.Equal(ExerciseManager.ExerciseMode.TwistTorsoPrecision1, Assert.Single(exercises.RecordedSectionsForExerciseMode(ExerciseManager.ExerciseMode.TwistTorsoPrecision1, true)).m_exercise);
+			}
+		}
+
+		[Fact]
+		public void ASecondExerciseFliesItsOwnRecordedLine()
+		{
+			using (var start = new StartScene())
+			{
+				var scene = Start(start, false, ExerciseManager.ExerciseMode.TwistTorsoPrecision1);
+				try
+				{
+					FollowUntil(scene, () => SaveGameManager.Instance.CurrentSessionGame.m_timeOnLineSeconds > 1f, "time on the line");
+					Assert.False(start.Logged("no exercise found"));
+				}
+				finally
+				{
+					Release();
+				}
+			}
+		}
+
+		[Fact]
+		public void TheRecordToolSavesARecordingThatTheNextStartServes()
+		{
+			using (var start = new StartScene())
+			{
+				start.Boot();
+				string folder = System.IO.Path.Combine(Application.dataPath, "Resources", "ExerciseSections");
+				string[] shipped = System.IO.Directory.GetFiles(folder);
+				try
+				{
+					// A touch recording of the first exercise, for level 2, saved from the record tool's save button
+					RecordManager recorder = Object("RecordManager").AddComponent<RecordManager>();
+					foreach (string difficulty in new[] { "T", "1", "2", "3", "4", "5" })
+						Set(recorder, "m_Diff" + difficulty, Object("Diff" + difficulty).AddComponent<UIToggle>());
+					recorder.m_Diff2.value = true;
+					recorder.SaveRecording();
+
+					start.Boot();
+					ExerciseSectionFile recorded = Assert.Single(ExerciseManager.Instance.RecordedSectionsForExerciseMode(ExerciseManager.ExerciseMode.TwistTorsoPrecision1, false));
+					Assert.Equal(ExerciseSectionFile.DifficultyValueToFlag(2), recorded.m_difficultyFlags);
+				}
+				finally
+				{
+					foreach (string file in System.IO.Directory.GetFiles(folder))
+						if (Array.IndexOf(shipped, file) < 0) System.IO.File.Delete(file);
+				}
 			}
 		}
 

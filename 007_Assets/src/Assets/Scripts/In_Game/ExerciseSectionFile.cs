@@ -66,13 +66,13 @@ namespace ValedoHome
 		}
 
 		/// <summary>
-		/// Where a new recording of the current exercise goes: the data folder's ExerciseSections, named after the
-		/// exercise, the input and the given time.
+		/// Where a new recording of the current exercise goes: Resources/ExerciseSections under the data path (the editor's
+		/// Assets/Resources), read at the next start, named after the exercise, the input and the given time.
 		/// </summary>
 		public string GetFilenameForCurrentData(string timeName)
 		{
 			string name = string.Format("{0}_{1}_{2}.bytes", m_exercise, m_sensorMode ? "Sensors" : "Touch", timeName);
-			return System.IO.Path.Combine(System.IO.Path.Combine(Application.persistentDataPath, ResourcesFolder), name);
+			return System.IO.Path.Combine(Application.dataPath, "Resources", ResourcesFolder, name);
 		}
 
 		public void WriteOutFile(string filename)
