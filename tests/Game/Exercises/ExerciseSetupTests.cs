@@ -104,7 +104,16 @@ namespace Valedo.Tests.Game.Exercises
 				Frames(60);	// the bubble turns to the mode's text after its delay
 				Assert.Equal("mode text", screen.m_hint.text);
 
-				save.StartNewSessionGame();
+				// The Start button's list records the session game with these choices and loads the group's scene
+				bool loaded = false;
+				EngineHost.RegisterScene("In-Game", () => loaded = true);
+				GameObject startList = Object("StartActions");
+				startList.AddComponent<StartCurrentExercise>();
+				ActionListManager.Execute(startList);
+				Assert.Equal("FlexionLateralStable2", save.CurrentSessionGame.m_gameName);
+				Assert.Equal(360f, save.CurrentSessionGame.m_selectedLengthSeconds);
+				Frames(100);
+				Assert.True(loaded);
 				Assert.Equal(3, save.ActiveSaveProfile.m_exercises.GetExerciseDifficulty(ExerciseManager.ExerciseMode.FlexionLateralStable2));
 				Assert.Equal(3, save.ActiveSaveProfile.m_exercises.GetExercisePreferredDifficulty(ExerciseManager.ExerciseMode.FlexionLateralStable2));
 			}

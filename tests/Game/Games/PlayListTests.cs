@@ -93,6 +93,10 @@ namespace Valedo.Tests.Game.Games
 					var first = exercises.CurrentExerciseGroup;
 					Assert.Contains(first, new[] { ExerciseManager.ExerciseGroup.TwistTorso, ExerciseManager.ExerciseGroup.FlexionLateral });
 					Assert.Equal(4, exercises.CurrentExerciseLengthMinutes);
+					GameObject play = Object("PlayActions");	// the Play button's list starts the first game
+					play.AddComponent<StartCurrentExercise>();
+					ActionListManager.Execute(play);
+					Assert.Equal(exercises.CurrentExerciseMode.ToString(), SaveGameManager.Instance.CurrentSessionGame.m_gameName);
 
 					// The results screen after each game shows the play-list buttons and goes on to the next game, then ends
 					GameObject results = Object("Results", null, false);
