@@ -17,6 +17,11 @@ namespace Valedo.Tests.Game
 			private void OnDisplayInGameHUD(bool display, bool immediate) { m_heard = display + "," + immediate; }
 		}
 
+		class Thrower : MonoBehaviour
+		{
+			private void OnDisplayInGameHUD(bool display, bool immediate) { throw new System.InvalidOperationException("broken receiver"); }
+		}
+
 		[Fact]
 		public void PauseCallsThePauseCallbacksOnChange()
 		{
@@ -43,8 +48,9 @@ namespace Valedo.Tests.Game
 		}
 
 		[Fact]
-		public void BroadcastReachesPrivateHandlerWithTwoArguments()
+		public void BroadcastReachesPrivateHandlerWithTwoArgumentsPastAFailingReceiver()
 		{
+			Object("Broken").AddComponent<Thrower>();
 			Receiver receiver = Object("HUD").AddComponent<Receiver>();
 			GameObject list = Object("Actions");
 			ValedoHome.Actions.DisplayInGameHUD show = list.AddComponent<ValedoHome.Actions.DisplayInGameHUD>();

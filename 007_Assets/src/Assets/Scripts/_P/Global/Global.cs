@@ -158,7 +158,14 @@ namespace ValedoHome
 				MethodInfo method = FindMethod(behaviour.GetType(), methodName, args);
 				if (method != null)
 				{
-					method.Invoke(behaviour, args);
+					try
+					{
+						method.Invoke(behaviour, args);
+					}
+					catch (TargetInvocationException e)
+					{
+						Debug.LogException(e.InnerException);
+					}
 				}
 			}
 		}
