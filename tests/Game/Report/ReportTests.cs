@@ -202,12 +202,15 @@ namespace Valedo.Tests.Game.Report
 			return Assert.Single(Directory.GetFiles(download, "*.pdf"));
 		}
 
-		[Fact]
-		public void ExportWritesAPdfWithAPagePerReportPage()
+		[Theory]
+		[InlineData(RuntimePlatform.Android)]
+		[InlineData(RuntimePlatform.LinuxPlayer)]
+		[InlineData(RuntimePlatform.IPhonePlayer)]
+		public void ExportWritesAPdfWithAPagePerReportPage(RuntimePlatform platform)
 		{
 			using (var scene = new StartScene())
 			{
-				BootWithProfile(scene, RuntimePlatform.Android);
+				BootWithProfile(scene, platform);
 				SharePlugin.Register();
 				Play(Mode.TwistTorsoPrecision1, 10, 0, 1);
 				ReportExporter exporter;

@@ -13,7 +13,10 @@ namespace ValedoHome
 		public static string GetStorageDirectory()
 		{
 			if(Application.platform != RuntimePlatform.Android)
+			{
+				System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, "Download"));
 				return Application.persistentDataPath;
+			}
 
 			using(AndroidJavaClass plugin = new AndroidJavaClass(JavaClassName))
 			{
