@@ -197,6 +197,8 @@ namespace Valedo.Tests.IOS
             var sensor = (IXSensSensor)Sensor(A);
             sensor.BlinkingPattern = BlinkingPatternEnum.BLINK;
             Assert.Equal(2, sim_getLedState(A));
+            sensor.BlinkingPattern = BlinkingPatternEnum.FastFlash;   // the game's fast blink
+            Assert.Equal(2, sim_getLedState(A));
             sensor.BlinkingPattern = BlinkingPatternEnum.ON;
             Assert.Equal(0, sim_getLedState(A));
 

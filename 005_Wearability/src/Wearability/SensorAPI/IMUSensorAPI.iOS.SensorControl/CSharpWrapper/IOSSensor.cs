@@ -272,6 +272,7 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
                         ledMode = 1;
                         break;
                     case BlinkingPatternEnum.BLINK:
+                    case BlinkingPatternEnum.FastFlash:
                         ledMode = 2;
                         break;
                 }
