@@ -76,6 +76,11 @@ namespace ValedoHome {
         [SerializeField]
         private float[] angleAmplifierDifficulty;
 
+        void Awake()
+        {
+            m_currentBatteryCount = m_batteryCount;
+        }
+
         void Start()
         {
             if (ExerciseManager.Instance.CurrentExerciseMode != ExerciseManager.ExerciseMode.SpecialTadasana) {

@@ -134,6 +134,7 @@ namespace Valedo.Tests.Game.Games
 
 				// The countdown runs while the player stands still, then the items start dropping onto the tower
 				MiniGameScene.FramesUntil(() => scene.m_countDown.text == "3", "the countdown");
+				Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<GUIbattery_Tadasana>().Length);	// the batteries shown, the template hidden
 				MiniGameScene.FramesUntil(() => scene.m_manager.IsCountDownCompleted, "the end of the countdown");
 				Assert.True(scene.m_gameplay.HasGameStarted());
 				MiniGameScene.FramesUntil(() => game.m_gameScore >= 20, "two items on the tower");
