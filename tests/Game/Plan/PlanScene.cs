@@ -130,6 +130,7 @@ namespace Valedo.Tests.Game.Plan
 			Set(m_deleteWeekPopup, "personalPlanOverview", m_overview);
 			Set(m_deleteWeekPopup, "closeActionList", PlanScene.Shows(m_deleteWeekPopup.gameObject, false));
 			Set(m_completedPopup, "personalPlan", m_plan);
+			Set(m_plan, "setStartDatePopupPanel", Set(Object("SetStartDatePopup", m_root.transform, false).AddComponent<PersonalPlanSetStartDatePopup>(), "personalPlan", m_plan));
 			Set(m_completedPopup, "closeActionList", PlanScene.Shows(m_completedPopup.gameObject, false));
 			foreach (Component c in new Component[] { m_plan, m_overview, m_information, m_picker, m_infoPopup, m_completedPopup })
 				PlanScene.Wire(c);

@@ -23,6 +23,9 @@ namespace Valedo.Tests.Game.Plan
 				UILabel date = Object("Date", popup.transform).AddComponent<UILabel>();
 				Set(setStartDate, "dateLabel", date);
 				Set(setStartDate, "closeActionList", PlanScene.Marker(closed, "closed"));
+				var screen = new PlanScreen();
+				Set(setStartDate, "personalPlan", screen.m_plan);
+				screen.m_root.SetActive(true);
 
 				popup.SetActive(true);
 				Assert.Equal(DateTime.Today.ToString("d"), date.text);
@@ -46,6 +49,7 @@ namespace Valedo.Tests.Game.Plan
 				Assert.Equal(0, manager.GetCurrentWeekID());
 				Assert.Equal(DateTime.Today, manager.GetStartDate());
 				Assert.NotNull(manager.GetNextExercise());
+				Assert.True(((GameObject)Get(screen.Weeks[0], "activeWeekContainer")).activeSelf);	// the plan page shows this week active
 
 				Frames(2);
 				scene.Boot();

@@ -12,6 +12,9 @@ namespace ValedoHome
         [SerializeField]
         private GameObject closeActionList;
 
+        [SerializeField]
+        private PersonalPlan personalPlan;
+
         private DateTime startDate;
 
         private void OnEnable()
@@ -43,6 +46,7 @@ namespace ValedoHome
         public void SetStartDate()
         {
             PersonalPlanManager.Instance.StartPlan(startDate);
+            personalPlan.Refresh();
 
             CloseMenu();
         }
