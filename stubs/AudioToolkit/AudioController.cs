@@ -1,4 +1,4 @@
-// Stands in for ClockStone Audio Toolkit's AudioController: plays sounds by audio ID (silently) and keeps category volumes and the music.
+// Stands in for ClockStone Audio Toolkit's AudioController: plays sounds by audio ID (silently), applies the category volumes to them and keeps the music.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -29,7 +29,7 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 	{
 		AudioController controller = Instance;
 		StopMusic(controller.musicCrossFadeTime);
-		controller.m_music = controller.Spawn(audioID, controller.transform.position, null, controller.CategoryVolume("Music"), 0f, 0f);
+		controller.m_music = controller.Spawn(audioID, controller.transform.position, null, 1f, 0f, 0f, "Music");
 		if (controller.m_music != null) controller.m_music.GetComponent<AudioSource>().loop = true;
 		return controller.m_music;
 	}
@@ -46,7 +46,8 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 	public static void SetCategoryVolume(string name, float volume)
 	{
 		Instance.m_categoryVolumes[name] = volume;
-		if (name == "Music" && Instance.m_music != null) Instance.m_music.GetComponent<AudioSource>().volume = volume;
+		foreach (AudioObject sound in FindObjectsOfType<AudioObject>())
+			if (sound.m_category == name) sound.GetComponent<AudioSource>().volume = sound.m_volume * volume;
 	}
 
 	float CategoryVolume(string name)
@@ -55,15 +56,17 @@ public class AudioController : SingletonMonoBehaviour<AudioController>
 		return m_categoryVolumes.TryGetValue(name, out volume) ? volume : 1f;
 	}
 
-	AudioObject Spawn(string audioID, Vector3 position, Transform parent, float volume, float delay, float startTime)
+	// Music is in the category "Music", every other sound in "SFX" (the game's two categories).
+	AudioObject Spawn(string audioID, Vector3 position, Transform parent, float volume, float delay, float startTime, string category = "SFX")
 	{
-		if (volume <= 0f && !PlayWithZeroVolume) return null;
+		if (volume * CategoryVolume(category) <= 0f && !PlayWithZeroVolume) return null;
 		GameObject go = new GameObject("AudioObject:" + audioID);
 		go.transform.position = position;
 		if (parent != null) go.transform.parent = parent;
 		go.AddComponent<AudioSource>();
 		AudioObject audioObject = go.AddComponent<AudioObject>();
-		audioObject.Begin(volume, delay, startTime);
+		audioObject.m_category = category;
+		audioObject.Begin(volume, CategoryVolume(category), delay, startTime);
 		return audioObject;
 	}
 }

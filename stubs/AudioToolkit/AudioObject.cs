@@ -4,6 +4,8 @@ using UnityEngine;
 public class AudioObject : MonoBehaviour
 {
 	float m_endTime;
+	internal float m_volume;	// played with, before its category's volume
+	internal string m_category;
 
 	public float volumeItem { get; set; }
 
@@ -19,11 +21,12 @@ public class AudioObject : MonoBehaviour
 	}
 
 	// The clips are not shipped, so a sound lasts its clip's length (none: it ends at once) unless it loops.
-	internal void Begin(float volume, float delay, float startTime)
+	internal void Begin(float volume, float categoryVolume, float delay, float startTime)
 	{
 		volumeItem = 1f;
+		m_volume = volume;
 		AudioSource source = GetComponent<AudioSource>();
-		source.volume = volume;
+		source.volume = volume * categoryVolume;
 		source.Play();
 		m_endTime = Time.time + delay + (source.clip != null ? source.clip.length - startTime : 0f);
 	}
