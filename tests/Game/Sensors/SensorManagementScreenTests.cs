@@ -52,9 +52,26 @@ namespace Valedo.Tests.Game.Sensors
 			public void Connect(GameObject row) { UICamera.Notify(row.transform.Find("Connect").gameObject, "OnClick", null); }
 		}
 
+		// The calibration page as the scene holds it: its controller with the countdown (on a phone none, the player bends
+		// when asked), its in-game open and close lists; and the SensorManager's failure page with the reason.
+		static CalibrateScreen CalibrationPage(SensorScene scene)
+		{
+			CalibrateScreen page = Object("CalibrationPage").AddComponent<CalibrateScreen>();
+			page.m_countdownSeconds = scene.m_phone ? 0 : 1;
+			page.m_countdownLabel = Object("Countdown", page.transform).AddComponent<UILabel>();
+			page.m_actionsInGameOpen = Page(scene.m_page, "in-game calibration");
+			page.m_actionsInGameClose = Page(scene.m_page, "in-game calibration closed");
+			Set(Manager, "m_calibrateFailedActions", Page(scene.m_page, "calibration failed"));
+			GameObject reason = Object("Reason", page.transform);
+			reason.AddComponent<UILabel>();
+			Set(Manager, "m_calibrateFailedReason", reason.AddComponent<UILocalize>());
+			return page;
+		}
+
 		[Theory]
 		[InlineData(RuntimePlatform.LinuxPlayer)]
 		[InlineData(RuntimePlatform.Android)]
+		[InlineData(RuntimePlatform.IPhonePlayer)]
 		public void TheRangeOfMotionTestAsksForSensorsThenCalibratesThenOpens(RuntimePlatform platform)
 		{
 			UnityEngine.Random.InitState(7);
@@ -88,17 +105,59 @@ namespace Valedo.Tests.Game.Sensors
 				Assert.True(screen.m_screen.m_closeButton.interactable);
 				Assert.True(screen.m_screen.m_connectedMessage.activeSelf);
 
-				// Closing it goes on to the calibration, first asking to put the sensors on.
+				// Closing it goes on to the calibration page, first asking to put the sensors on.
+				CalibrateScreen calibration = CalibrationPage(scene);
 				screen.m_object.SetActive(false);
 				Assert.Equal("attach sensors", page.text);
-				Manager.AttachedSensors();
-				scene.Calibrate();
-				Frames(1);
-				Assert.Equal("calibration closed", page.text);
+				calibration.AttachedSensors();
 
-				// The calibration screen, closed, reports back; the range of motion test opens.
-				Manager.SendMessage("CalibrateScreenFinished");
+				// The player starts, shown the countdown, but does not bend (on the desktop, holds the mouse button): the
+				// calibration fails and says why.
+				Input.SetMouseButton(0, true);
+				calibration.StartCalibration();
+				Assert.Equal(scene.m_phone ? "0" : "1", calibration.m_countdownLabel.text);
+				FramesUntil(() => page.text == "calibration failed", "the failure");
+				Input.SetMouseButton(0, false);
+				Assert.Equal(scene.m_phone ? "FailedTimeOut" : "", calibration.transform.Find("Reason").GetComponent<UILabel>().text);
+
+				// Retrying goes back to the calibration; calibrated, the range of motion test opens.
+				calibration.Retry();
+				Assert.Equal("calibrate", page.text);
+				scene.Calibrate(calibration);
+				Frames(1);
 				Assert.Equal("range of motion", page.text);
+			}
+		}
+
+		[Fact]
+		public void ASensorLostInAGameAsksForItThenCalibratesOnTheInGamePage()
+		{
+			ManagementScreen screen = null;
+			using (var scene = new SensorScene(RuntimePlatform.LinuxPlayer, () => (screen = new ManagementScreen()).m_object))
+			{
+				scene.ConnectTwo();
+				Manager.OpenCalibrateScreen(false, false);
+				scene.Calibrate();
+				Manager.SendMessage("CalibrateScreenFinished");
+				CalibrateScreen calibration = CalibrationPage(scene);
+				SaveGameManager.Instance.StartNewSessionGame();
+				Games.MiniGameScene.Session(null);
+				Frames(2);
+
+				// The trunk sensor goes: the sensor management screen opens; the player connects it again and closes it.
+				string lost = Manager.GetSensorInfo(ExerciseManager.SensorType.Torso).m_bluetoothUUID;
+				Manager.DisconnectSensor(lost);
+				FramesUntil(() => screen.m_object.activeSelf, "the sensor management screen");
+				Manager.ConnectSensor(lost);
+				FramesUntil(Manager.AreTwoSensorsConnected, "the sensor again");
+				screen.m_object.SetActive(false);
+
+				// The in-game page asks to calibrate; once calibrated it closes and the game goes on.
+				Assert.Equal("in-game calibration", scene.m_page.text);
+				scene.Calibrate(calibration);
+				Frames(1);
+				Assert.Equal("in-game calibration closed", scene.m_page.text);
+				Assert.True(Manager.AreSensorsActiveAndCalibrated(false));
 			}
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using com.com.belletro;
 using UnityEngine;
 using ValedoHome;
@@ -11,7 +12,7 @@ using static Valedo.Tests.Game.GameScene;
 namespace Valedo.Tests.Game.Sensors
 {
 	// A started game with a player's profile, on the desktop (the Fake's keyboard sensors) or on a phone (two sensors of the
-	// device stand-in), and the player's body moves that reach the sensors.
+	// Android or iOS device stand-in), and the player's body moves that reach the sensors.
 	sealed class SensorScene : IDisposable
 	{
 		public const string First = "D4:CA:6E:00:03:01", Second = "D4:CA:6E:00:03:02";
@@ -19,11 +20,21 @@ namespace Valedo.Tests.Game.Sensors
 		public readonly bool m_phone;
 		public readonly UILabel m_page;
 
+		[DllImport("__Internal")] static extern void sim_reset();
+		[DllImport("__Internal")] static extern void sim_addSensor(string uuid, int rssi, int battery);
+		[DllImport("__Internal")] static extern void sim_setOrientation(string uuid, float w, float x, float y, float z);
+
 		/// <summary>Starts the game; the title scene's start flow (with the given sensor management screen) comes before the player's profile.</summary>
 		public SensorScene(RuntimePlatform platform, Func<GameObject> sensorManagementScreen = null)
 		{
-			m_phone = platform == RuntimePlatform.Android;
-			if (m_phone)
+			m_phone = platform != RuntimePlatform.LinuxPlayer;
+			if (platform == RuntimePlatform.IPhonePlayer)
+			{
+				sim_reset();
+				sim_addSensor("6F1C2A10-0301", -50, 80);
+				sim_addSensor("6F1C2A10-0302", -55, 70);
+			}
+			if (platform == RuntimePlatform.Android)
 			{
 				AndroidSensorApi.Register();
 				com.belletro.valedohome.NativeBridge.Register();
@@ -66,15 +77,21 @@ namespace Valedo.Tests.Game.Sensors
 		}
 
 		/// <summary>The calibration screen's steps: the player stands straight, on a phone then bends forward as it asks (no
-		/// countdown there, so no stillness check; the Fake takes a part of its countdown).</summary>
-		public void Calibrate()
+		/// countdown there, so no stillness check; the Fake takes a part of its countdown). With the page, the player taps its
+		/// start button (after a failure, its retry button first).</summary>
+		public void Calibrate(CalibrateScreen page = null)
 		{
 			Manager.PrepareForCalibration();
 			// The library gives up on a bend that comes too late (a busy machine); the player then tries again.
 			for (int attempt = 0; !Manager.AreSensorsActiveAndCalibrated(false); attempt++)
 			{
 				Assert.True(attempt < 5, "calibration");
-				Manager.PerformSensorCalibration(m_phone ? 0 : 1);
+				if (page == null) Manager.PerformSensorCalibration(m_phone ? 0 : 1);
+				else
+				{
+					if (attempt > 0) page.Retry();
+					page.StartCalibration();
+				}
 				if (m_phone)
 				{
 					Bend(ExerciseManager.SensorType.Torso, ExerciseManager.SensorAxisType.Sagittal, 40f);
@@ -92,8 +109,9 @@ namespace Valedo.Tests.Game.Sensors
 				// The library's frame: x forward, y left, z up; a forward bend turns about y, a side bend about x, a twist about z.
 				float half = degrees * Mathf.Deg2Rad / 2f, s = Mathf.Sin(half);
 				string id = Manager.GetSensorInfo(part).m_bluetoothUUID;
-				SimulatedSensors.SetOrientation(id, Mathf.Cos(half), axis == ExerciseManager.SensorAxisType.Coronal ? -s : 0f,
-					axis == ExerciseManager.SensorAxisType.Sagittal ? s : 0f, axis == ExerciseManager.SensorAxisType.Transverse ? s : 0f);
+				float x = axis == ExerciseManager.SensorAxisType.Coronal ? -s : 0f, y = axis == ExerciseManager.SensorAxisType.Sagittal ? s : 0f, z = axis == ExerciseManager.SensorAxisType.Transverse ? s : 0f;
+				if (Application.platform == RuntimePlatform.Android) SimulatedSensors.SetOrientation(id, Mathf.Cos(half), x, y, z);
+				else sim_setOrientation(id, Mathf.Cos(half), x, y, z);
 			}
 			else
 			{
