@@ -118,7 +118,11 @@ namespace Valedo.Tests.Game.Sensors
 				Assert.Equal(scene.m_phone ? "0" : "1", calibration.m_countdownLabel.text);
 				FramesUntil(() => page.text == "calibration failed", "the failure");
 				Input.SetMouseButton(0, false);
-				Assert.Equal(scene.m_phone ? "FailedTimeOut" : "", calibration.transform.Find("Reason").GetComponent<UILabel>().text);
+				// The reason is the library's (the bend timed out; on Android right after connecting, maybe the orientation not
+				// yet streaming); the desktop's Fake gives none.
+				string reason = calibration.transform.Find("Reason").GetComponent<UILabel>().text;
+				Assert.Equal(Manager.GetInterface().GetCalibrationFailureDescription(), reason);
+				Assert.Equal(scene.m_phone, reason.StartsWith("Failed"));
 
 				// Retrying goes back to the calibration; calibrated, the range of motion test opens.
 				calibration.Retry();
