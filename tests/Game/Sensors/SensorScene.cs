@@ -82,10 +82,12 @@ namespace Valedo.Tests.Game.Sensors
 		public void Calibrate(CalibrateScreen page = null)
 		{
 			Manager.PrepareForCalibration();
+			object calibrator = m_phone ? Get(Get(Manager.GetInterface(), "m_facade"), "Calibrator") : null;
 			// The library gives up on a bend that comes too late (a busy machine); the player then tries again.
 			for (int attempt = 0; !Manager.AreSensorsActiveAndCalibrated(false); attempt++)
 			{
 				Assert.True(attempt < 5, "calibration");
+				object timer = m_phone ? Get(calibrator, "CalibrationTimer") : null;
 				if (page == null) Manager.PerformSensorCalibration(m_phone ? 0 : 1);
 				else
 				{
@@ -94,6 +96,9 @@ namespace Valedo.Tests.Game.Sensors
 				}
 				if (m_phone)
 				{
+					// Only once the library has taken the standing pose (its own thread; it then times the bend) may the
+					// player bend: a bend that reaches the sensors first is calibrated as the standing pose.
+					FramesUntil(() => Get(calibrator, "CalibrationTimer") != timer || Manager.GetTrueStatus() == SensorManager.Status.CalibrationFailed, "the standing pose");
 					Bend(ExerciseManager.SensorType.Torso, ExerciseManager.SensorAxisType.Sagittal, 40f);
 					Bend(ExerciseManager.SensorType.Torso, ExerciseManager.SensorAxisType.Sagittal, 0f);
 				}
