@@ -161,9 +161,17 @@ namespace Valedo.Tests.Game.Games
 					MiniGameScene.FramesUntil(scene.m_gameplay.HasGameStarted, "the start of the game");
 					MiniGameScene.FramesUntil(() => !scene.m_manager.IsCountingDown, "the failed countdown");
 					Assert.Equal("5", scene.m_countDown.text);
-					Frames(200, 0.05f);
+					Frames(60, 0.05f);	// the twist held for three seconds costs one battery
+					Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<GUIbattery_Tadasana>().Length);
 					Assert.False(scene.m_manager.IsCountDownCompleted);
 					Assert.Equal(0u, SaveGameManager.Instance.CurrentSessionGame.m_score);
+
+					Input.SetAxis("SensorTorsoTransverse", 0f);
+					MiniGameScene.FramesUntil(() => scene.m_manager.IsCountingDown, "the countdown to start again");
+					Input.SetAxis("SensorTorsoTransverse", 1f);	// leaning again costs the next
+					MiniGameScene.FramesUntil(() => !scene.m_manager.IsCountingDown, "the second failed countdown");
+					Frames(20, 0.05f);
+					Assert.Single(UnityEngine.Object.FindObjectsOfType<GUIbattery_Tadasana>());
 
 					Input.SetAxis("SensorTorsoTransverse", 0f);
 					MiniGameScene.FramesUntil(() => scene.m_manager.IsCountingDown, "the countdown to start again");

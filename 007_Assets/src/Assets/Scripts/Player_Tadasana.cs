@@ -201,10 +201,9 @@ namespace ValedoHome
 						playerWasRecentered = false;
 					}
 					return;
-				} else {
-					playerWasRecentered = true;
 				}
 			}
+			playerWasRecentered = true;
 
 
 			if (!ManagerBehaviour<GameModeManager_Tadasana>.Instance.IsCountingDown) {
