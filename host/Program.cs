@@ -111,7 +111,7 @@ namespace ValedoHome.Host
 		/// <summary>The ExerciseManager's tables as the scene holds them: every entry present, each mode in the group its name
 		/// starts with, each group in the village its name starts with; the placeholder modes and groups disabled; the sensor
 		/// movement names those of MovementRestrictionRules.xml (village, group, mode); the special games' scenes and types, the
-		/// other groups (path and jumping) in "In-Game".</summary>
+		/// other groups (path and jumping) in "In-Game"; the path groups' sensor axes and cameras; the text keys, modes' by kind.</summary>
 		static void FillExerciseTables(ExerciseManager manager)
 		{
 			FillSerialized(manager);
@@ -124,6 +124,8 @@ namespace ValedoHome.Host
 						entry.m_exerciseGroup = group;
 				entry.m_enabled = !mode.ToString().StartsWith("Future");
 				entry.m_sensorMovementMode = mode.ToString();
+				string name = mode.ToString(), kind = name.StartsWith("Special") ? name.Substring(7).ToUpperInvariant() : name.EndsWith("Relax1") ? "RELAX" : (name.Contains("Precision") ? "PRE" : "STA") + name[name.Length - 1];
+				if (entry.m_enabled) { entry.m_title = "EXERCISEMODENAME_" + kind; entry.m_description = "EXERCISEMODEDESCRIPTION_" + kind; entry.m_tutorialInGame = "EXERCISEMODETUTORIAL_" + kind; }
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialSnitchGame) entry.m_gameType = ExerciseManager.GameType.Snitch;
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialMatch) entry.m_gameType = ExerciseManager.GameType.Match;
 				if (entry.m_exerciseGroup == ExerciseManager.ExerciseGroup.SpecialTadasana) entry.m_gameType = ExerciseManager.GameType.Tadasana;
@@ -136,6 +138,15 @@ namespace ValedoHome.Host
 					if (group.ToString().StartsWith(village.ToString())) entry.m_villageGroup = village;
 				entry.m_disabled = group.ToString().StartsWith("Future");
 				entry.m_sensorSubMovementName = group.ToString();
+				if (!entry.m_disabled) { entry.m_title = "EXERCISEGROUPNAME_" + group.ToString().ToUpperInvariant(); entry.m_tutorialDescription = "EXERCISEGROUPTUTORIAL_" + group.ToString().ToUpperInvariant(); }
+				if (entry.m_villageGroup != ExerciseManager.VillageExerciseGroup.Special && !entry.m_disabled)
+				{
+					bool combined = group.ToString().EndsWith("Combined");
+					ExerciseManager.SensorInputAxis axis = Axis(combined ? group - 2 : group);
+					if (axis.m_sensorAxis != ExerciseManager.SensorAxisType.Sagittal) entry.m_sensorInputX = axis;
+					else { entry.m_sensorInputY = axis; entry.m_cameraMode = ExerciseManager.CameraModeType.Side; }
+					if (combined) { entry.m_sensorInputY = Axis(group - 1); entry.m_cameraMode = ExerciseManager.CameraModeType.Combined; entry.m_tutorialXGroup = group - 2; entry.m_tutorialYGroup = group - 1; }
+				}
 				switch (group)
 				{
 					case ExerciseManager.ExerciseGroup.SpecialMatch: entry.m_sceneName = "In-Game-Match"; break;
@@ -146,7 +157,21 @@ namespace ValedoHome.Host
 				}
 			}
 			foreach (ExerciseManager.VillageExerciseGroup village in Enum.GetValues(typeof(ExerciseManager.VillageExerciseGroup)))
-				manager.m_villageGroupTable[(int)village].m_sensorMovementName = village.ToString();
+			{
+				var entry = manager.m_villageGroupTable[(int)village];
+				entry.m_sensorMovementName = village.ToString();
+				entry.m_title = "VILLAGENAME_" + village.ToString().ToUpperInvariant();
+				entry.m_calibrateText = new[] { "VILLAGECALIBRATE_" + village.ToString().ToUpperInvariant(), "CALIBRATE_HOLDSTILL", "CALIBRATE_DONE" };
+			}
+		}
+
+		/// <summary>The sensor axis a single-movement path group steers with: the pelvis for the Pelvis groups, else the trunk;
+		/// a lateral tilt on the coronal axis, a sagittal tilt, bow or cat-cow on the sagittal axis, a twist on the transverse.</summary>
+		static ExerciseManager.SensorInputAxis Axis(ExerciseManager.ExerciseGroup group)
+		{
+			string name = group.ToString();
+			return new ExerciseManager.SensorInputAxis { m_sensorType = name.StartsWith("Pelvis") ? ExerciseManager.SensorType.Pelvis : ExerciseManager.SensorType.Torso,
+				m_sensorAxis = name.Contains("Lateral") ? ExerciseManager.SensorAxisType.Coronal : name.Contains("Sagittal") || name.Contains("Bow") || name.Contains("CatCow") ? ExerciseManager.SensorAxisType.Sagittal : ExerciseManager.SensorAxisType.Transverse };
 		}
 
 		/// <summary>The achievement table as the scene holds it: two categories of three chains (three unlocks in a category make

@@ -26,12 +26,8 @@ namespace Valedo.Tests.Game.Exercises
 				UIAtlas atlas = Object("Atlas").AddComponent<UIAtlas>();
 				atlas.spriteList = new List<UISpriteData> { new UISpriteData { name = "lateral", width = 60, height = 40, paddingLeft = 10, paddingRight = 10 } };
 				ExerciseManager.ExerciseGroupTableEntry lateral = manager.ExerciseGroupData(ExerciseManager.ExerciseGroup.FlexionLateral);
-				lateral.m_title = "HIGHSCORE";
 				lateral.m_iconAtlas = atlas;
 				lateral.m_iconSprite = "lateral";
-				manager.ExerciseGroupData(ExerciseManager.ExerciseGroup.FlexionSagittal).m_title = "PERFECT";
-				manager.ExerciseModeData(ExerciseManager.ExerciseMode.FlexionLateralPrecision1).m_description = "TIP_ANY";
-				manager.ExerciseModeData(ExerciseManager.ExerciseMode.FlexionSagittalPrecision1).m_description = "MIN";
 				GameObject explorer = Object("Explorer", null, false);
 				Object("Robot", explorer.transform);
 				manager.VillageGroupData(ExerciseManager.VillageExerciseGroup.Flexion).m_explorerPrefab = explorer;
@@ -51,9 +47,9 @@ namespace Valedo.Tests.Game.Exercises
 				screen.SetActive(true);
 				Frames(1);
 
-				Assert.Equal("Highscore", groupTitle.text);
-				Assert.Equal("Perfect!", secondHouse.text);
-				Assert.Equal("Move a little every day.", description.text);
+				Assert.Equal("Side bend", groupTitle.text);
+				Assert.Equal("Forward bend", secondHouse.text);
+				Assert.Equal("Follow the line as closely as you can.", description.text);
 				Assert.True(icon.enabled);
 				Assert.Same(atlas, icon.atlas);
 				Assert.Equal("lateral", icon.spriteName);
@@ -62,9 +58,9 @@ namespace Valedo.Tests.Game.Exercises
 				GameObject shown = texture.transform.GetChild(0).gameObject;
 				Assert.Equal("Robot", shown.transform.GetChild(0).name);
 
-				manager.CurrentExerciseMode = ExerciseManager.ExerciseMode.FlexionSagittalPrecision1;
-				Assert.Equal("Perfect!", groupTitle.text);
-				Assert.Equal("min", description.text);
+				manager.CurrentExerciseMode = ExerciseManager.ExerciseMode.FlexionSagittalPrecision2;
+				Assert.Equal("Forward bend", groupTitle.text);
+				Assert.Equal("Follow a harder line as closely as you can.", description.text);
 				Assert.False(icon.enabled);	// that group has no icon
 
 				screen.SetActive(false);

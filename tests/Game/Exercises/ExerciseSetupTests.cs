@@ -60,9 +60,6 @@ namespace Valedo.Tests.Game.Exercises
 	{
 		internal static void FlexionLateralModes(ExerciseManager manager)
 		{
-			string[] titles = { "EXERCISEMODENAME_PRE1", "EXERCISEMODENAME_PRE2", "EXERCISEMODENAME_STA1", "EXERCISEMODENAME_STA2" };
-			for (int i = 0; i < titles.Length; i++)
-				manager.ExerciseModeData(ExerciseManager.ExerciseMode.FlexionLateralPrecision1 + i).m_title = titles[i];
 			manager.ExerciseModeData(ExerciseManager.ExerciseMode.FlexionLateralStable2).m_minimumDifficulty = 3;
 			manager.CurrentExerciseMode = ExerciseManager.ExerciseMode.FlexionLateralPrecision1;
 		}
@@ -88,7 +85,7 @@ namespace Valedo.Tests.Game.Exercises
 				Assert.Equal(new[] { "2 min", "3 min", "4 min", "5 min", "6 min" }, SetupScreen.Choices(screen.m_length));
 				Assert.Equal("4", screen.m_length.Choice());
 				Assert.Equal("Minutes", screen.m_lengthTitle.text);
-				Assert.Equal(3, SetupScreen.Choices(screen.m_mode).Count);	// STA2 from level 3 on
+				Assert.Equal(new[] { "EXERCISEMODENAME_PRE1", "EXERCISEMODENAME_PRE2", "EXERCISEMODENAME_STA1" }, SetupScreen.Choices(screen.m_mode));	// STA2 from level 3 on
 				Assert.Equal("Move a little every day.", screen.m_bubble.text);
 
 				screen.m_difficulty.DifficultyChoice.value = 2;

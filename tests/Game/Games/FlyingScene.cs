@@ -51,7 +51,7 @@ namespace Valedo.Tests.Game.Games
 		}
 
 		/// <summary>The player's profile (a named one, or the guest) wears two calibrated sensors and picks a one-minute
-		/// lateral flexion game (or the given exercise); the exercise tables hold the group's scene, region, camera and sensor axes.</summary>
+		/// lateral flexion game (or the given exercise); the group's camera and sensor axes are the project's, its region the test's.</summary>
 		public static void Prepare(bool guest, ExerciseManager.ExerciseMode mode = ExerciseManager.ExerciseMode.FlexionLateralPrecision1)
 		{
 			Frames(60, 0.05f);	// the title screen has faded in
@@ -65,10 +65,7 @@ namespace Valedo.Tests.Game.Games
 			ExerciseManager.ExerciseGroupTableEntry group = exercises.CurrentExerciseGroupData();
 			group.m_sceneName = SceneName;
 			group.m_regionName = RegionName;
-			group.m_cameraMode = ExerciseManager.CameraModeType.TopDown;
 			group.m_directControls = true;
-			group.m_sensorInputX = new ExerciseManager.SensorInputAxis { m_sensorType = ExerciseManager.SensorType.Torso, m_sensorAxis = ExerciseManager.SensorAxisType.Coronal };
-			group.m_sensorInputY = new ExerciseManager.SensorInputAxis { m_sensorType = ExerciseManager.SensorType.Torso, m_sensorAxis = ExerciseManager.SensorAxisType.Sagittal };
 
 			// Put on the two desktop sensors, calibrate them standing straight and save the range of motion
 			SensorManager sensors = SensorManager.Instance;
@@ -97,13 +94,15 @@ namespace Valedo.Tests.Game.Games
 			MiniGameScene.FramesUntil(() => m_player != null && m_player.IsGameplayActive(), "the intro", SecondsPerFrame);
 		}
 
-		/// <summary>Bends the trunk sideways so that the game reads this input (-1..1) on the group's X axis.</summary>
+		/// <summary>The desktop sensor input that the group's X axis reads (a trunk side bend for lateral flexion).</summary>
+		public static string AxisX { get { ExerciseManager.SensorInputAxis axis = ExerciseManager.Instance.CurrentExerciseGroupData().m_sensorInputX; return "Sensor" + axis.m_sensorType + axis.m_sensorAxis; } }
+
+		/// <summary>Moves on the group's X axis (bends the trunk sideways for lateral flexion) so that the game reads this input (-1..1).</summary>
 		public static void Lean(float input)
 		{
-			ExerciseManager.SensorInputAxis axis = ExerciseManager.Instance.CurrentExerciseGroupData().m_sensorInputX;
-			Input.SetAxis("SensorTorsoCoronal", 0.5f);
-			float gain = InputManager.Instance.GetX(axis) / 0.5f;
-			Input.SetAxis("SensorTorsoCoronal", Mathf.Clamp(input / gain, -1f, 1f));
+			Input.SetAxis(AxisX, 0.5f);
+			float gain = InputManager.Instance.GetX(ExerciseManager.Instance.CurrentExerciseGroupData().m_sensorInputX) / 0.5f;
+			Input.SetAxis(AxisX, Mathf.Clamp(input / gain, -1f, 1f));
 		}
 
 		/// <summary>The player's sideways offset from the middle of its path.</summary>

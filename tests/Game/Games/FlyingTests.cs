@@ -30,7 +30,7 @@ namespace Valedo.Tests.Game.Games
 
 		static void Release()
 		{
-			Input.SetAxis("SensorTorsoCoronal", 0f);
+			Input.SetAxis(FlyingScene.AxisX, 0f);
 		}
 
 		[Fact]
@@ -141,7 +141,8 @@ namespace Valedo.Tests.Game.Games
 				var scene = Start(start, guest);
 				try
 				{
-					// Leaning fully to one side takes the player to that side of its path, the movement bar shows it
+					// Bending the trunk fully to one side takes the player to that side of its path, the movement bar shows it
+					Assert.Equal("SensorTorsoCoronal", FlyingScene.AxisX);
 					FlyingScene.Lean(1f);
 					Frames(5, Step);
 					float half = 0.5f * scene.m_gameplay.m_pathXsize;

@@ -20,8 +20,6 @@ namespace Valedo.Tests.Game.Plan
 			foreach (ExerciseManager.ExerciseGroup group in Enum.GetValues(typeof(ExerciseManager.ExerciseGroup)))
 			{
 				ExerciseManager.ExerciseGroupTableEntry data = ExerciseManager.Instance.ExerciseGroupData(group);
-				data.m_title = group.ToString();	// the scene's table holds keys; these stand for them
-				data.m_tutorialDescription = group + " how to";
 				data.m_iconSprite = group + "Icon";
 				data.m_sceneName = "In-Game";
 			}

@@ -47,17 +47,17 @@ namespace Valedo.Tests.Game.Plan
 				Assert.Equal(2, screen.Weeks.Count);
 				Assert.True(Shown(screen.Weeks[0], "activeWeekContainer"));
 				Assert.False(Shown(screen.Weeks[1], "activeWeekContainer"));
-				Assert.Equal(new[] { "FlexionLateral", "TwistBow" }, screen.Exercises.Select(Title));
+				Assert.Equal(new[] { "Side bend", "Bow" }, screen.Exercises.Select(Title));
 
 				// Next week's tile: its exercise list; an exercise tile: the information panel.
 				PlanScreen.Tap(screen.Weeks[1]);
-				Assert.Equal(new[] { "PelvisCombined" }, screen.Exercises.Select(Title));
+				Assert.Equal(new[] { "Pelvis circles" }, screen.Exercises.Select(Title));
 				Assert.False(((UISprite)Get(screen.Weeks[0], "weekSelected")).gameObject.activeSelf);
 				Assert.False(screen.m_information.gameObject.activeSelf);
 				PlanScreen.Tap(screen.Exercises[0]);
 				Assert.True(screen.Exercises[0].IsSelected);
 				Assert.True(screen.m_information.gameObject.activeSelf);
-				Assert.Equal("PelvisCombined how to", ((UILabel)Get(screen.m_information, "descriptionLabel")).text);
+				Assert.Equal("Tilt your pelvis sideways and forward and back, keeping your upper body still.", ((UILabel)Get(screen.m_information, "descriptionLabel")).text);
 
 				// Continue: the first exercise of this week is loaded, played from the plan.
 				screen.m_plan.ContinuePlan();
@@ -96,14 +96,14 @@ namespace Valedo.Tests.Game.Plan
 
 				PlanScreen.Tap(screen.PickerButtons.Single(b => b.Group == ExerciseManager.ExerciseGroup.FlexionLateral));
 				PlanScreen.Tap(twistBow);
-				string[] expected = guest ? new[] { "FlexionLateral" } : new[] { "FlexionLateral", "TwistBow" };
+				string[] expected = guest ? new[] { "FlexionLateral" } : new[] { "FlexionLateral", "TwistBow" }, titles = guest ? new[] { "Side bend" } : new[] { "Side bend", "Bow" };
 				Assert.Equal(expected, manager.GetExercises(0).Select(e => e.ExerciseGroup.ToString()));
-				Assert.Equal(expected, screen.Exercises.Select(Title));
+				Assert.Equal(titles, screen.Exercises.Select(Title));
 				Assert.True(Shown(screen.Exercises[0], "deleteButton"));
 
 				screen.Exercises[0].DeleteButton();
 				Assert.Equal(expected.Skip(1), manager.GetExercises(0).Select(e => e.ExerciseGroup.ToString()));
-				Assert.Equal(expected.Skip(1), screen.Exercises.Select(Title));
+				Assert.Equal(titles.Skip(1), screen.Exercises.Select(Title));
 				Assert.True(screen.m_picker.gameObject.activeSelf);	// back to the picker
 
 				screen.m_plan.DisableEditMode();
@@ -176,7 +176,7 @@ namespace Valedo.Tests.Game.Plan
 				Assert.False(manager.HasPlanBeenScheduled());
 				Assert.Equal(0, manager.GetTotalNumberOfCompletedExercises(true));
 				Assert.Equal(restart ? 3 : 0, manager.GetTotalExercises());
-				Assert.Equal(restart ? new[] { "FlexionLateral", "TwistBow" } : new string[0], screen.Exercises.Select(Title));
+				Assert.Equal(restart ? new[] { "Side bend", "Bow" } : new string[0], screen.Exercises.Select(Title));
 				Assert.Equal(restart ? 2 : 1, screen.Weeks.Count);
 				Assert.Equal(3, manager.GetAvailablePlanData().GetTotalCompletedExercises(true));	// the finished plan stays for the report
 				Assert.False(scene.Logged("Exception"), string.Join("\n", scene.m_log));
@@ -223,8 +223,8 @@ namespace Valedo.Tests.Game.Plan
 				PlanScreen.Tap(screen.Exercises[1].GetComponentInChildren<GUIExercisePopupButton>());
 				Frames(1);
 				Assert.True(screen.m_infoPopup.gameObject.activeSelf);
-				Assert.Equal("TwistBow", ((UILabel)Get(screen.m_infoPopup, "titleLabel")).text);
-				Assert.Equal("TwistBow how to", ((UILabel)Get(screen.m_infoPopup, "scrollingDescriptionLabel")).text);
+				Assert.Equal("Bow", ((UILabel)Get(screen.m_infoPopup, "titleLabel")).text);
+				Assert.Equal("Stand straight and bow your upper body forward and back up, keeping your hips still.", ((UILabel)Get(screen.m_infoPopup, "scrollingDescriptionLabel")).text);
 				Assert.Equal("TwistBowIcon", ((UISprite)Get(screen.m_infoPopup, "icon")).spriteName);
 				Assert.False(scene.Logged("Exception"), string.Join("\n", scene.m_log));
 			}
