@@ -38,14 +38,14 @@ namespace Valedo.Tests.Game.Sensors
 			using (var start = new StartScene())
 			{
 				start.Boot();
-				ExerciseManager.Instance.CurrentVillageGroupData().m_calibrateText = new[] { "CAPTURE", "DONE", "MIN" };
+				ExerciseManager.Instance.CurrentExerciseMode = ExerciseManager.ExerciseMode.SittingBowPrecision1;
 				GameObject hint = Object("CalibrateHint", null, false);
 				UILabel label = hint.AddComponent<UILabel>();
 				hint.AddComponent<UILocalize>();
-				Set(hint.AddComponent<CalibrateLabel>(), "m_calibrateStage", 2);
+				Set(hint.AddComponent<CalibrateLabel>(), "m_calibrateStage", 1);
 				hint.SetActive(true);
 				Frames(1);
-				Assert.Equal(Localization.Localize("DONE"), label.text);
+				Assert.Equal("Sit straight on a chair, feet flat on the floor.", label.text);
 			}
 		}
 
