@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Belletro.IMUSensorAPI.ValedoHome.Facade;
 using UnityEngine;
 using ValedoHome;
 using Xunit;
@@ -71,6 +73,35 @@ namespace Valedo.Tests.Game.Sensors
 				feedback.ResolveBlockingViolation(Level.Medium);
 				Frames(1);
 				Assert.Equal("pelvis None", label.text);
+			}
+		}
+
+		[Theory]
+		[InlineData(RuntimePlatform.Android)]
+		[InlineData(RuntimePlatform.IPhonePlayer)]
+		public void OnAPhoneEveryExerciseWithASceneStartsWithItsMovementRules(RuntimePlatform platform)
+		{
+			using (var scene = new SensorScene(platform))
+			{
+				scene.ConnectTwo();
+				var monitor = (IMovementMonitorAdapter)Get(Get(Manager.GetInterface(), "m_facade"), "MmonitorAdapter");
+				var failed = new List<string>();
+				Vector2[] noPath = null;
+				foreach (ExerciseManager.ExerciseMode mode in Enum.GetValues(typeof(ExerciseManager.ExerciseMode)))
+				{
+					if (!ExerciseManager.Instance.ExerciseModeData(mode).m_enabled || string.IsNullOrEmpty(ExerciseManager.Instance.ExerciseGroupData(mode).m_sceneName)) continue;
+					// The game is set to the exercise, starts and play begins: the library monitors the movement by the mode's rules.
+					ExerciseManager.Instance.CurrentExerciseMode = mode;
+					try
+					{
+						Manager.StartGame(mode, 2);
+						Manager.SetGameGameplayActive(true);
+						if (!monitor.IsMonitoring()) failed.Add(mode + " not monitored");
+					}
+					catch (Exception e) { failed.Add(mode + ": " + e.Message); }
+					Manager.EndGame(ref noPath, ref noPath);
+				}
+				Assert.Empty(failed);
 			}
 		}
 	}
