@@ -97,6 +97,7 @@ namespace ValedoHome.Host
 				}
 				else if (type == typeof(ExerciseManager)) FillExerciseTables(go.AddComponent<ExerciseManager>());
 				else if (type == typeof(AchievementManager)) FillAchievements(go.AddComponent<AchievementManager>());
+				else if (type == typeof(ChallengeManager)) FillChallenges(go.AddComponent<ChallengeManager>(), root.GetComponentInChildren<ExerciseManager>(true));
 				else if (type == typeof(RewardsManager)) go.AddComponent<RewardsManager>().m_rewardCategory.Add(new RewardsManager.RewardCategory { m_rewards =
 				{
 					new RewardsManager.Reward { m_saveID = "reward1", m_RequiredUnlocks = 1, m_description = "REWARD_1", m_unlockDescription = "REWARD_1_UNLOCKED" },
@@ -176,6 +177,48 @@ namespace ValedoHome.Host
 				}
 				manager.m_achievementCategories.Add(category);
 			}
+		}
+
+		/// <summary>The challenge table as the scene holds it: four kinds, each a threshold per level 1 to 5 on a session-game field
+		/// that the flying game fills as it runs (identifiers kind * 5 + level - 1, keys CHALLENGE_{kind}_DESCRIPTION). Every path
+		/// exercise (an enabled flying mode of an "In-Game" group) has the line challenges for its five levels, a stable mode the steady ones;
+		/// every path group's replay pool of a level holds that level's score and combo challenges.</summary>
+		static void FillChallenges(ChallengeManager manager, ExerciseManager exercises)
+		{
+			var table = new[]
+			{
+				("LINE", "m_timeOnLineSeconds", Challenge.ChallengeExerciseMode.Precision, new[] { 30f, 45f, 60f, 75f, 90f }),
+				("STEADY", "m_maximumTimeOnLineSeconds", Challenge.ChallengeExerciseMode.Stabilization, new[] { 10f, 15f, 20f, 25f, 30f }),
+				("SCORE", "m_gameScore", Challenge.ChallengeExerciseMode.None, new[] { 1000f, 2000f, 3000f, 4000f, 5000f }),
+				("COMBO", "m_maximumScoreMultiplier", Challenge.ChallengeExerciseMode.None, new[] { 2f, 2f, 3f, 3f, 4f }),
+			};
+			var references = new ChallengeReference[table.Length * 5];
+			var pools = new ExerciseManager.ExerciseReplayChallenges.ReplayChallenges[5];
+			for (int i = 0; i < references.Length; i++)
+			{
+				var (kind, variable, mode, values) = table[i / 5];
+				manager.AddNewChallenge();
+				Challenge challenge = manager.GetChallengeByIndex(i);
+				foreach (var (field, value) in new (string, object)[] { ("m_name", kind + (i % 5 + 1)), ("m_description", "CHALLENGE_" + kind + "_DESCRIPTION"), ("m_conditionVariable", variable),
+					("m_conditionValueType", Challenge.ChallengeValueType.Fixed), ("m_conditionOperator", LogicOperators.LogicOperatorType.GreaterOrEqual), ("m_fixedValue", values[i % 5]), ("m_requiredExerciseMode", mode) })
+					SetPrivate(challenge, field, value);
+				SetPrivate(references[i] = new ChallengeReference(), "m_identifier", challenge.Identifier);
+			}
+			for (int level = 0; level < 5; level++)
+				SetPrivate(pools[level] = new ExerciseManager.ExerciseReplayChallenges.ReplayChallenges(), "m_replayChallenges", new[] { references[10 + level], references[15 + level] });
+			foreach (ExerciseManager.ExerciseModeTableEntry mode in exercises.m_exerciseModeTable)
+			{
+				ExerciseManager.ExerciseGroupTableEntry group = exercises.m_exerciseGroupTable[(int)mode.m_exerciseGroup];
+				if (!mode.m_enabled || mode.m_gameType != ExerciseManager.GameType.Flying || group.m_sceneName != "In-Game") continue;
+				int first = mode.exerciseMode.ToString().Contains("Stable") ? 5 : 0;
+				SetPrivate(mode.m_progressionChallenges, "m_progressionChallenges", references[first..(first + 5)]);
+				SetPrivate(group.m_replayChallenges, "m_difficultyReplayChallenges", pools);
+			}
+		}
+
+		static void SetPrivate(object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}
 
 		/// <summary>What Unity's deserialiser does for a component: no serializable class field, array or array element is left null.</summary>
