@@ -206,7 +206,8 @@ namespace ValedoHome.Host
 
 		/// <summary>The challenge table as the scene holds it: four kinds, each a threshold per level 1 to 5 on a session-game field
 		/// that the flying game fills as it runs (identifiers kind * 5 + level - 1, keys CHALLENGE_{kind}_DESCRIPTION). Every path
-		/// exercise (an enabled flying mode of an "In-Game" group) has the line challenges for its five levels, a stable mode the steady ones;
+		/// exercise (an enabled flying mode of an "In-Game" group) has the line challenges for its five levels, a stable mode the steady ones,
+		/// a relax mode (no precision or stability mode to choose) the score ones;
 		/// every path group's replay pool of a level holds that level's score and combo challenges.</summary>
 		static void FillChallenges(ChallengeManager manager, ExerciseManager exercises)
 		{
@@ -235,7 +236,7 @@ namespace ValedoHome.Host
 			{
 				ExerciseManager.ExerciseGroupTableEntry group = exercises.m_exerciseGroupTable[(int)mode.m_exerciseGroup];
 				if (!mode.m_enabled || mode.m_gameType != ExerciseManager.GameType.Flying || group.m_sceneName != "In-Game") continue;
-				int first = mode.exerciseMode.ToString().Contains("Stable") ? 5 : 0;
+				int first = mode.exerciseMode.ToString().Contains("Stable") ? 5 : mode.exerciseMode.ToString().Contains("Relax") ? 10 : 0;
 				SetPrivate(mode.m_progressionChallenges, "m_progressionChallenges", references[first..(first + 5)]);
 				SetPrivate(group.m_replayChallenges, "m_difficultyReplayChallenges", pools);
 			}
