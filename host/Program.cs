@@ -187,7 +187,7 @@ namespace ValedoHome.Host
 			for (int c = 0; c < table.Length; c++)
 			{
 				var category = new AchievementManager.AchievementCategory();
-				typeof(AchievementManager.AchievementCategory).GetField("m_name", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(category, "ACHIEVEMENTCATEGORY_" + (c + 1));
+				SetPrivate(category, "m_name", "ACHIEVEMENTCATEGORY_" + (c + 1));
 				foreach (var (id, statistic, first, second) in table[c])
 				{
 					var chain = new AchievementManager.AchievementChain();
