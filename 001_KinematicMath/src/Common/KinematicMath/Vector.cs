@@ -388,7 +388,7 @@ namespace Belletro.Common.KinematicMath
 
                 prevValue = values2[(int)Math.Floor(dif) - 1];
 
-                nextValue = values2[(int)Math.Floor(dif)];
+                nextValue = values2[Math.Min((int)Math.Floor(dif), n - 1)];
 
             }
 
@@ -1246,7 +1246,7 @@ namespace Belletro.Common.KinematicMath
 
 
 
-            Vector yFiltered = this;
+            Vector yFiltered = new Vector((float[])this.values.Clone());
 
             var timetemp = time.values.ToList();
 
@@ -1484,7 +1484,7 @@ namespace Belletro.Common.KinematicMath
 
             {
 
-                int indx = time.FindNearestNeighbourIndex(newTime.values[i]);
+                int indx = Math.Max(time.FindNearestNeighbourIndex(newTime.values[i]), 0);
 
                 interpSample.values[i] = temp4[indx] * newTime.values[i] + temp5[indx];
 
