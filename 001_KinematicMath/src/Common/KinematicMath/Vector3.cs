@@ -247,9 +247,10 @@ namespace Belletro.Common.KinematicMath
         {
             Vector3 theVector = this.Normalized();
 
-            v.Normalize();
+            v = v.Normalized();
 
             Vector3 cross = theVector.CrossProduct(v);
+            cross.Normalize();
 
             float dot = theVector.DotProduct(v);
 
@@ -280,7 +281,7 @@ namespace Belletro.Common.KinematicMath
         {
             Vector3 theVector = this.Normalized();
 
-            v.Normalize();
+            v = v.Normalized();
 
             float dot = theVector.DotProduct(v);
 
