@@ -114,6 +114,10 @@ namespace Belletro.IMUSensorAPI.Identification
                         sensor.BroadcastVelocity = false;
                         identifierDelegate.OnIMUSensorIdentification(sensor);
                     }
+                    else
+                    {
+                        identifierDelegate.OnIMUSensorIdentificationFailed("Shaken sensor could not be distinguished... " + sensorList[elements[lastElementID]].Identifier + " " + sensorList[elements[lastElementID - 1]].Identifier);
+                    }
                     stopIdentification = true;
                     timer.Stop();
                     identificationInProgress = false;
