@@ -207,16 +207,18 @@ namespace Belletro.IMUSensorAPI.MovementMonitoring
                 float oneByN = 1.0f / sampleCounter;
                 averageLevel = (1f - oneByN) * averageLevel + oneByN * (float)currentLevel;
 
-                for (int j = 0; j < SmoothnessRuleSet.Count; j++)
+                var smoothnessRules = SmoothnessRuleSet;
+                smoothnessRuleKeyList = new List<SmoothnessRule>(smoothnessRules.Keys);
+                for (int j = 0; j < smoothnessRuleKeyList.Count; j++)
                 {
                     SmoothnessRule theRule = smoothnessRuleKeyList[j];
-                    float velocityNorm = SmoothnessRuleSet[theRule].AngularVelocitySet.Velocity.Norm();
+                    float velocityNorm = smoothnessRules[theRule].AngularVelocitySet.Velocity.Norm();
                     meanSmoothness[j] = (1 - oneByN) * meanSmoothness[j] + oneByN * velocityNorm;
 
                     // leaky integrator
                     filteredSmoothness[j] = 0.99f * filteredSmoothness[j] + 0.01f * velocityNorm;
 
-                    ISensor theSensor = SmoothnessRuleSet[theRule];
+                    ISensor theSensor = smoothnessRules[theRule];
                     MeanSmoothness[theSensor] = meanSmoothness[j];
 
                     if (theRule.AngularVelocityMildThreshold != 0 && theRule.AngularVelocityMediumThreshold != 0 && theRule.AngularVelocitySevereThreshold != 0)
@@ -237,17 +239,19 @@ namespace Belletro.IMUSensorAPI.MovementMonitoring
                     }
                 }
 
-                for (int j = 0; j < IsolationRuleSet.Count; j++)
+                var isolationRules = IsolationRuleSet;
+                isolationRuleKeyList = new List<IsolationRule>(isolationRules.Keys);
+                for (int j = 0; j < isolationRuleKeyList.Count; j++)
                 {
                     IsolationRule theRule = isolationRuleKeyList[j];
                     TiltTwist tt;
-                    if (IsolationRuleSet[theRule].Length == 1)
+                    if (isolationRules[theRule].Length == 1)
                     {
-                        tt = new TiltTwist(IsolationRuleSet[theRule][0].OrientationSet.OrientationBody);
+                        tt = new TiltTwist(isolationRules[theRule][0].OrientationSet.OrientationBody);
                     }
-                    else if (IsolationRuleSet[theRule].Length == 2)
+                    else if (isolationRules[theRule].Length == 2)
                     {
-                        var diffOri = IsolationRuleSet[theRule][0].DifferentialOrientation(IsolationRuleSet[theRule][1]);
+                        var diffOri = isolationRules[theRule][0].DifferentialOrientation(isolationRules[theRule][1]);
                         tt = diffOri.ToTiltTwist();
                     }
                     else
@@ -257,7 +261,7 @@ namespace Belletro.IMUSensorAPI.MovementMonitoring
 
                     float tiltTwistNorm = tt.Norm();
                     meanIsolation[j] = (1 - oneByN) * meanIsolation[j] + oneByN * tiltTwistNorm;
-                    MeanIsolation[IsolationRuleSet[theRule]] = meanIsolation[j];
+                    MeanIsolation[isolationRules[theRule]] = meanIsolation[j];
 
                     if (theRule.SagittalSevereThresholdPos != 0 && tt.Sagittal > 0)
                     {
