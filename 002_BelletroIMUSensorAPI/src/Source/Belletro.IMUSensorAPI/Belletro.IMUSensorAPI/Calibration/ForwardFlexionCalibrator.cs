@@ -290,6 +290,8 @@ namespace Belletro.IMUSensorAPI.Calibration
             catch (Exception e)
             {
                 this.Logger.Info("(IMUSensorAPI:ForwardFlexionCalibrator:CaptureFlexionOrientationDataAndIdentifyMaster) Exception:\n" + e.Message);
+                this.CalibrationTimer.Stop();
+                throw;
             }
 
             this.CalibrationTimer.Stop();
