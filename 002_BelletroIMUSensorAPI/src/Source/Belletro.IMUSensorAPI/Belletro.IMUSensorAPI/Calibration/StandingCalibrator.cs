@@ -123,7 +123,7 @@ namespace Belletro.IMUSensorAPI.Calibration
         public override void CalibrateSensors(List<ISensor> sensorList, int[] indicesOfSensorsToExcludeFromForwardFlexion, int numOfSecondsForPrecalibration)
         {
             this.Logger.Info("indicesOfSensorsToExcludeFromForwardFlexion is ignored in standing calibration");
-            this.CalibrateSensors(sensorList, 0);
+            this.CalibrateSensors(sensorList, numOfSecondsForPrecalibration);
         }
 
         /// <summary>
