@@ -242,6 +242,11 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
                 }
                 finally { Thread.Sleep(this.LoopDelay); }
             }
+            if (this.IsThreadAttached)
+            {
+                UnityEngine.AndroidJNI.DetachCurrentThread();
+                this.IsThreadAttached = false;
+            }
         }
 
 
@@ -325,7 +330,6 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
         public void CleanUp()
         {
             this.IsRunning = false;
-            UnityEngine.AndroidJNI.DetachCurrentThread();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -412,7 +416,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
-                lock (this.connectedSensors)
+                lock (ConnectedSensorsListLock)
                 {
                     Belletro.IMUSensorAPI.SensorControl.Controller.Sensor.ISensor[] mSensors = new ISensor[this.connectedSensors.Count];
                     int i = 0;
