@@ -184,7 +184,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
                     var rawOrientationSet = _javaAndroidSensor.Call<AndroidJavaObject>("getLatestQuaternions");
 
                     byte[] rawQuaternions = null;
-                    if (rawOrientationSet.GetRawObject().ToInt32() != 0)
+                    if (rawOrientationSet.GetRawObject() != IntPtr.Zero)
                     {
                         rawQuaternions = AndroidJNIHelper.ConvertFromJNIArray<byte[]>(rawOrientationSet.GetRawObject());
                     }
@@ -318,7 +318,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
 
                     // Get latest velocities bytes
                     byte[] rawVelocities = null;
-                    if (rawVelocitySet.GetRawObject().ToInt32() != 0)
+                    if (rawVelocitySet.GetRawObject() != IntPtr.Zero)
                     {
                         rawVelocities = AndroidJNIHelper.ConvertFromJNIArray<byte[]>(rawVelocitySet.GetRawObject());
                     }
