@@ -81,7 +81,7 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
 
         public void DisconnectAllSensors()
         {
-            foreach(ISensor connectedSensor in connectedSensors)
+            foreach(ISensor connectedSensor in ConnectedSensors)
             {
                 DisconnectSensor(connectedSensor.Identifier);
             }
@@ -115,7 +115,7 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
             else
                 newRedefMode = HeadingScenarioEnum.Heading_Magnetic;
 
-            foreach (ISensor sensor in connectedSensors)
+            foreach (ISensor sensor in ConnectedSensors)
                 ((IOSSensor)sensor).HeadingScenario = newRedefMode;
         }
 
