@@ -900,7 +900,7 @@ namespace ValedoHome
 				m_currentSaveSessionGame.m_noofJumps++;
 			}
 			
-			m_currentSaveSessionGame.m_maxConsecutiveGreatJumps = m_noofConsecutiveGreatJumps;
+			m_currentSaveSessionGame.m_maxConsecutiveGreatJumps = Mathf.Max(m_currentSaveSessionGame.m_maxConsecutiveGreatJumps, m_noofConsecutiveGreatJumps);
 			m_currentSaveSessionGame.m_greatJumpPercentage = GetGreatJumpPercentage();
 			m_currentSaveSessionGame.m_jumpPercentage = GetJumpPercentage();
 		}
@@ -2246,7 +2246,7 @@ namespace ValedoHome
 					}
 				}
 				
-				m_currentSaveSessionGame.m_sensorMPI = totalMPIs/numMPIs;
+				m_currentSaveSessionGame.m_sensorMPI = numMPIs > 0 ? totalMPIs/numMPIs : 0.0f;
 			}
 		}
 		
