@@ -328,6 +328,8 @@ namespace ValedoHome
 								else
 								{
 									this.m_humanAvatarAnimation.Stop();
+									iTween.ColorTo(m_ROMAvatar.gameObject, m_iTweenArgsROMFadeOn);
+									iTween.ColorTo(m_humanAvatarOverlay.gameObject, m_iTweenArgsHumanFadeOn);
 								}
 							}
 						}));
