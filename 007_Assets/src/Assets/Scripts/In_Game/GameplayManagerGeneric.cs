@@ -114,7 +114,7 @@ namespace ValedoHome
 			}
 
 
-			m_currentChallenge = SaveGameManager.Instance.CurrentSessionGame.m_challenge;
+			m_currentChallenge = m_currentSaveSessionGame != null ? m_currentSaveSessionGame.m_challenge : null;
 			
 			if (m_currentChallenge != null)
 			{
@@ -628,7 +628,7 @@ namespace ValedoHome
 			
 			
 			//now save the game
-			if (SaveGameManager.Instance.CurrentSessionGame.m_noofObstaclesHit == -1)
+			if (SaveGameManager.Instance.CurrentSessionGame != null && SaveGameManager.Instance.CurrentSessionGame.m_noofObstaclesHit == -1)
 			{
 				SaveGameManager.Instance.CurrentSessionGame.m_noofObstaclesHit = 0;
 			}
