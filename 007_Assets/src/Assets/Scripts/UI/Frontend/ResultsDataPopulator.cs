@@ -71,7 +71,7 @@ namespace ValedoHome
 				
 				if(m_currentChallenge != null)
 				{
-					bool completed = m_currentChallenge.IsJustCompleted;
+					bool completed = currentChallengeCompleted = m_currentChallenge.IsJustCompleted;
 					challengeCompleted.SetActive(completed);
 					challengeFailed.SetActive(!completed);
 					noChallenge.SetActive(false);
