@@ -30,6 +30,7 @@ namespace ValedoHome
 		bool m_started = false;
 		UILabel m_label;
 		UIInput m_input;
+		string m_baseText;
 		
 		protected virtual void OnEnable()
 		{
@@ -45,6 +46,7 @@ namespace ValedoHome
 		{
 			m_label = GetComponent<UILabel>();
 			m_input = NGUITools.FindInParents<UIInput>(m_label.gameObject);
+			m_baseText = (m_input != null && m_input.label == m_label) ? m_input.defaultText : m_label.text;
 			m_started = true;
 
 			Apply();
@@ -142,7 +144,7 @@ namespace ValedoHome
 					}
 					else
 					{
-						m_input.defaultText = m_input.defaultText + " " + value;
+						m_input.defaultText = m_baseText + " " + value;
 					}
 				}
 			}
@@ -156,7 +158,7 @@ namespace ValedoHome
 					}
 					else
 					{
-						m_label.text = m_label.text + " " + value;
+						m_label.text = m_baseText + " " + value;
 					}
 				}
 			}
