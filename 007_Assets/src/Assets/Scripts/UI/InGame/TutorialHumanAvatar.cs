@@ -85,16 +85,19 @@ namespace ValedoHome
 
 			m_animClip1 = m_exerciseGroupData.GetTutorialAnimClip(0);
 			m_animName1 = m_animClip1 != null ? m_animClip1.name : string.Empty;
-			m_animation[m_animName1].enabled = true;
-			m_animation[m_animName1].layer = 0;
+			if (m_animClip1 != null)
+			{
+				m_animation[m_animName1].enabled = true;
+				m_animation[m_animName1].layer = 0;
+			}
 			m_exerciseGroupData.GetTutorialAnimTimes(0, out m_animMidTime1, out m_animNegTime1, out m_animPosTime1);
 			if (m_exerciseGroupData.IsCustomGameType() == false)
 			{
-				if (ExerciseManager.Instance.CurrentExerciseGroup == ExerciseManager.ExerciseGroup.SpecialMiniSquat)
+				if (m_animClip1 != null && ExerciseManager.Instance.CurrentExerciseGroup == ExerciseManager.ExerciseGroup.SpecialMiniSquat)
 				{
 					m_animation[m_animName1].speed = 0.5f;
 				}
-				else
+				else if (m_animClip1 != null)
 				{
 					m_animation[m_animName1].speed = 0f;
 				}
@@ -183,10 +186,10 @@ namespace ValedoHome
 		protected virtual void Update()
 		{
 			if (m_animClip1 != null && !m_animation.IsPlaying(m_animName1))
-				m_animation.Play(m_animName1, PlayMode.StopAll);
+				m_animation.Play(m_animName1, PlayMode.StopSameLayer);
 
 			if (m_animClip2 != null && !m_animation.IsPlaying(m_animName2))
-				m_animation.Play(m_animName2, PlayMode.StopAll);
+				m_animation.Play(m_animName2, PlayMode.StopSameLayer);
 
 			if (m_exerciseGroupData.IsCustomGameType() == false && ExerciseManager.Instance.CurrentExerciseGroup != ExerciseManager.ExerciseGroup.SpecialMiniSquat)
 			{
