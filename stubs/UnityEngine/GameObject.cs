@@ -30,6 +30,7 @@ namespace UnityEngine
 
 		public bool activeSelf { get { return m_activeSelf; } }
 		public bool activeInHierarchy { get { return m_activeSelf && (m_transform.m_parent == null || m_transform.m_parent.gameObject.activeInHierarchy); } }
+		public SceneManagement.Scene scene { get { return new SceneManagement.Scene(!m_destroyed); } }
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public void SetActive(bool value)
 		{
@@ -187,4 +188,15 @@ namespace UnityEngine
 	}
 
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+}
+
+namespace UnityEngine.SceneManagement
+{
+	// Stand-in: every live game object lies in the one loaded scene; there are no prefab assets.
+	public struct Scene
+	{
+		readonly bool m_valid;
+		internal Scene(bool valid) { m_valid = valid; }
+		public bool IsValid() { return m_valid; }
+	}
 }

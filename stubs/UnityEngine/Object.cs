@@ -55,12 +55,13 @@ namespace UnityEngine
 			return all.Length > 0 ? all[0] : null;
 		}
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object[] FindObjectsOfType(Type type)
+		public static Object[] FindObjectsOfType(Type type) { return FindObjects(type, false); }
+		internal static Object[] FindObjects(Type type, bool includeInactive)
 		{
 			var found = new List<Object>();
 			foreach (var go in EngineHost.s_gameObjects.ToArray())
 			{
-				if (go.m_destroyed || !go.activeInHierarchy) continue;
+				if (go.m_destroyed || !(includeInactive || go.activeInHierarchy)) continue;
 				if (type.IsInstanceOfType(go)) found.Add(go);
 				foreach (var c in go.m_components) if (type.IsInstanceOfType(c) && !c.m_destroyed) found.Add(c);
 			}

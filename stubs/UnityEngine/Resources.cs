@@ -21,6 +21,8 @@ namespace UnityEngine
 			return file == null ? null : LoadFile(file, systemTypeInstance);
 		}
 
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Array.ConvertAll(Object.FindObjects(typeof(T), true), o => (T)o); }
+
 		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 		public static T[] LoadAll<T>(string path) where T : Object { return Array.ConvertAll(LoadAll(path, typeof(T)), o => (T)o); }
 		public static Object[] LoadAll(string path, Type systemTypeInstance)

@@ -28,10 +28,10 @@ namespace ValedoHome
 		{
 			List<T> components = new List<T>();
 			List<Transform> roots = new List<Transform>();
-			foreach (Transform transform in UnityEngine.Object.FindObjectsOfType<Transform>())
+			foreach (Transform transform in includeInactive ? Resources.FindObjectsOfTypeAll<Transform>() : UnityEngine.Object.FindObjectsOfType<Transform>())
 			{
 				Transform root = transform.root;
-				if (!roots.Contains(root))
+				if (!roots.Contains(root) && root.gameObject.scene.IsValid())
 				{
 					roots.Add(root);
 					components.AddRange(root.GetComponentsInChildren<T>(includeInactive));
