@@ -180,7 +180,7 @@ namespace ValedoHome
 			{
 				if( m_highscoreValue != 0 )
 				{
-					return m_highscoreValue * m_fixedValue * 0.01f;
+					return m_highscoreValue;
 				}
 				float highscore = 0f;
 				uint exerciseModeHighscore= 0;
@@ -384,6 +384,10 @@ namespace ValedoHome
 				value = (int)fieldValue;
 			}
 			float condition = GetConditionValue(difficulty);
+			if (m_conditionValueType == ChallengeValueType.Highscore && condition <= 0f)
+			{
+				condition = 1f;
+			}
 
 			return Mathf.Clamp01(value / condition);
 		}
