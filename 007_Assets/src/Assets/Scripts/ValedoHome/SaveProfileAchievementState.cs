@@ -76,7 +76,7 @@ namespace ValedoHome
 
         public bool Exists(string saveID)
         {
-            return !m_achievements.ContainsKey(saveID);
+            return m_achievements.ContainsKey(saveID);
         }
 
         public void Clear()
