@@ -43,7 +43,7 @@ namespace ValedoHome
 			for (int day = 0; day <= totalDays; day++)
 			{
 				DateTime date = from.AddDays(day);
-				days.Add(date.DayOfYear, new GraphDayData(date, 0));
+				days.Add(day, new GraphDayData(date, 0));
 			}
 				
 			SaveProfile profile = SaveGameManager.Instance.ActiveSaveProfile;
@@ -53,8 +53,9 @@ namespace ValedoHome
 				{
 					foreach (SaveSessionGame game in session.m_sessionGames)
 					{
-						if (days.ContainsKey(game.m_whenPlayed.DayOfYear) && days[game.m_whenPlayed.DayOfYear].Date.Date == game.m_whenPlayed.Date)
-							days[game.m_whenPlayed.DayOfYear].PlayTime += game.m_playTimeSeconds;					 			
+						int dayKey = (int)(game.m_whenPlayed.Date - from.Date).TotalDays;
+						if (days.ContainsKey(dayKey) && days[dayKey].Date.Date == game.m_whenPlayed.Date)
+							days[dayKey].PlayTime += game.m_playTimeSeconds;					 			
 					}
 				}
 			}	
