@@ -189,6 +189,9 @@ namespace ValedoHome
                 }
             }
 
+            if (availableExercises.Count == 0)
+                return;
+
             // create a playlist
             ExerciseManager.Instance.PlayListClear();
             int countIndex = (GAME_LENGTH_MIN + m_lengthChoice.value);
