@@ -40,7 +40,7 @@ namespace ValedoHome
                 {
                     EffectBase effect = e;
                     effect.EnableEffect( true );
-                    effect.SetEffectIntensity(0.0f);
+                    effect.SetEffectIntensityRecursive(0.0f);
                     iTween.StopByTag( effect.gameObject, "effect_intensity", false, false );
 
                     iTween.ValueTo(effect.gameObject, new iTween.ArgumentData(
@@ -53,7 +53,7 @@ namespace ValedoHome
                         "onupdate", (System.Action<float>)(
                         (float newVal) =>
                         {
-                            effect.SetEffectIntensity(newVal);
+                            effect.SetEffectIntensityRecursive(newVal);
                         }
                     )));
                 }
