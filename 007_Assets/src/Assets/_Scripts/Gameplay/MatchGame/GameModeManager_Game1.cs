@@ -354,7 +354,7 @@ namespace ValedoHome
                 test.m_angleBar.UpdateCurrent(currentAngleClipped * test.m_angleMultiplier, barColour);
             }
 
-            if (m_matchedAngleTimer >= matchTimeSeconds)
+            if (currentPoseMatched && m_matchedAngleTimer >= matchTimeSeconds)
             {
                 ++m_completedPoseCount;
 
