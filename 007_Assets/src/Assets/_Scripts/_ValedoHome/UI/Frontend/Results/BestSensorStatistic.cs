@@ -55,6 +55,7 @@ namespace ValedoHome
 
 		void UpdateDisplay()
 		{
+			if (ExerciseManager.Instance == null) return;
 			UpdateDisplay(ExerciseManager.Instance.CurrentExerciseMode);
 		}
 
@@ -188,6 +189,8 @@ namespace ValedoHome
 				}
 			}
 	
+			m_noofStars = Mathf.RoundToInt(Mathf.Clamp01(gameStat) / 0.2f);
+
 			if (filledSprite != null)
 			{
 				filledSprite.fillAmount = Mathf.Round(Mathf.Clamp01(gameStat) / 0.2f) * 0.2f;
