@@ -368,7 +368,7 @@ namespace ValedoHome
                 // Select item is below the bottom so scroll down
                 else if ((endOffset - m_scrollOffset) > m_panel.clipRange.w)
                 {
-                    SetScrollOffset(endOffset, true);
+                    SetScrollOffset(endOffset - m_panel.clipRange.w, true);
                 }
             }
             else if (initial)
@@ -539,9 +539,9 @@ namespace ValedoHome
                 m_scrollBar.value = (m_scrollHeight > 0.0f) ? (m_scrollOffset / m_scrollHeight) : 0;
                 m_scrollBar.ForceUpdate();
                 m_ignoreScrollEvents = false;
-
-                UpdateDisplay();
             }
+
+            UpdateDisplay();
         }
 
         private void UpdateDisplay()
