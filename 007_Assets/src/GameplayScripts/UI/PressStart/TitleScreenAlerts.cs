@@ -29,7 +29,7 @@ namespace ValedoHome
         private List<Alert> m_alerts = new List<Alert>();
         private int m_currentAlertIndex = -1;
 
-        private static Regex ms_versionRegexPattern = new Regex(@".*([0-9]+)\.([0-9]+)\.([0-9]+)\.([0-9]+).*", RegexOptions.Singleline);
+        private static Regex ms_versionRegexPattern = new Regex(@".*?([0-9]+)\.([0-9]+)\.([0-9]+)\.([0-9]+).*", RegexOptions.Singleline);
         private uint m_version;
 
         private class AlertComparer : Comparer<Alert>
