@@ -91,7 +91,7 @@ namespace ValedoHome
 			}
 			else
 			{
-				SetState(ref m_lastPelvisState, m_pelvisInfo, SensorState.Invalid, true);
+				SetState(ref m_lastPelvisState, m_pelvisInfo, SensorState.Invalid, false);
 			}
 			
 			if (torsoInfo != null)
@@ -100,7 +100,7 @@ namespace ValedoHome
 			}
 			else
 			{
-				SetState(ref m_lastTorsoState, m_torsoInfo, SensorState.Invalid, true);
+				SetState(ref m_lastTorsoState, m_torsoInfo, SensorState.Invalid, false);
 			}
 			
 			if (m_badEnvironmentDisplay != null)
