@@ -95,7 +95,7 @@ public class HeightBar : MonoBehaviour {
             }
             currentMeters = meters;
             highscoreString = Localization.Localize("HIGHSCORE");
-            meterText.text = Localization.Localize("METERS_SHORT", Mathf.RoundToInt(height));
+            meterText.text = Localization.Localize("METERS_SHORT", Mathf.RoundToInt(meters));
         }
     }
 
@@ -167,7 +167,7 @@ public class HeightBar : MonoBehaviour {
         if (prevHeight >= this.fullDashes.Length) {
             prevHeight = this.fullDashes.Length - 1;
         }
-        for (int i = prevHeight; i > height; i--) {
+        for (int i = prevHeight; i >= height; i--) {
             if(i == currentMax - 1){
                 continue;
             }
