@@ -464,7 +464,7 @@ namespace ValedoHome
                     jumpType = JumpType.Great;
                     jumpFinishedT = 1.0f;
 
-                    if (m_jumpingGameDisplay != null)
+                    if (m_jumpingGameDisplay != null && m_currentJump >= 0 && m_currentJump < m_jumpPointsTiming.Length)
                     {
                         m_jumpingGameDisplay.JumpStarted(m_jumpPointsTiming[m_currentJump], jumpType, 0);
                     }
@@ -1035,7 +1035,12 @@ namespace ValedoHome
         }
         public float GetFuelHoopBestPercentage()
         {
-            return (float)m_fuelHoopsHit / (float)SaveGameManager.Instance.CurrentSessionGame.m_fuelHoopsBest * 100;
+            int best = SaveGameManager.Instance.CurrentSessionGame.m_fuelHoopsBest;
+            if (best == 0)
+            {
+                return 0;
+            }
+            return (float)m_fuelHoopsHit / (float)best * 100;
         }
         public float GetPickupPercentage()
         {
@@ -1808,7 +1813,6 @@ namespace ValedoHome
                         else
                         {
                             m_maxConsecutiveFuelHoops = 0;
-                            SaveGameManager.Instance.CurrentSessionGame.m_maxConsecutiveFuelHoops = m_maxConsecutiveFuelHoops;
                         }
                     }
                 }
@@ -1816,7 +1820,6 @@ namespace ValedoHome
                 {
                     fluelHoopHitPercent = -1;
                     m_maxConsecutiveFuelHoops = 0;
-                    SaveGameManager.Instance.CurrentSessionGame.m_maxConsecutiveFuelHoops = m_maxConsecutiveFuelHoops;
                 }
             }
 
