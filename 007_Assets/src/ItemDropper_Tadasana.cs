@@ -89,8 +89,8 @@ public class ItemDropper_Tadasana : MonoBehaviour, IEventTrigger {
 
     public void SetSensitivity(float value) {
         this.m_firstObjectSensitivity = value;
-        if (itemList.Count >= 2) {
-            for (int i = 0; i < 2; i++) {
+        if (itemList.Count >= 1) {
+            for (int i = 0; i < Mathf.Min(2, itemList.Count); i++) {
                 itemList[i].SetStability(this.m_firstObjectSensitivity);
             }
         }
