@@ -529,6 +529,10 @@ namespace ValedoHome
 				}
 				this.m_saveProfileNameList.ActiveProfileIndex = num;
 			}
+			else if (profileIndex < this.ActiveProfileIndex)
+			{
+				this.m_saveProfileNameList.ActiveProfileIndex = this.ActiveProfileIndex - 1;
+			}
 			if (flag)
 			{
 				this.EndSession();
@@ -795,6 +799,7 @@ namespace ValedoHome
 				catch (Exception)
 				{
 					this.ICloudLogError("\tFailed to read profile name list.");
+					return false;
 				}
 			}
 			else
