@@ -82,7 +82,7 @@ namespace ValedoHome
 		
 		private void PopulateMenu(bool useChallengeCompletion)
 		{
-			if (m_difficultyChoice == null)
+			if (m_difficultyChoice == null || ExerciseManager.Instance == null)
 			{
 				return;
 			}
