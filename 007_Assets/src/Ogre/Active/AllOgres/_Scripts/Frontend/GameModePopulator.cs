@@ -87,7 +87,16 @@ namespace ValedoHome
 	
 	            m_modeChoice.choices = newChoices;
 	            
-	            m_modeChoice.value = ExerciseManager.Instance.GetIndexOfCurrentExerciseModeInGroup();
+	            int currentGroupIndex = ExerciseManager.Instance.GetIndexOfCurrentExerciseModeInGroup();
+	            int selectedIndex = currentGroupIndex;
+	            foreach (KeyValuePair<int, int> entry in choiceMap)
+	            {
+	                if (entry.Value == currentGroupIndex)
+	                {
+	                    selectedIndex = entry.Key;
+	                }
+	            }
+	            m_modeChoice.value = selectedIndex;
 	            
 	            //Keep the value within the available choices
 	            if (m_modeChoice.value > newChoices.Count - 1)
