@@ -9,6 +9,7 @@ namespace ValedoHome
         public RandomMesh[] m_pairedRandomMeshes = new RandomMesh[0];
 
         private bool m_selected;
+        private bool m_selecting;
 
         protected virtual void Start()
         {
@@ -23,7 +24,7 @@ namespace ValedoHome
 
         private bool SelectMeshIndex(int meshIndex, bool force)
         {
-            if (!force && m_selected)
+            if ((!force && m_selected) || m_selecting)
             {
                 return false;
             }
@@ -50,6 +51,7 @@ namespace ValedoHome
             }
 
             m_selected = true;
+            m_selecting = true;
 
             //Apply to all paired effects
             for (int i = 0; i < m_pairedRandomMeshes.Length; i++)
@@ -59,6 +61,7 @@ namespace ValedoHome
                     m_pairedRandomMeshes[i].SelectMeshIndex(meshIndex, true);
                 }
             }
+            m_selecting = false;
 
             return true;
         }
