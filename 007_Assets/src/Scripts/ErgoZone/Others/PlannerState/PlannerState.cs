@@ -244,6 +244,10 @@ public class PlannerState
 
         var timeSinceStart = DateTime.Now.Subtract(m_StartDate);
         int totalDays = timeSinceStart.Days + 1;
+        if (totalDays <= 0)
+        {
+            return TimeSpan.FromSeconds(0.0);
+        }
 
         float averagePlaySeconds = totalPlaySeconds / totalDays;
         return TimeSpan.FromSeconds((double)averagePlaySeconds);
@@ -307,6 +311,10 @@ public class PlannerState
         var timeSinceStart = DateTime.Now.Subtract(m_StartDate);
         int totalDays = timeSinceStart.Days + 1;
         totalDays -= weekID * 7;
+        if (totalDays <= 0)
+        {
+            return TimeSpan.FromSeconds(0.0);
+        }
 
         float averagePlaySeconds = totalPlaySeconds / totalDays;
         return TimeSpan.FromSeconds((double)averagePlaySeconds);
