@@ -147,7 +147,7 @@ namespace ValedoHome
 				m_interface.SetApplicationPaused(false);
 				
 				// User focus a non-valedo game
-				if(m_applicationWasPaused && m_wasInGameAndCalibrated)
+				if(m_wasInGameAndCalibrated)
 				{
 					m_wasInGameAndCalibrated = false;
 					m_requireInGameCalibrateOnUnpause = true;
