@@ -315,6 +315,8 @@ namespace ValedoHome
 					Debug.LogWarning("WARNING! Getting challenge with out of range difficulty tier, returning NULL");
 					return null;
 				}
+				if (m_difficultyReplayChallenges[index].m_replayChallenges.Length == 0)
+					return null;
 				int seed = SaveGameManager.Instance.ActiveSaveProfile.m_data.GetValue<int>("seed", 0);
 				if (seed == 0)
 					seed = SaveGameManager.Instance.ActiveSaveProfile.m_data.SetValue<int>("seed", Random.Range(0, 12312));
@@ -924,7 +926,7 @@ namespace ValedoHome
 				{
 					return index;
 				}
-				if (GetExerciseGroupFromMode(searchMode) == exerciseGroup)
+				if (ExerciseModeData(searchMode).m_enabled && GetExerciseGroupFromMode(searchMode) == exerciseGroup)
 					index++;
 			}
 			throw new System.IndexOutOfRangeException();
