@@ -12,18 +12,19 @@ namespace ValedoHome
 		protected virtual void Awake ()
 		{
 			m_particleSystem = GetComponent<ParticleSystem> ();
+			Global.m_onPauseChangeCallbacks += OnPauseChanged;
 		}
 
 		protected virtual void OnEnable ()
 		{
-			Global.m_onPauseChangeCallbacks += OnPauseChanged;
-		
-			if (Global.IsPaused ()) {
-				OnPauseChanged (true);
-			}
+			OnPauseChanged (Global.IsPaused ());
 		}
 
 		protected virtual void OnDisable ()
+		{
+		}
+
+		protected virtual void OnDestroy ()
 		{
 			Global.m_onPauseChangeCallbacks -= OnPauseChanged;
 		}
