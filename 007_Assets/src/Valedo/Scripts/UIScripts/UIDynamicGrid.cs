@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// Dynamic Grid algorithm based on neatly arranging transforms in ascending X or Y order (to replicate the "snap" behaviour).
 /// This is from the DynamicGrid sample provided by NGUI.
 /// 
-/// Items are ordered from the largest to the smallest position on the arrangement axis.
+/// Horizontal items are ordered from the smallest to the largest x, vertical items from the largest to the smallest y.
 /// </summary>
 [ExecuteInEditMode]
 public class UIDynamicGrid: UIGrid
@@ -45,9 +45,9 @@ public class UIDynamicGrid: UIGrid
             itemDictionary.Add(value, t);
         }
 
-        // We were doing an ascending order, now we reverse it so it's descending.
+        // We were doing an ascending order, for vertical arrangement we reverse it so it's descending.
         list.AddRange(itemDictionary.Values);
-        list.Reverse();
+        if (arrangement != Arrangement.Horizontal) list.Reverse();
 
         return list;
     }
