@@ -26,7 +26,14 @@ namespace ValedoHome
             float maxsqrMag = m_speed * Time.deltaTime;
             if (sqrMag > maxsqrMag * maxsqrMag)
             {
-                transform.position += diff * (maxsqrMag / Mathf.Sqrt(sqrMag));
+                if (useLocal)
+                {
+                    transform.localPosition += diff * (maxsqrMag / Mathf.Sqrt(sqrMag));
+                }
+                else
+                {
+                    transform.position += diff * (maxsqrMag / Mathf.Sqrt(sqrMag));
+                }
             }
             else
             {
