@@ -330,14 +330,32 @@ namespace ValedoHome
         private void OnFetchMetaData(SavedGameRequestStatus status, List<ISavedGameMetadata> savedGames)
         {
             m_IsFetchingMetaData = false;
+            if (status != SavedGameRequestStatus.Success || !savedGames.Exists(g => g.Filename == m_FileName))
+            {
+                if (m_backupCallback != null)
+                {
+                    m_backupCallback(false);
+                }
+                if (m_timeStampCallback != null)
+                {
+                    m_timeStampCallback(string.Empty);
+                }
+                return;
+            }
             if (status == SavedGameRequestStatus.Success)
             {
                 foreach (var savedGame in savedGames)
                 {
                     if (savedGame.Filename == m_FileName)
                     {
-                        m_backupCallback(true);
-                        m_timeStampCallback(savedGame.LastModifiedTimestamp.ToString());
+                        if (m_backupCallback != null)
+                        {
+                            m_backupCallback(true);
+                        }
+                        if (m_timeStampCallback != null)
+                        {
+                            m_timeStampCallback(savedGame.LastModifiedTimestamp.ToString());
+                        }
                     }
 
                 }
