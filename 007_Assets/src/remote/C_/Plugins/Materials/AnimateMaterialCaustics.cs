@@ -26,6 +26,11 @@ namespace ValedoHome {
 			float time = (1.0f / m_fps);
 			InvokeRepeating("NextFrame", time, time);
 		}
+
+        /// Stop animating the caustics.
+		protected virtual void OnDisable () {
+			CancelInvoke("NextFrame");
+		}
 		
         /// Iterate through the textures.
 		private void NextFrame () {
