@@ -391,7 +391,7 @@ namespace ValedoHome
         {
             Vector3 posOffset = m_cacheValid ? m_cachedTransformPosition : transform.position;
             Vector3 forward = m_cacheValid ? m_cachedTransformForward : transform.forward;
-            return posOffset + (forward * t / 10.0f) + m_yOffsetVector;
+            return posOffset + (forward * t * 10.0f) + m_yOffsetVector;
         }
         public virtual Vector3 GetPoint(float t, Vector2 offset)
         {
