@@ -64,6 +64,8 @@ namespace ValedoHome
 			
 			if ( ExerciseManager.Instance != null )
 				ExerciseManager.Instance.OnExerciseModeChanged += OnExerciseModeChanged;
+			else
+				return;
 			
 			gameModePopulator.PopulateMenu(gameDifficultyPopulator.DifficultyChoice.value+1);
 			PopulateChallenge();
