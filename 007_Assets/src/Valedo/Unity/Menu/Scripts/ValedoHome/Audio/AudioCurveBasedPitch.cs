@@ -11,6 +11,7 @@ namespace ValedoHome
         private float m_targetPitch;
         private float m_pitch;
         private AudioEmitter m_audioEmitter = null;
+        private bool m_enabled;
 
         protected virtual void Awake()
         {
@@ -19,10 +20,7 @@ namespace ValedoHome
         protected virtual void OnEnable()
         {
             Global.m_onPauseChangeCallbacks += OnPauseChanged;
-            if ( Global.IsPaused() )
-            {
-                OnPauseChanged( true );
-            }
+            OnPauseChanged( Global.IsPaused() );
         }
         protected virtual void OnDisable()
         {
@@ -30,11 +28,12 @@ namespace ValedoHome
         }
         private void OnPauseChanged( bool paused )
         {
-            enabled = !paused;
+            m_enabled = !paused;
         }
 
         protected virtual void Update()
         {
+            if ( !m_enabled ) return;
             if (m_audioEmitter != null)
             {
                 m_pitch = Mathf.Lerp( m_pitch, m_targetPitch, Time.deltaTime * m_interpolateSpeed );
