@@ -150,7 +150,7 @@ namespace ValedoHome
 
                         // If we have more than one animation clip in a tutorial we have to cycle
                         // over to the next one. This sets up that time
-                        m_tutorialAnimSwitchTimeRemaining = (m_tutorialAnimClipCount <= 1) ? 0f : m_animClip.length;
+                        m_tutorialAnimSwitchTimeRemaining = (m_tutorialAnimClipCount <= 1 || m_animClip == null) ? 0f : m_animClip.length;
 
                         int cameraIndex = m_exerciseGroupData.m_tutorialAvatarCameraIndex;
                         if (cameraIndex < m_tutorialAttachCameraPoints.Length)
@@ -374,7 +374,7 @@ namespace ValedoHome
                     }
 
                     m_animName = m_animClip != null ? m_animClip.name : string.Empty;
-                    m_tutorialAnimSwitchTimeRemaining = (m_tutorialAnimClipCount <= 1) ? 0f : m_animClip.length;
+                    m_tutorialAnimSwitchTimeRemaining = (m_tutorialAnimClipCount <= 1 || m_animClip == null) ? 0f : m_animClip.length;
                     m_animNeedsReplaying = true;
                 }
             }
