@@ -279,5 +279,22 @@ namespace Valedo.Tests.Android
                 Assert.Equal(2, SimulatedSensors.Find(Trunk).getBlinkingPattern());
             }
         }
+        [Fact]
+        public void Shake_TooCloseToTheOtherSensor_FailsTheIdentification()
+        {
+            using (var rig = new AndroidRig())
+            {
+                rig.Connect(Trunk, Pelvis);
+                rig.Sensor(Trunk).BroadcastVelocity = true;
+                rig.Sensor(Pelvis).BroadcastVelocity = true;
+                SimulatedSensors.SetVelocity(Trunk, 1.1f, 0f, 0f);  // over the 1 m/s threshold
+                SimulatedSensors.SetVelocity(Pelvis, 0.9f, 0f, 0f); // under it, but less than 0.3 m/s apart
+                WaitFor(() => rig.Sensor(Trunk).VelocitySet.Velocity.X == 1.1f && rig.Sensor(Pelvis).VelocitySet.Velocity.X == 0.9f, "velocities");
+
+                new ShakeIdentifier(rig, rig.Logger).IdentifySensor(rig.Facade.ConnectedSensors.ToList());
+                Assert.Equal(1, rig.Count("identification failed"));
+                Assert.Equal(0, rig.Count("identified " + Trunk));
+            }
+        }
     }
 }

@@ -157,5 +157,28 @@ namespace Valedo.Tests.Game.Exercises
 					Assert.Equal(3, ExerciseManager.Instance.CurrentExerciseLengthMinutes);
 			}
 		}
+
+		[Fact]
+		public void ALevelThatHidesAnEarlierModeKeepsTheChosenMode()
+		{
+			using (var scene = new StartScene())
+			{
+				scene.Boot();
+				SaveGameManager.Instance.AddNewProfile(new SaveProfileBasicInfo { m_playerName = "Anna", m_validated = true }, string.Empty);
+				ExerciseManager manager = ExerciseManager.Instance;
+				manager.ExerciseModeData(ExerciseManager.ExerciseMode.FlexionLateralPrecision2).m_minimumDifficulty = 3;
+				manager.CurrentExerciseMode = ExerciseManager.ExerciseMode.FlexionLateralPrecision1;
+				var screen = new SetupScreen();
+				screen.m_root.SetActive(true);
+				screen.m_mode.PopulateMenu(3);
+				screen.m_mode.SetValue(2);
+				Assert.Equal(ExerciseManager.ExerciseMode.FlexionLateralStable1, manager.CurrentExerciseMode);
+
+				screen.m_mode.PopulateMenu(1);	// PRE2 from level 3 on
+				Assert.Equal(new[] { "EXERCISEMODENAME_PRE1", "EXERCISEMODENAME_STA1", "EXERCISEMODENAME_STA2" }, SetupScreen.Choices(screen.m_mode));
+				Assert.Equal("EXERCISEMODENAME_STA1", screen.m_mode.Choice());
+				Assert.Equal(ExerciseManager.ExerciseMode.FlexionLateralStable1, manager.CurrentExerciseMode);
+			}
+		}
 	}
 }

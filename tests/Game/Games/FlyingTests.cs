@@ -259,6 +259,7 @@ namespace Valedo.Tests.Game.Games
 					Assert.Equal(0, game.m_noofObstaclesHit);
 					Assert.True(Global.ms_showResultsScreen);
 					Assert.Equal(1, game.m_startingDifficulty);
+					Assert.Equal(0f, game.m_hoopBestPercentage);	// the group's first flight: no best hoop count to compare with
 
 					// The sensors' movement quality of the flight: the desktop sensors rate smoothness only
 					Assert.InRange(game.m_sensorSmoothness, 0f, 1f);

@@ -23,8 +23,10 @@ namespace Valedo.Tests.Game.Games
 			};
 		}
 
-		[Fact]
-		public void MatchingEachShownPoseScoresItAndTheGameEndsAfterTheChosenMoves()
+		[Theory]
+		[InlineData(.5f)]
+		[InlineData(0f)]	// no hold time, the component's default: still no pose counts before it is matched
+		public void MatchingEachShownPoseScoresItAndTheGameEndsAfterTheChosenMoves(float holdSeconds)
 		{
 			using (var start = new StartScene())
 			{
@@ -49,10 +51,14 @@ namespace Valedo.Tests.Game.Games
 				Set(match, "m_scoreLabel", With<UILabel>("PoseScore", root.transform));
 				Set(match, "m_scoreFloaterLabel", With<UILabel>("ScoreFloater", root.transform));
 				match.m_movementCount = With<UILabel>("Moves", root.transform);
-				match.m_matchAngleTimeSeconds = new[] { .5f, .5f, .5f, .5f, .5f, .5f };
+				match.m_matchAngleTimeSeconds = new[] { holdSeconds, holdSeconds, holdSeconds, holdSeconds, holdSeconds, holdSeconds };
 				match.m_sensorTests = new[] { TrunkBend(bar), TrunkBend(bar) };
 				match.m_poses = new[] { new GameModeManager_Game1.Pose { m_sensorTests = new[] { 0 } }, new GameModeManager_Game1.Pose { m_sensorTests = new[] { 1 } } };
 				root.SetActive(true);
+				FramesUntil(gameplay.HasGameStarted, "the start of the game");
+				Frames(40, 0.05f);	// the player stands upright, away from the shown bend
+				Assert.Equal("0/5", match.m_movementCount.text);
+				if (holdSeconds == 0f) return;
 
 				try
 				{

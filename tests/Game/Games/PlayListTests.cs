@@ -160,6 +160,10 @@ namespace Valedo.Tests.Game.Games
 				screen.SetActive(true);
 				Assert.True(creator.PlayListAvailable());
 				Assert.Equal("unlocked", ran.text);
+
+				creator.StartPlaylist();	// no village tutorial seen yet: nothing to draw from, no play list
+				Assert.False(Global.ms_doingPlayList);
+				Assert.False(ExerciseManager.Instance.PlayListExists());
 			}
 		}
 	}

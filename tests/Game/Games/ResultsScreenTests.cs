@@ -135,5 +135,31 @@ namespace Valedo.Tests.Game.Games
 				Assert.Equal("500", highscore.m_highscoreLabel.text);
 			}
 		}
+		[Fact]
+		public void AProgressionChallengeMetRaisesTheModesLevelOnTheWayBackToTheVillage()
+		{
+			using (var start = new StartScene())
+			{
+				start.Boot();
+				SaveGameManager.Instance.AddNewProfile(new SaveProfileBasicInfo { m_playerName = "Anna", m_validated = true }, string.Empty);
+				SaveSessionGame game = Played(Mode, 700, 0.8f);
+				game.m_startingDifficulty = 1;
+				ValedoHome.Challenge challenge = ExerciseManager.Instance.CurrentExerciseModeData().m_progressionChallenges.GetProgressionChallenge(1);
+				challenge.IsJustCompleted = true;	// as the game's completion check leaves it
+				game.m_challenge = challenge;
+
+				GameObject screen = Object("Results", null, false);
+				ResultsDataPopulator played = With<ResultsDataPopulator>("Played", screen.transform);
+				foreach (string label in new[] { "labelPlayedDifficultyLevel", "labelPlayedExerciseMode", "labelPlayedExerciseLength" })
+					Set(played, label, With<UILabel>(label, screen.transform));
+				foreach (string display in new[] { "challengeCompleted", "challengeFailed", "noChallenge", "confetti" })
+					Set(played, display, Object(display, screen.transform, false));
+				screen.SetActive(true);
+				Assert.True(((GameObject)Get(played, "challengeCompleted")).activeSelf);
+
+				played.OnVillageButton();
+				Assert.Equal(2, SaveGameManager.Instance.ActiveSaveProfile.m_exercises.GetExerciseDifficulty(Mode));
+			}
+		}
 	}
 }

@@ -183,5 +183,23 @@ namespace Valedo.Tests.Game.Games
 				}
 			}
 		}
+		[Fact]
+		public void TheHeightBarShowsTheTowersHeightInMetres()
+		{
+			using (var start = new StartScene())
+			{
+				start.Boot();
+				var scene = new TadasanaScene(1);
+				SaveSessionGame game = SaveGameManager.Instance.CurrentSessionGame;
+				MiniGameScene.FramesUntil(() => scene.m_manager.IsCountDownCompleted && game.m_gameScore >= 30, "three items on the tower");
+				scene.m_dropper.StopSpawning();
+				Frames(40, 0.05f);	// the last item lands
+
+				// A minute's tower fills the bar's ten dashes at 60 items; the label gives the metres themselves
+				UILabel meters = (UILabel)Get(UnityEngine.Object.FindObjectOfType<HeightBar>(), "meterText");
+				Assert.True(game.m_highestTower >= 3f);
+				Assert.Equal(Localization.Localize("METERS_SHORT", Mathf.RoundToInt(game.m_highestTower)), meters.text);
+			}
+		}
 	}
 }

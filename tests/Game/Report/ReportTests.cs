@@ -60,6 +60,38 @@ namespace Valedo.Tests.Game.Report
 		}
 
 		[Fact]
+		public void OverallGraphShowsAPeriodOfMoreThanAYear()
+		{
+			using (var scene = new StartScene())
+			{
+				BootWithProfile(scene);
+				Play(Mode.PelvisLateralTiltPrecision1, 20, 0, 400);
+				Play(Mode.TwistTorsoPrecision1, 10, 0, 35);
+				foreach (SaveSession session in SaveGameManager.Instance.ActiveSaveProfile.m_sessions)
+					foreach (SaveSessionGame game in session.m_sessionGames) game.m_playTimeSeconds = game.m_selectedLengthSeconds;
+				GameObject go = Object("OverallGraph", null, false);
+				ReportOverallGraph overall = go.AddComponent<ReportOverallGraph>();
+				GraphNGUI graph = Widget<GraphNGUI>("Graph", go.transform);
+				foreach (string sprite in new[] { "m_targetArea", "m_pointGraphic", "m_invisiblePointGraphic", "m_lineGraphic" })
+					Set(graph, sprite, Widget<UISprite>(sprite, graph.transform));
+				Set(graph, "m_noDataWarning", Widget<UILabel>("NoData", graph.transform));
+				ReportOverallGraphItem item = Widget<ReportOverallGraphItem>("Day", go.transform);
+				Set(Set(item, "boxSprite", Widget<UISprite>("Box", item.transform)), "weeknumberLabel", Widget<UILabel>("Label", item.transform));
+				GraphAxis axis = Widget<GraphAxis>("Axis", go.transform);
+				Set(Set(axis, "unitLabel", Widget<UILabel>("Unit", axis.transform)), "axisDescription", Widget<UILabel>("Description", axis.transform));
+				UIGrid days = Widget<UIGrid>("Days", go.transform);
+				UILabel top = Widget<UILabel>("Top", go.transform);
+				Set(Set(Set(Set(overall, "graphNGUI", graph), "graphItem", item), "verticalAxis", axis), "graphWeeksGrid", days);
+				Set(Set(Set(overall, "topValueLabel", top), "centerValueLabel", Widget<UILabel>("Center", go.transform)), "weeksAxisLabel", Widget<UILabel>("Axis", go.transform));
+
+				// "All time" for a player who started more than a year ago: a day per date, each game on its own day.
+				overall.ShowGraph(DateTime.Today.AddDays(-400));
+				Assert.Equal(401, days.transform.childCount);
+				Assert.Equal("20 min", top.text);
+			}
+		}
+
+		[Fact]
 		public void ReportPagesCountMovementsAndRangeOfMotionSinceTheExportStart()
 		{
 			using (var scene = new StartScene())

@@ -67,6 +67,31 @@ namespace Valedo.Tests.Game.Start
 		}
 
 		[Fact]
+		public void CullingAnEarlierProfileKeepsTheActiveProfileAndItsSaves()
+		{
+			using (var scene = new StartScene())
+			{
+				scene.Boot();
+				SaveGameManager save = SaveGameManager.Instance;
+				save.AddNewProfile(Person("Anna", false), string.Empty);
+				save.AddNewProfile(Person("Ben", true), string.Empty);
+				save.ActiveSaveProfile.m_settings.m_musicVol = 0.25f;
+				GameScene.Frames(2);
+
+				// Anna was never validated: culled; Ben stays the active profile.
+				save.CullInvalidProfiles();
+				Assert.Equal(1, save.ActiveProfileIndex);
+				save.CommitSaveGame();
+				GameScene.Frames(2);
+
+				scene.Boot();
+				save = SaveGameManager.Instance;
+				Assert.Equal("Ben", save.ActiveSaveProfile.m_basicInfo.m_playerName);
+				Assert.Equal(0.25f, save.ActiveSaveProfile.m_settings.m_musicVol);
+			}
+		}
+
+		[Fact]
 		public void GuestStaysAGuestWithoutAnalytics()
 		{
 			using (var scene = new StartScene())

@@ -65,6 +65,21 @@ namespace Valedo.Tests.Game.Start
 		}
 
 		[Fact]
+		public void ARequiredVersionWithATwoDigitMajorBlocks()
+		{
+			using (var scene = new StartScene())
+			{
+				scene.Boot();
+				string file = Path.Combine(scene.m_data, "alerts.json");
+				File.WriteAllText(file, "{\"alerts\":[{\"id\":8,\"requiredVersion\":\"10.0.0.0\",\"text\":{\"English\":\"Please update\"}}]}");
+				var screen = new AlertScreen("file://" + file);
+
+				Assert.True(screen.m_window.activeSelf);
+				Assert.False(screen.m_close.activeSelf);
+			}
+		}
+
+		[Fact]
 		public void NoAlertsContinues()
 		{
 			using (var scene = new StartScene())
