@@ -1,249 +1,193 @@
 using UnityEngine;
 using System;
 
-
 namespace ValedoHome
 {
     [SerializeAll]
-    public class PlannerExerciseWeekData
+    public class PlannerExerciseData
     {
-        private System.Collections.Generic.List<PlannerExerciseData> m_PlannedExercises;
+        private int m_VillageExerciseGroup;
+        private int m_ExerciseGroup;
+        private int m_ExerciseMode;
+        private int m_Difficulty;
+        private int m_LengthInMinutes;
+        private int m_MovementCount;
 
-        public PlannerExerciseWeekData()
+        // Results
+        private bool m_IsDone;
+        private bool m_IsSkipped;
+        private DateTime m_completeDate;
+
+        public int m_playTimeSeconds;
+
+
+        public PlannerExerciseData()
         {
-            m_PlannedExercises = new System.Collections.Generic.List<PlannerExerciseData>();
+            // Init with default values
+            m_VillageExerciseGroup = (int)ExerciseManager.VillageExerciseGroup.Twist;
+            m_ExerciseGroup = (int)ExerciseManager.ExerciseGroup.TwistTorso;
+            m_ExerciseMode = (int)ExerciseManager.ExerciseMode.TwistTorsoPrecision1;
+            m_Difficulty = 1;
+            m_LengthInMinutes = 2;
+            m_MovementCount = 5;
+
+            m_IsDone = false;
+            m_IsSkipped = false;
+            m_completeDate = DateTime.MaxValue;
+            m_playTimeSeconds = 0;
         }
 
-        public PlannerExerciseWeekData(PlannerExerciseWeekData other)
+        public PlannerExerciseData(PlannerExerciseData other)
         {
-            m_PlannedExercises = new System.Collections.Generic.List<PlannerExerciseData>();
+            m_VillageExerciseGroup = other.m_VillageExerciseGroup;
+            m_ExerciseGroup = other.m_ExerciseGroup;
+            m_ExerciseMode = other.m_ExerciseMode;
+            m_Difficulty = other.Difficulty;
+            m_LengthInMinutes = other.LengthInMinutes;
+            m_MovementCount = other.MovementCount;
 
-            System.Collections.Generic.List<PlannerExerciseData> plannedExercises = other.GetPlannedExercises();
-            for (int i = 0; i < plannedExercises.Count; ++i)
-            {
-                PlannerExerciseData newdata = new PlannerExerciseData(plannedExercises[i]);
-                m_PlannedExercises.Add(newdata);
-            }
+            m_IsDone = false;
+            m_IsSkipped = false;
+            m_completeDate = DateTime.MaxValue;
+            m_playTimeSeconds = 0;
         }
 
-        public PlannerExerciseData AddExercise(bool inFront)
+
+        public ExerciseManager.VillageExerciseGroup VillageExerciseGroup
         {
-            return AddExercise(new PlannerExerciseData(), inFront);
+            get { return (ExerciseManager.VillageExerciseGroup)m_VillageExerciseGroup; }
+            set { m_VillageExerciseGroup = (int)value; }
         }
 
-        public PlannerExerciseData AddExercise(PlannerExerciseData exerciseData, bool inFront)
+        public ExerciseManager.ExerciseGroup ExerciseGroup
         {
-            if (inFront)
-            {
-                m_PlannedExercises.Insert(0, exerciseData);
-                return m_PlannedExercises[0];
-            }
-                
-            m_PlannedExercises.Add(exerciseData);
-            return m_PlannedExercises[m_PlannedExercises.Count - 1];
+            get { return (ExerciseManager.ExerciseGroup)m_ExerciseGroup; }
+            set { m_ExerciseGroup = (int)value; }
         }
 
-        public void RemoveExercise(int exerciseID)
+        public ExerciseManager.ExerciseMode ExerciseMode
         {
-            if (exerciseID < 0 || exerciseID >= m_PlannedExercises.Count)
-            {
-                return;
-            }
-
-            m_PlannedExercises.RemoveAt(exerciseID);
+            get { return (ExerciseManager.ExerciseMode)m_ExerciseMode; }
+            set { m_ExerciseMode = (int)value; }
         }
 
-        public void SkipUnfinishedExercises()
+        public int Difficulty
         {
-            foreach (PlannerExerciseData data in m_PlannedExercises)
-            {
-                if (!data.IsDone && !data.IsSkipped)
+            get { return m_Difficulty; }
+            set { m_Difficulty = value; }
+        }
+
+        public int LengthInMinutes
+        {
+            get { return m_LengthInMinutes; }
+            set {
+                if (value < 1)
                 {
-                    data.IsSkipped = true;
-                }
-            }
+                    value = 1;
+                } 
+                m_LengthInMinutes = value; }
         }
 
-        public void RemoveUnfinishedExercises()
+        public int MovementCount
         {
-            for (int i = m_PlannedExercises.Count - 1; i >= 0; --i)
-            {
-                if (!m_PlannedExercises[i].IsDone && !m_PlannedExercises[i].IsSkipped)
+            get { return m_MovementCount; }
+            set {
+                if (value < 5)
                 {
-                    m_PlannedExercises.RemoveAt(i);
+                    value = 5;
                 }
-            }
+                m_MovementCount = value; }
         }
 
-        public void ClearAll()
+        public bool IsDone
         {
-            m_PlannedExercises.Clear();
+            get { return m_IsDone; }
+            set { m_IsDone = value; }
+        }
+
+        public bool IsSkipped
+        {
+            get { return m_IsSkipped; }
+            set { m_IsSkipped = value; }
+        }
+
+        public DateTime CompleteDate
+        {
+            get { return m_completeDate; }
+            set { m_completeDate = value; }
+        }
+
+        public int PlayTimeSeconds
+        {
+            get { return m_playTimeSeconds; }
+            set { m_playTimeSeconds = value; }
+        }
+
+
+        public void Complete(int playTimeSeconds)
+        {
+            m_IsDone = true;
+            m_playTimeSeconds = playTimeSeconds;
+            m_completeDate = DateTime.Now;
         }
 
         public void Reset()
         {
-            foreach (PlannerExerciseData data in m_PlannedExercises)
-            {
-                data.Reset();
-            }
+            m_IsDone = false;
+            m_IsSkipped = false;
+            m_playTimeSeconds = 0;
+            m_completeDate = DateTime.MaxValue;
         }
 
-        public bool SetExerciseDone(ExerciseManager.VillageExerciseGroup villageExerciseGroup, ExerciseManager.ExerciseGroup exerciseGroup, ExerciseManager.ExerciseMode exerciseMode, int difficulty, int lengthInMinutes, int movementCount, int playTimeSeconds)
+        /// <summary>
+        /// Checks if we have the same exercise data (for unlock check)
+        /// </summary>
+        public bool CompareData(ExerciseManager.VillageExerciseGroup villageExerciseGroup, ExerciseManager.ExerciseGroup exerciseGroup, ExerciseManager.ExerciseMode exerciseMode
+                                    , int difficulty, int lengthInMinutes, int movementCount)
         {
-            bool isFirstIncompleteOrSkippedExerciseFound = false;
+            Debug.Log("CompareData: ");
+            Debug.Log(villageExerciseGroup.ToString() + " " + exerciseGroup.ToString() + " " + exerciseMode.ToString()+ " " + difficulty.ToString()
+                    + " " + lengthInMinutes.ToString() + " " + movementCount.ToString());
 
-            foreach (PlannerExerciseData data in m_PlannedExercises)
-            {
-                if (!data.IsDone && !data.IsSkipped)
-                {
-                    if (!isFirstIncompleteOrSkippedExerciseFound)
-                    {
-                        if (data.CompareData(villageExerciseGroup, exerciseGroup, exerciseMode, difficulty, lengthInMinutes, movementCount))
-                        {
-                            data.Complete(playTimeSeconds);
-                            return true;
-                        }
-                        else
-                        {
-                            isFirstIncompleteOrSkippedExerciseFound = true;
-                        }
-                    }
-                }
+            Debug.Log("-- VS -- ");
+            Debug.Log(m_VillageExerciseGroup.ToString() + " " + m_ExerciseGroup.ToString() + " " + m_ExerciseMode.ToString() + " " + m_Difficulty.ToString()
+                    + " " + m_LengthInMinutes.ToString() + " " + m_MovementCount.ToString());
 
-                if (data.IsSkipped && data.CompareData(villageExerciseGroup, exerciseGroup, exerciseMode, difficulty, lengthInMinutes, movementCount))
-                {
-                    //if this exercise is done anyway, it will be marked as done
-                    data.Complete(playTimeSeconds);
-                    return true;
-                }
-            }
-
-            return false;
-        }
-
-        //returns index of next exercise or 0 if plan is finished
-        public int GetNextExerciseID()
-        {
-            for (int i = 0; i < m_PlannedExercises.Count; ++i)
-            {
-                if (!m_PlannedExercises[i].IsDone && !m_PlannedExercises[i].IsSkipped)
-                {
-                    return i;
-                }
-            }
-
-            return 0;
-        }
-
-        public System.Collections.Generic.List<PlannerExerciseData> GetPlannedExercises()
-        {
-            return m_PlannedExercises;
-        }
-
-        public int GetUnfinishedExercisesCount()
-        {
-            int unfinishedExercises = 0;
-
-            foreach (PlannerExerciseData data in m_PlannedExercises)
-            {
-                if (!data.IsDone && !data.IsSkipped)
-                {
-                    unfinishedExercises++;
-                }
-            }
-
-            return unfinishedExercises;
-        }
-
-        public int GetFinishedExercisesCount(bool countSkipped)
-        {
-            int count = 0;
-
-            foreach (PlannerExerciseData data in m_PlannedExercises)
-            {
-                if (countSkipped && (data.IsDone || data.IsSkipped))
-                {
-                    count++;
-                }
-                else if (!countSkipped && data.IsDone)
-                {
-                    count++;
-                }
-            }
-
-            return count;
-        }
-
-        public System.Collections.Generic.List<PlannerExerciseData> GetUnfinishedExercises()
-        {
-            System.Collections.Generic.List<PlannerExerciseData> unfinishedExercises = new System.Collections.Generic.List<PlannerExerciseData>();
-
-            foreach (PlannerExerciseData data in m_PlannedExercises)
-            {
-                if (!data.IsDone && !data.IsSkipped)
-                {
-                    unfinishedExercises.Add(data);
-                }
-            }
-
-            return unfinishedExercises;
-        }
-
-        public PlannerExerciseData GetExercise(int exerciseID)
-        {
-            if (exerciseID < 0 || exerciseID >= m_PlannedExercises.Count)
-            {
-                return null;
-            }
-
-            return m_PlannedExercises[exerciseID];
-        }
-
-        public bool IsCompleted()
-        {
-            if (m_PlannedExercises.Count == 0)
+            if (villageExerciseGroup != VillageExerciseGroup)
             {
                 return false;
             }
-
-            foreach (PlannerExerciseData data in m_PlannedExercises)
+            if (exerciseGroup != ExerciseGroup)
             {
-                if (!data.IsDone && !data.IsSkipped)
+                return false;
+            }
+            if (exerciseMode != ExerciseMode)
+            {
+                return false;
+            }
+            if (difficulty != m_Difficulty)
+            {
+                return false;
+            }
+            if (exerciseGroup != ExerciseManager.ExerciseGroup.SpecialMatch)
+            {
+                // Length Check
+                if (lengthInMinutes != m_LengthInMinutes) 
+                {
+                    return false;
+                }
+            }
+            else
+            {
+                // Movement Count Check
+                if (movementCount != m_MovementCount) 
                 {
                     return false;
                 }
             }
 
+            Debug.Log("-- SUCCESS --");
             return true;
-        }
-
-        public PlannerExerciseData GetNextExercise()
-        {
-            foreach (PlannerExerciseData data in m_PlannedExercises)
-            {
-                if (!data.IsDone && !data.IsSkipped)
-                {
-                    return data;
-                }
-            }
-
-            return null;
-        }
-
-        public bool IsNextExercise(ExerciseManager.VillageExerciseGroup villageExerciseGroup, ExerciseManager.ExerciseGroup exerciseGroup, ExerciseManager.ExerciseMode exerciseMode, int difficulty, int lengthInMinutes, int movementCount)
-        {
-            Debug.Log("IsNextExercise: " + villageExerciseGroup + " " + exerciseGroup + " " + exerciseMode + " " + difficulty + " " + lengthInMinutes + " " + movementCount);
-
-            foreach (PlannerExerciseData data in m_PlannedExercises)
-            {
-                Debug.Log("IsNextExercisem: Loop");
-                if (!data.IsDone && !data.IsSkipped)
-                {
-                    Debug.Log("IsNextExercise: !data.IsDone && !data.IsSkipped");
-                    return data.CompareData(villageExerciseGroup, exerciseGroup, exerciseMode, difficulty, lengthInMinutes, movementCount);
-                }
-            }
-            return false;
         }
     }
 }

@@ -1,9 +1,0 @@
-using UnityEngine;
-
-public class Pickup_Tadasana : MonoBehaviour 
-{
-	void OnTriggerEnter(Collider other) 
-	{	
-		gameObject.SetActive(false);
-	}
-}
