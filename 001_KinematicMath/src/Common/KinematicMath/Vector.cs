@@ -378,7 +378,7 @@ namespace Belletro.Common.KinematicMath
 
             
 
-            float dif = (percentile / 100.0f) * (float)(n - 1) + 1;
+            float dif = (percentile / 100.0f) * (n - 1) + 1;
 
 
 
@@ -1402,25 +1402,25 @@ namespace Belletro.Common.KinematicMath
 
             Vector interpSample = new Vector(newTime.Length());
 
-            List<float> temp2 = new List<float>();
+            List<float> timeSteps = new List<float>();
 
-            List<float> temp3 = new List<float>();
+            List<float> valueSteps = new List<float>();
 
-            List<float> temp4 = new List<float>();
+            List<float> slopes = new List<float>();
 
-            List<float> temp5 = new List<float>();
+            List<float> intercepts = new List<float>();
 
 
 
             int nSamples = time.Length();
 
-            temp2.Capacity = nSamples;
+            timeSteps.Capacity = nSamples;
 
-            temp3.Capacity = nSamples;
+            valueSteps.Capacity = nSamples;
 
-            temp4.Capacity = nSamples;
+            slopes.Capacity = nSamples;
 
-            temp5.Capacity = nSamples;
+            intercepts.Capacity = nSamples;
 
 
 
@@ -1432,17 +1432,17 @@ namespace Belletro.Common.KinematicMath
 
                 {
 
-                    temp2.Add(time.values[i + 1] - time.values[i]);
+                    timeSteps.Add(time.values[i + 1] - time.values[i]);
 
-                    temp3.Add(values[i + 1] - values[i]);
+                    valueSteps.Add(values[i + 1] - values[i]);
 
 
 
-                    if (Math.Abs(temp2[i]) < precision)
+                    if (Math.Abs(timeSteps[i]) < precision)
 
                     {
 
-                        temp4.Add(0);
+                        slopes.Add(0);
 
                     }
 
@@ -1450,13 +1450,13 @@ namespace Belletro.Common.KinematicMath
 
                     {
 
-                        temp4.Add(temp3[i] / temp2[i]);
+                        slopes.Add(valueSteps[i] / timeSteps[i]);
 
                     }
 
 
 
-                    temp5.Add(values[i] - time.values[i] * temp4[i]);  
+                    intercepts.Add(values[i] - time.values[i] * slopes[i]);  
 
                 }
 
@@ -1464,13 +1464,13 @@ namespace Belletro.Common.KinematicMath
 
                 {
 
-                    temp2.Add(temp2[i - 1]);
+                    timeSteps.Add(timeSteps[i - 1]);
 
-                    temp3.Add(temp3[i - 1]);
+                    valueSteps.Add(valueSteps[i - 1]);
 
-                    temp4.Add(temp4[i - 1]);
+                    slopes.Add(slopes[i - 1]);
 
-                    temp5.Add(temp5[i - 1]);
+                    intercepts.Add(intercepts[i - 1]);
 
                 }
 
@@ -1486,7 +1486,7 @@ namespace Belletro.Common.KinematicMath
 
                 int indx = Math.Max(time.FindNearestNeighbourIndex(newTime.values[i]), 0);
 
-                interpSample.values[i] = temp4[indx] * newTime.values[i] + temp5[indx];
+                interpSample.values[i] = slopes[indx] * newTime.values[i] + intercepts[indx];
 
             }
 
@@ -1514,7 +1514,7 @@ namespace Belletro.Common.KinematicMath
 
         {
 
-            float temp = float.MaxValue;
+            float smallestDistance = float.MaxValue;
 
             int indx = -1;
 
@@ -1524,19 +1524,19 @@ namespace Belletro.Common.KinematicMath
 
             {
 
-                var temp2 = value - this.values[i];
+                var distance = value - this.values[i];
 
 
 
-                if (temp2 >= 0)
+                if (distance >= 0)
 
                 {
 
-                    if (temp2 < temp)
+                    if (distance < smallestDistance)
 
                     {
 
-                        temp = temp2;
+                        smallestDistance = distance;
 
                         indx = i;
 

@@ -90,9 +90,7 @@ namespace Belletro.Common.KinematicMath
         /// </summary>
         public float Norm()
         {
-            float Length = (float)Math.Sqrt(this.X * this.X + this.Y * this.Y + this.Z * this.Z);
-
-            return Length;
+            return (float)Math.Sqrt(this.X * this.X + this.Y * this.Y + this.Z * this.Z);
         }
 
         /// <summary>
@@ -267,9 +265,7 @@ namespace Belletro.Common.KinematicMath
             float y = cross.Y * sinResult;
             float z = cross.Z * sinResult;
 
-            Quaternion q = new Quaternion(cosResult, x, y, z);
-
-            return q;
+            return new Quaternion(cosResult, x, y, z);
         }
 
         /// <summary>

@@ -96,9 +96,9 @@ namespace Belletro.IMUSensorAPI.Calibration
                 {
                     this.MasterSensor = null;
                     this.Sensors = sensorList;
-                    var sensorNumber = this.Sensors.Count;
+                    var numOfSensors = this.Sensors.Count;
 
-                    if (sensorNumber == 0)
+                    if (numOfSensors == 0)
                     {
                         this.Logger.Warn("Calibration: no sensors connected");
                         this.CalibratorDelegate.OnCalibrationCompleted(CalibrationResult.FailedNoSensors);
@@ -116,7 +116,7 @@ namespace Belletro.IMUSensorAPI.Calibration
                     }
 
                     if (indicesOfSensorsToExcludeFromForwardFlexion != null &&
-                        (sensorNumber == indicesOfSensorsToExcludeFromForwardFlexion.Length))
+                        (numOfSensors == indicesOfSensorsToExcludeFromForwardFlexion.Length))
                     {
                         this.Logger.Warn("Number of sensors and number of sensors to exclude for flexion detection is similar");
                     }
@@ -143,7 +143,7 @@ namespace Belletro.IMUSensorAPI.Calibration
 
                     var alignedRight = true;
 
-                    if (sensorNumber > 1)
+                    if (numOfSensors > 1)
                     {
                         //we know the orientation of the master, we use this to calculate the other sensors orientation on the body
                         this.CalibrateSensorsOtherThanMaster();
@@ -332,23 +332,23 @@ namespace Belletro.IMUSensorAPI.Calibration
             var gravityF = this.gravityOnSensorFrameAtFlexion[sensorNr];
 
             
-            var otherSensor = gravityN.CrossProduct(gravityF);
-            otherSensor.Normalize(); // Positive toward right
+            var upVector = gravityN.CrossProduct(gravityF);
+            upVector.Normalize(); // Positive toward right
             if (forward)
             {
-                otherSensor.Negate(); // Positive toward front, independently of the side
+                upVector.Negate(); // Positive toward front, independently of the side
             }
 
-            var orthogonalSensorV = otherSensor.CrossProduct(gravityN); // Positive toward up
+            var orthogonalSensorV = upVector.CrossProduct(gravityN); // Positive toward up
             orthogonalSensorV.Normalize();
 
             var transformationMatrix = new Belletro.Common.KinematicMath.Matrix3();
             transformationMatrix.SetAt(0, 0, orthogonalSensorV.X); // ant
             transformationMatrix.SetAt(1, 0, orthogonalSensorV.Y);
             transformationMatrix.SetAt(2, 0, orthogonalSensorV.Z);
-            transformationMatrix.SetAt(0, 1, otherSensor.X); // sup
-            transformationMatrix.SetAt(1, 1, otherSensor.Y);
-            transformationMatrix.SetAt(2, 1, otherSensor.Z);
+            transformationMatrix.SetAt(0, 1, upVector.X); // sup
+            transformationMatrix.SetAt(1, 1, upVector.Y);
+            transformationMatrix.SetAt(2, 1, upVector.Z);
             transformationMatrix.SetAt(0, 2, gravityN.X); // med
             transformationMatrix.SetAt(1, 2, gravityN.Y);
             transformationMatrix.SetAt(2, 2, gravityN.Z);

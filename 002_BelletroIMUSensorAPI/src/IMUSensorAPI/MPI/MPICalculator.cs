@@ -139,18 +139,18 @@ namespace Belletro.IMUSensorAPI.MPI
                 sum += Math.Sqrt(diffY * diffY + diffX * diffX);
             }
 
-            float timeBoni;
+            float level;
 
             float mean = (float)(sum / accuracyScoreInputData.IdealPath.Length);
 
-            timeBoni = 0.9f + 0.1f * accuracyScoreInputData.Level;
-            if (timeBoni < 1)
-                timeBoni = 1;
+            level = 0.9f + 0.1f * accuracyScoreInputData.Level;
+            if (level < 1)
+                level = 1;
 
-            if (timeBoni > 2)
-                timeBoni = 2;
+            if (level > 2)
+                level = 2;
 
-            var devided = mean / timeBoni;
+            var devided = mean / level;
 
             int score;
 

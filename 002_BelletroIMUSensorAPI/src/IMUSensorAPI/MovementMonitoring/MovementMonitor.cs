@@ -205,7 +205,7 @@ namespace Belletro.IMUSensorAPI.MovementMonitoring
                 sampleCounter++;
 
                 float oneByN = 1.0f / sampleCounter;
-                averageLevel = (1f - oneByN) * averageLevel + oneByN * (float)currentLevel;
+                averageLevel = (1f - oneByN) * averageLevel + oneByN * currentLevel;
 
                 var smoothnessRules = SmoothnessRuleSet;
                 smoothnessRuleKeyList = new List<SmoothnessRule>(smoothnessRules.Keys);

@@ -11,8 +11,7 @@ namespace Belletro.IMUSensorAPI.SensorControl.Controller.Sensor
         public Quaternion ProcessOrientation(Quaternion input)
         {
             // Swap and negate some components to undo the 90 degree turn of the sensors
-            Quaternion q = new Quaternion(input.W, -input.Z, input.Y, input.X);
-            return q;
+            return new Quaternion(input.W, -input.Z, input.Y, input.X);
         }
     }
 }
