@@ -79,8 +79,7 @@ namespace Belletro.IMUSensorAPI.ValedoHome.Facade {
 
 		internal ISensor GetSensorForIsolation()
 		{
-            bool result = mapper.IsScoringSensorTrunk(this.MPISettings.Isolation.scoringSensor);
-            if (result == true) 
+            if (mapper.IsScoringSensorTrunk(this.MPISettings.Isolation.scoringSensor))
                 return sensorcontext.TrunkSensor;
 
             return sensorcontext.PelvisSensor;

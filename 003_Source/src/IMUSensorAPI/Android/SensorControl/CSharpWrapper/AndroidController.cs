@@ -210,7 +210,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal void RunBackgroundLoop()
         {
-            Boolean tasksParameterWasChanged;
+            Boolean refreshInformation;
             if (!this.IsThreadAttached)
             {
                 this.UnityAndroidThreadPreparation();
@@ -224,15 +224,15 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
                     this.ExecuteAllScheduledBackgroundTasks();
 
                     // 2. operations on tasks are now done and we can count on the method result. 
-                    tasksParameterWasChanged = this.CheckForParameterRecording();
+                    refreshInformation = this.IsInformationRefreshDue();
 
-                    if (tasksParameterWasChanged)
+                    if (refreshInformation)
                     {
-                        this.SetMovementSensorDataRateToSensorsInKernel();
+                        this.ReadIsDonglePlugged();
                     }
 
                     // Read Data
-                    this.ReadDataFromAllSensor(tasksParameterWasChanged);
+                    this.ReadDataFromAllSensor(refreshInformation);
 
                     // Increment Iteration Counter
                     this._iterationCounter++;
@@ -271,13 +271,13 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private Boolean CheckForParameterRecording()
+        private Boolean IsInformationRefreshDue()
         {
             return this._iterationCounter >= RESET_THRESHOLD;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void SetMovementSensorDataRateToSensorsInKernel()
+        private void ReadIsDonglePlugged()
         {
             try
             {
@@ -287,7 +287,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void ReadDataFromAllSensor(Boolean tasksParameterWasChanged)
+        private void ReadDataFromAllSensor(Boolean refreshInformation)
         {
             try
             {
@@ -295,7 +295,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
                 {
                     foreach (ISensor sensor in this.connectedSensors)
                     {
-                        this.ReadDataFromSensor(sensor, tasksParameterWasChanged);
+                        this.ReadDataFromSensor(sensor, refreshInformation);
                     }
                 }
             }
@@ -303,12 +303,12 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void ReadDataFromSensor(ISensor sensor, Boolean tasksParameterWasChanged)
+        private void ReadDataFromSensor(ISensor sensor, Boolean refreshInformation)
         {
             this._iterationCounter++;
             AndroidSensor aSensor = sensor as AndroidSensor;
             aSensor.FillMovementData();
-            if (tasksParameterWasChanged)
+            if (refreshInformation)
             {
                 aSensor.FillInformationData();
                 this._iterationCounter = 0;

@@ -457,8 +457,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
             {
                 lock (_lock)
                 {
-                    var task = new BackgroundTask(_javaAndroidSensor, "enableOrientations", value);
-                    BackgroundTaskQueue.BackgroundTasks.Enqueue(task);
+                    BackgroundTaskQueue.BackgroundTasks.Enqueue(new BackgroundTask(_javaAndroidSensor, "enableOrientations", value));
                 }
             }
         }
@@ -489,8 +488,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
             {
                 lock (_lock)
                 {
-                    var task = new BackgroundTask(_javaAndroidSensor, "enableVelocities", value);
-                    BackgroundTaskQueue.BackgroundTasks.Enqueue(task);
+                    BackgroundTaskQueue.BackgroundTasks.Enqueue(new BackgroundTask(_javaAndroidSensor, "enableVelocities", value));
                 }
             }
         }
@@ -681,8 +679,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
                         break;
                 }
 
-                var task = new BackgroundTask(_javaAndroidSensor, "setBlinkingPattern", blinkingPattern);
-                BackgroundTaskQueue.BackgroundTasks.Enqueue(task);
+                BackgroundTaskQueue.BackgroundTasks.Enqueue(new BackgroundTask(_javaAndroidSensor, "setBlinkingPattern", blinkingPattern));
             }
         }
 
@@ -699,18 +696,17 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper
                 switch (value)
                 {
                     case HeadingScenarioEnum.None:
-                        heading = (byte)(0);
+                        heading = 0;
                         break;
                     case HeadingScenarioEnum.Arm:
-                        heading = (byte)(1);
+                        heading = 1;
                         break;
                     case HeadingScenarioEnum.Leg:
-                        heading = (byte)(2);
+                        heading = 2;
                         break;
                 }
 
-                var task = new BackgroundTask(_javaAndroidSensor, "setHeadingScenario", heading);
-                BackgroundTaskQueue.BackgroundTasks.Enqueue(task);
+                BackgroundTaskQueue.BackgroundTasks.Enqueue(new BackgroundTask(_javaAndroidSensor, "setHeadingScenario", heading));
             }
         }
 

@@ -197,19 +197,19 @@ namespace Belletro.IMUSensorAPI.iOS.SensorControl.CSharpWrapper
         {
             get
             {
-                int[] rssi = { -30, -60, -75, -90 };
-                int val = (int)CSharpWrapper.NativeFunctions.getRssiLevel(this.Identifier);
+                int[] rssiQuality = { -30, -60, -75, -90 };
+                int rssi = CSharpWrapper.NativeFunctions.getRssiLevel(this.Identifier);
                 int quality;
 
-                if (val > rssi[1])
+                if (rssi > rssiQuality[1])
                 {
                     quality = 4;
                 }
-                else if (val > rssi[2])
+                else if (rssi > rssiQuality[2])
                 {
                     quality = 3;
                 }
-                else if (val > rssi[3])
+                else if (rssi > rssiQuality[3])
                 {
                     quality = 2;
                 }

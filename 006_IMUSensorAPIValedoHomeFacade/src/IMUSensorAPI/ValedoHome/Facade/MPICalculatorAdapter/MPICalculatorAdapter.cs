@@ -20,8 +20,7 @@ namespace Belletro.IMUSensorAPI.ValedoHome.Facade.MPICalculatorAdapter
             var isolation = movementMonitorAdapter.GetIsolationScoreInputData();
             var accuracy = movementMonitorAdapter.GetAccuracyScoreInputData(userPath, idealPath);
 
-            var scores = mpiCalculator.CalculateMPIs(smoothness, isolation, accuracy);
-            return scores;
+            return mpiCalculator.CalculateMPIs(smoothness, isolation, accuracy);
         }
     }
 }

@@ -52,8 +52,7 @@ namespace Belletro.IMUSensorAPI.ValedoHome.Facade.MovementMonitoringXML
 
                 using (var reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(fileName)))
                 {
-                    var result = reader.ReadToEnd();
-                    doc.LoadXml(result);
+                    doc.LoadXml(reader.ReadToEnd());
                 }
                 logger.Info("Movement Monitoring XML successfully loaded");
             }
@@ -67,22 +66,22 @@ namespace Belletro.IMUSensorAPI.ValedoHome.Facade.MovementMonitoringXML
         /// Evaluates all rule nodes of the xml for the given movement box, sub movement and mode
         /// and creates the smoothness and isolation rule sets and the MPI settings from them.
         /// </summary>
-        public void CreateRuleSet(string movBox, string subMode, string movMode, int level)
+        public void CreateRuleSet(string movBox, string subMovement, string movMode, int level)
         {
             SmoothnessRuleSet = new Dictionary<SmoothnessRule, PossibleRuleSensorValues>();
             IsolationRuleSet = new Dictionary<IsolationRule, PossibleRuleSensorValues>();
             MPISettings = new MPI();
-            var trunkSmoothnessRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMode +
+            var trunkSmoothnessRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMovement +
                                                 "']/Mode[@name='" + movMode + "']/Rule[@name='Smoothness' and @sensor='Trunk']");
-            var pelSmoothnessRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMode +
+            var pelSmoothnessRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMovement +
                                                 "']/Mode[@name='" + movMode + "']/Rule[@name='Smoothness' and @sensor='Pelvis']");
-            var trunkIsoRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMode +
+            var trunkIsoRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMovement +
                                                 "']/Mode[@name='" + movMode + "']/Rule[@name='Isolation' and @sensor='Trunk']");
-            var plIsoRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMode +
+            var plIsoRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMovement +
                                                 "']/Mode[@name='" + movMode + "']/Rule[@name='Isolation' and @sensor='Pelvis']");
-            var relIsoRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMode +
+            var relIsoRules = doc.SelectNodes("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMovement +
                                                 "']/Mode[@name='" + movMode + "']/Rule[@name='Isolation' and @sensor='RelativePelvisTrunk' or @name='Isolation' and @sensor='RelativeTrunkPelvis']");
-            var mpi = doc.SelectSingleNode("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMode +
+            var mpi = doc.SelectSingleNode("//MovementBox[@name='" + movBox + "']/SubMovement[@name='" + subMovement +
                                                 "']/Mode[@name='" + movMode + "']/MPI");
             if(mpi != null)
               MPISettings = mpi.OuterXml.DeSerialize<MPI>();
@@ -131,7 +130,7 @@ namespace Belletro.IMUSensorAPI.ValedoHome.Facade.MovementMonitoringXML
                                                               AxialMildThresholdNeg = 0, AxialMediumThresholdNeg = 0, AxialSevereThresholdNeg = 0
                                                           };
 
-            var allAppliedRBRules = new List<IsolationRule>();
+            var allAppliedIsoRules = new List<IsolationRule>();
 
             for (var i = 0; i < allIsolationRulesNodes.Count; i++)
             {
@@ -295,16 +294,16 @@ namespace Belletro.IMUSensorAPI.ValedoHome.Facade.MovementMonitoringXML
 
                 if (AppliedForLevel(thisDeserializedRule, level))
                 {
-                    allAppliedRBRules.Add(criticalRuleSet);
+                    allAppliedIsoRules.Add(criticalRuleSet);
                 }
             }
-            if (allAppliedRBRules.Count == 0)
+            if (allAppliedIsoRules.Count == 0)
             {
                 logger.Info("no isolation rule for applied difficulty");
                 return combinedIsolationRules;
             }
 
-            combinedIsolationRules = CombineAllIsolationRulesToOne(allAppliedRBRules);
+            combinedIsolationRules = CombineAllIsolationRulesToOne(allAppliedIsoRules);
 
             return combinedIsolationRules;
         }

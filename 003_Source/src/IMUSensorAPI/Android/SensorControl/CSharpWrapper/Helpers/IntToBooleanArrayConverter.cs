@@ -10,8 +10,7 @@ namespace Belletro.IMUSensorAPI.Android.SensorControl.CSharpWrapper.Helpers
         public static bool[] ConvertToBools(int i)
         {
             var bits = new BitArray(new[] { i });
-            var bools = bits.Cast<bool>().ToArray();
-            return bools;
+            return bits.Cast<bool>().ToArray();
         }
     }
 }
