@@ -12,7 +12,6 @@ public class PoolableReference<T> where T : Component
 
 	public T Get()
 	{
-		Component c = m_component;
-		return c != null ? m_component : null;
+		return m_component != null ? m_component : null;
 	}
 }

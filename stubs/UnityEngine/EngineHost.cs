@@ -239,7 +239,7 @@ namespace UnityEngine
 			else if (!mb.m_onEnableCalled) { mb.m_onEnableCalled = true; Call(mb, "OnEnable"); }
 		}
 
-		static List<MonoBehaviour> Live(bool started)
+		static List<MonoBehaviour> Live(bool enabledOnly)
 		{
 			var list = new List<MonoBehaviour>();
 			foreach (var go in s_gameObjects.ToArray())
@@ -248,7 +248,7 @@ namespace UnityEngine
 				foreach (var c in go.m_components)
 				{
 					var mb = c as MonoBehaviour;
-					if (mb != null && mb.m_awoken && !mb.m_destroyed && (!started || mb.m_enabled)) list.Add(mb);
+					if (mb != null && mb.m_awoken && !mb.m_destroyed && (!enabledOnly || mb.m_enabled)) list.Add(mb);
 				}
 			}
 			return list;

@@ -97,9 +97,8 @@ public partial class iTween : MonoBehaviour
 		{
 			var setters = new List<Action<Color>>();
 			var starts = new List<Color>();
-			foreach (UIWidget w in children ? target.GetComponentsInChildren<UIWidget>(true) : target.GetComponents<UIWidget>())
+			foreach (UIWidget widget in children ? target.GetComponentsInChildren<UIWidget>(true) : target.GetComponents<UIWidget>())
 			{
-				UIWidget widget = w;
 				starts.Add(widget.color);
 				setters.Add(c => widget.color = c);
 			}

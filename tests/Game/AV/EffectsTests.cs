@@ -232,7 +232,7 @@ namespace Valedo.Tests.Game.AV
 			Assert.All(mesh.colors32, c => Assert.Equal(255, c.a));
 			ribbon.SetEffectIntensityFromCurveRecursive(0.5f);
 			Frames(1);
-			Assert.All(mesh.colors32, c => Assert.InRange((int)c.a, 127, 128));
+			Assert.All(mesh.colors32, c => Assert.InRange(c.a, 127, 128));
 			ribbon.EnableEffectRecursive(false);
 			Vector3[] held = mesh.vertices;
 			snitch.transform.position = new Vector3(0f, 0f, 50f);

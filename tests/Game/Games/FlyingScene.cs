@@ -116,7 +116,7 @@ namespace Valedo.Tests.Game.Games
 
 		void BuildGame()
 		{
-			GameObject root = Object("In-Game", null, false);
+			GameObject root = Object(SceneName, null, false);
 			GameObject prefabs = Object("Prefabs", root.transform, false);
 			With<ZoneManager>("ZoneManager", root.transform);
 

@@ -55,7 +55,7 @@ namespace Valedo.Tests.Game.Plan
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					Type t = field.FieldType;
-					if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || (UnityEngine.Object)(field.GetValue(component) as UnityEngine.Object)) continue;
+					if (!(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(component) as UnityEngine.Object) continue;
 					if (t == typeof(GameObject)) field.SetValue(component, Object(field.Name, component.transform));
 					else if (t == typeof(Transform)) field.SetValue(component, Object(field.Name, component.transform).transform);
 					else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract)
