@@ -23,16 +23,16 @@ namespace ValedoHome
 
             // Optimsation, don't move unless you need to
             float sqrMag = diff.sqrMagnitude;
-            float maxsqrMag = m_speed * Time.deltaTime;
-            if (sqrMag > maxsqrMag * maxsqrMag)
+            float maxStep = m_speed * Time.deltaTime;
+            if (sqrMag > maxStep * maxStep)
             {
                 if (useLocal)
                 {
-                    transform.localPosition += diff * (maxsqrMag / Mathf.Sqrt(sqrMag));
+                    transform.localPosition += diff * (maxStep / Mathf.Sqrt(sqrMag));
                 }
                 else
                 {
-                    transform.position += diff * (maxsqrMag / Mathf.Sqrt(sqrMag));
+                    transform.position += diff * (maxStep / Mathf.Sqrt(sqrMag));
                 }
             }
             else

@@ -12,9 +12,9 @@ namespace ValedoHome
         {
             var inst = PersonalPlanManager.Instance;
 
-            int leftExercises = inst.GetNumberOfCompletedExercises(true);
+            int completedExercises = inst.GetNumberOfCompletedExercises(true);
             int allExercises = inst.GetCurrentWeekExercises();
-            uiLabel.text = Localization.Localize( key, leftExercises, allExercises);
+            uiLabel.text = Localization.Localize( key, completedExercises, allExercises);
         }
     }
 }

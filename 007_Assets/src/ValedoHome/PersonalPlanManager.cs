@@ -419,9 +419,7 @@ public class PersonalPlanManager : MonoBehaviour
 			return 0;
 
 		PlannerExerciseWeekData prevWeek = m_PlannerState.GetWeekData( GetCurrentWeekID() - 1 );
-		int count = prevWeek.GetUnfinishedExercisesCount( );
-
-		return count;
+		return prevWeek.GetUnfinishedExercisesCount( );
 	}
 
 	// get the total amount of exercises in this plan
@@ -472,13 +470,13 @@ public class PersonalPlanManager : MonoBehaviour
 	// Returns the latest started plan that has at least one completed exercise
 	public PlannerState GetAvailablePlanData()
 	{
-		List<PlannerState> playerStates = SaveGameManager.Instance.ActiveSaveProfile.GetPlannerStates();
+		List<PlannerState> plannerStates = SaveGameManager.Instance.ActiveSaveProfile.GetPlannerStates();
 		// go through plans
-		for(int i=playerStates.Count-1; i>=0; i--)
+		for(int i=plannerStates.Count-1; i>=0; i--)
 		{
 			// only when plan has started and an exercise has been completed
-			if(playerStates[i].HasPlanStarted() && playerStates[i].GetTotalCompletedExercises(true) > 0)
-				return playerStates[i];
+			if(plannerStates[i].HasPlanStarted() && plannerStates[i].GetTotalCompletedExercises(true) > 0)
+				return plannerStates[i];
 		}
 		return null;
 	}

@@ -246,10 +246,10 @@ public class PersonalPlanOverview : MonoBehaviour
 		ClearExercises();
 
 		// Create exercise objects based on the personal plan data of the selected week.
-		foreach(PlannerExerciseData newGUIExercise in personalPlanManager.GetExercises(selectedWeekIndex) )
+		foreach(PlannerExerciseData exerciseData in personalPlanManager.GetExercises(selectedWeekIndex) )
 		{
 			GUIExercise guiExercise = guiExerciseTemplate.NewGUIExercise(exercisesGrid.transform);
-			guiExercise.Setup(newGUIExercise, guiExercises.Count, this);
+			guiExercise.Setup(exerciseData, guiExercises.Count, this);
 
 			guiExercise.SetupDynamicGridItem(exercisesGrid as UIDynamicGrid);
 			guiExercises.Add( guiExercise );

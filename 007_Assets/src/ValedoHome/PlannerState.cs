@@ -235,7 +235,7 @@ public class PlannerState
             }
         }
 
-        return TimeSpan.FromSeconds((double)totalPlaySeconds);
+        return TimeSpan.FromSeconds(totalPlaySeconds);
     }
     public TimeSpan GetAverageTotalPlayTime()
     {
@@ -250,7 +250,7 @@ public class PlannerState
         }
 
         float averagePlaySeconds = totalPlaySeconds / totalDays;
-        return TimeSpan.FromSeconds((double)averagePlaySeconds);
+        return TimeSpan.FromSeconds(averagePlaySeconds);
     }
     public TimeSpan GetAverageExerciseTime()
     {
@@ -264,7 +264,7 @@ public class PlannerState
 
 
         float averageExerciseSeconds = totalPlaySeconds / totalExerciseCount;
-        return TimeSpan.FromSeconds((double)averageExerciseSeconds);
+        return TimeSpan.FromSeconds(averageExerciseSeconds);
     }
 
     public TimeSpan GetWeeklyPlayTime(int weekID)
@@ -287,7 +287,7 @@ public class PlannerState
             }
         }
 
-        return TimeSpan.FromSeconds((double)totalPlaySeconds);
+        return TimeSpan.FromSeconds(totalPlaySeconds);
     }
     public TimeSpan GetWeeklyPlayTimeWithMoveMatchPrediction(int weekID)
     {
@@ -301,7 +301,7 @@ public class PlannerState
             }
         }
 
-        return TimeSpan.FromSeconds((double)totalPlaySeconds);
+        return TimeSpan.FromSeconds(totalPlaySeconds);
     }
     public TimeSpan GetWeeklyAverageTotalPlayTime(int weekID)
     {
@@ -317,7 +317,7 @@ public class PlannerState
         }
 
         float averagePlaySeconds = totalPlaySeconds / totalDays;
-        return TimeSpan.FromSeconds((double)averagePlaySeconds);
+        return TimeSpan.FromSeconds(averagePlaySeconds);
     }
     public TimeSpan GetWeeklyAverageExerciseTime(int weekID)
     {
@@ -331,7 +331,7 @@ public class PlannerState
 
 
         float averageExerciseSeconds = totalPlaySeconds / totalExerciseCount;
-        return TimeSpan.FromSeconds((double)averageExerciseSeconds);
+        return TimeSpan.FromSeconds(averageExerciseSeconds);
     }
 
     /// <summary>
@@ -365,7 +365,7 @@ public class PlannerState
             }
         }
 
-        return TimeSpan.FromSeconds((double)totalPlaySeconds);
+        return TimeSpan.FromSeconds(totalPlaySeconds);
     }
 
     #endregion

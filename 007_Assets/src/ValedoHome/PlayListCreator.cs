@@ -135,9 +135,9 @@ namespace ValedoHome
 
         public void RefreshOptionDisplay()
         {
-            int countIndex = (GAME_LENGTH_MIN + m_lengthChoice.value);
+            int length = (GAME_LENGTH_MIN + m_lengthChoice.value);
             int count = (GAME_COUNT_MIN + m_countChoice.value);
-            m_totalLabel.text = (countIndex * count).ToString();
+            m_totalLabel.text = (length * count).ToString();
 
             bool anyToggleActive = m_toggleGamesNormal.value || m_toggleGamesKneeling.value || m_toggleGamesSitting.value;
             m_interactablePlay.SetActive(anyToggleActive);
@@ -164,27 +164,27 @@ namespace ValedoHome
 
             // work out list of exercises to select from
             List<ExerciseManager.ExerciseMode> availableExercises = new List<ExerciseManager.ExerciseMode>();
-            foreach (ExerciseManager.ExerciseGroup hg in Enum.GetValues(typeof(ExerciseManager.ExerciseGroup)))
+            foreach (ExerciseManager.ExerciseGroup exerciseGroup in Enum.GetValues(typeof(ExerciseManager.ExerciseGroup)))
             {
-                if (hg == ExerciseManager.ExerciseGroup.SpecialMatch)
+                if (exerciseGroup == ExerciseManager.ExerciseGroup.SpecialMatch)
                     continue;
-                if (ExerciseManager.Instance.ExerciseGroupData(hg).m_disabled)
+                if (ExerciseManager.Instance.ExerciseGroupData(exerciseGroup).m_disabled)
                     continue;   // skip it!
-                if (saveProfile.m_exercises.GetHouseUnlockTime(hg).Equals(DateTime.MinValue))
+                if (saveProfile.m_exercises.GetHouseUnlockTime(exerciseGroup).Equals(DateTime.MinValue))
                     continue;
-                if (!saveProfile.m_exercises.GetHouseTutorialViewed(hg))
+                if (!saveProfile.m_exercises.GetHouseTutorialViewed(exerciseGroup))
                     continue;
-                ExerciseManager.VillageExerciseGroup villageGroup = ExerciseManager.Instance.GetVillageGroupFromExerciseGroup(hg);
+                ExerciseManager.VillageExerciseGroup villageGroup = ExerciseManager.Instance.GetVillageGroupFromExerciseGroup(exerciseGroup);
                 switch (villageGroup)
                 {
                     case ExerciseManager.VillageExerciseGroup.Kneeling:     if (!m_toggleGamesKneeling.value)   continue;   break;
                     case ExerciseManager.VillageExerciseGroup.Sitting:      if (!m_toggleGamesSitting.value)    continue;   break;
                     default:                                                if (!m_toggleGamesNormal.value)     continue;   break;
                 }
-                int exercisesCount = ExerciseManager.Instance.GetNoofExerciseModesInExerciseGroup(hg);
+                int exercisesCount = ExerciseManager.Instance.GetNoofExerciseModesInExerciseGroup(exerciseGroup);
                 for (int i = 0; i < exercisesCount; i++)
                 {
-                    ExerciseManager.ExerciseMode exerciseMode = ExerciseManager.Instance.GetExerciseFromIndexInExerciseGroup(hg, i);
+                    ExerciseManager.ExerciseMode exerciseMode = ExerciseManager.Instance.GetExerciseFromIndexInExerciseGroup(exerciseGroup, i);
                     availableExercises.Add(exerciseMode);
                 }
             }
@@ -194,13 +194,13 @@ namespace ValedoHome
 
             // create a playlist
             ExerciseManager.Instance.PlayListClear();
-            int countIndex = (GAME_LENGTH_MIN + m_lengthChoice.value);
+            int length = (GAME_LENGTH_MIN + m_lengthChoice.value);
             int count = (GAME_COUNT_MIN + m_countChoice.value);
             for (int i = 0; i < count; i++)
             {
                 ExerciseManager.ExerciseMode exerciseMode = availableExercises[UnityEngine.Random.Range(0, availableExercises.Count )];
                 int exerciseModeMaxDiff = saveProfile.m_exercises.GetExerciseMaxDifficulty(exerciseMode);
-                ExerciseManager.Instance.PlayListAdd(exerciseMode, countIndex, 0, exerciseModeMaxDiff);
+                ExerciseManager.Instance.PlayListAdd(exerciseMode, length, 0, exerciseModeMaxDiff);
             }
 
             // setup playlist PLAY

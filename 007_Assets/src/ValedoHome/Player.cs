@@ -461,8 +461,8 @@ namespace ValedoHome
 			if (SensorManager.Instance != null)
 			{
 				SensorManager.Instance.SetGameGameplayActive(false);
-				int houseHeight = SaveGameManager.Instance.ActiveSaveProfile.m_exercises.GetExerciseDifficulty(ExerciseManager.Instance.CurrentExerciseMode);
-				SensorManager.Instance.StartGame(ExerciseManager.Instance.CurrentExerciseMode, houseHeight);
+				int difficulty = SaveGameManager.Instance.ActiveSaveProfile.m_exercises.GetExerciseDifficulty(ExerciseManager.Instance.CurrentExerciseMode);
+				SensorManager.Instance.StartGame(ExerciseManager.Instance.CurrentExerciseMode, difficulty);
 			}
 			
 			m_useVerticalBranch = (m_exerciseGroupData.m_cameraMode == ExerciseManager.CameraModeType.Side);
@@ -1069,14 +1069,14 @@ namespace ValedoHome
 				
 				Vector3 pathStrafe = Vector3.Cross(m_upVector, pathForward);
 	
-				float pathForward2 = idealPos.z;
+				float newZ = idealPos.z;
 				if(!m_IsOnBranch)
 				{
-					pathForward2 = Mathf.Lerp(m_transform.position.z, idealPos.z, Time.deltaTime);
+					newZ = Mathf.Lerp(m_transform.position.z, idealPos.z, Time.deltaTime);
 				}
 				
 				
-				Vector3 newPos = new Vector3(idealPos.x, idealPos.y , pathForward2);
+				Vector3 newPos = new Vector3(idealPos.x, idealPos.y , newZ);
 	
 				if (m_exerciseGroupData.m_holeInTheWall == false)
 				{
@@ -1567,23 +1567,23 @@ namespace ValedoHome
 			
 			if (m_gameplayManager != null)
 			{
-				bool noPickUpPickedUp;
+				bool gotPickup;
 				bool powerUpAvailable;
-				bool noObstacleHit;
-				bool pointHit;
+				bool gotObstacle;
+				bool pickupMissed;
 				float hoopFuel;
 				
-				m_gameplayManager.UpdateGameStateForNewPosition(this, out noPickUpPickedUp, out powerUpAvailable,
-					out noObstacleHit, out hoopFuel, out pointHit);
+				m_gameplayManager.UpdateGameStateForNewPosition(this, out gotPickup, out powerUpAvailable,
+					out gotObstacle, out hoopFuel, out pickupMissed);
 				
 				if (m_currentSaveSessionGame != null)
 				{
-					if (noPickUpPickedUp == true)
+					if (gotPickup == true)
 					{
 						m_currentSaveSessionGame.m_noofPickups++;
 					}
 					
-					if (noObstacleHit == true)
+					if (gotObstacle == true)
 					{
 						m_currentSaveSessionGame.m_noofObstaclesHit = m_obstaclesHit = Mathf.Max(1, m_obstaclesHit+1);
 					}
@@ -1591,7 +1591,7 @@ namespace ValedoHome
 				
 				UpdatePowerUpDisplay();
 				
-				if (noPickUpPickedUp == true)
+				if (gotPickup == true)
 				{
 					if (m_pickupCount < m_showPickup.Length)
 					{
@@ -1610,7 +1610,7 @@ namespace ValedoHome
 						}
 					}
 				}
-				else if (pointHit == true && ((m_pickupCount + 1) >= m_numOfPickupForAPowerUp))
+				else if (pickupMissed == true && ((m_pickupCount + 1) >= m_numOfPickupForAPowerUp))
 				{
 					ActionListManager.Execute(m_clearPickups, false, true);
 					
@@ -1619,20 +1619,20 @@ namespace ValedoHome
 				
 				if (m_shield == true)
 				{
-					if (noObstacleHit == true)
+					if (gotObstacle == true)
 					{
 						SetShield(false, false, false);
-						noObstacleHit = false;
+						gotObstacle = false;
 					}
 				}
 				
-				if (noObstacleHit == true)
+				if (gotObstacle == true)
 				{
 					TriggerHitAnim();
 					ActionListManager.Execute(m_hitObstacle, false, true);
 				}
 	
-				m_fuelChange += (!noPickUpPickedUp ? 0 : m_fuelPerPickup) + (!noObstacleHit ? 0 : m_fuelPerObstacle) + (!(hoopFuel > 0) ? 0 : m_fuelPerHoop);
+				m_fuelChange += (!gotPickup ? 0 : m_fuelPerPickup) + (!gotObstacle ? 0 : m_fuelPerObstacle) + (!(hoopFuel > 0) ? 0 : m_fuelPerHoop);
 			
 				if (hoopFuel > 0)
 				{
@@ -1920,10 +1920,10 @@ namespace ValedoHome
 					posError.x /= lineWidthX;
 					posError.y /= lineWidthY;
 	
-					float absErrorLenSqr = Vector3.Magnitude(posError);
-					float absErrorLenSqrForStars = absErrorLenSqr*0.6f;
-					bool isOnLine = absErrorLenSqr < 1;
-					bool isOnStar = absErrorLenSqrForStars < 1;
+					float absErrorLen = Vector3.Magnitude(posError);
+					float absErrorLenForStars = absErrorLen*0.6f;
+					bool isOnLine = absErrorLen < 1;
+					bool isOnStar = absErrorLenForStars < 1;
 					
 					if (m_exerciseModeData.m_useFuelHoops)
 					{
@@ -1954,11 +1954,11 @@ namespace ValedoHome
 					{
 						if (isOnLine)
 						{
-							m_effects.SetOnPath(true, absErrorLenSqr, isScaleColor, absErrorLenSqr);
+							m_effects.SetOnPath(true, absErrorLen, isScaleColor, absErrorLen);
 						}
 						else
 						{
-							m_effects.SetOnPath(false, 1f, isScaleColor, absErrorLenSqr);
+							m_effects.SetOnPath(false, 1f, isScaleColor, absErrorLen);
 						}
 					}
                 	
@@ -2066,12 +2066,12 @@ namespace ValedoHome
 	
 					while (m_scoreTimer > m_scoreStep)
 					{
-						if ((absErrorLenSqr < 0.5f) && (ActionListManager.IsExecuting(m_scoreOnTrailAction) == false))
+						if ((absErrorLen < 0.5f) && (ActionListManager.IsExecuting(m_scoreOnTrailAction) == false))
 						{
 							ActionListManager.Execute(m_scoreOnTrailAction, false, false);
 						}
 	
-						if ((absErrorLenSqr > 0.5f) && (ActionListManager.IsExecuting(m_scoreOnTrailAction) == true))
+						if ((absErrorLen > 0.5f) && (ActionListManager.IsExecuting(m_scoreOnTrailAction) == true))
 						{
 							ActionListManager.Execute(m_scoreOffTrailAction, false, false);
 						}
@@ -2081,11 +2081,11 @@ namespace ValedoHome
 						float percent;
 						GetCombo(out combo, out percent);
 
-						float absErrorLenSqrPoints = 1 - absErrorLenSqrForStars;
+						float absErrorLenPoints = 1 - absErrorLenForStars;
 						
-						if(absErrorLenSqrPoints<0) absErrorLenSqrPoints = 0;
+						if(absErrorLenPoints<0) absErrorLenPoints = 0;
 						
-						float combinedScore = absErrorLenSqrPoints*m_scoreMultiplier;
+						float combinedScore = absErrorLenPoints*m_scoreMultiplier;
 						
 						combinedScore = Mathf.Ceil(combinedScore);
 						

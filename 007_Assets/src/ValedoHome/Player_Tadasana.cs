@@ -240,12 +240,11 @@ namespace ValedoHome
 		private void SetAnimatorLayerWeights(Animator animator, int firstLayer, float weight)
 		{
 			bool isPositive = weight >= 0.0f;
-			Animator controller = animator;
-			if (controller == null)
+			if (animator == null)
 				return;
 
-			controller.SetLayerWeight (firstLayer, isPositive ? weight : 0.0f);
-			controller.SetLayerWeight (firstLayer+1, isPositive ? 0.0f : -weight);
+			animator.SetLayerWeight (firstLayer, isPositive ? weight : 0.0f);
+			animator.SetLayerWeight (firstLayer+1, isPositive ? 0.0f : -weight);
 
 			return;
 		}

@@ -18,10 +18,10 @@ namespace ValedoHome
 
         }
 
-        public void OpenChangelogPopup(PlannerState plannerState, int changeStart, int changes)
+        public void OpenChangelogPopup(PlannerState plannerState, int changeStart, int changeEnd)
         {
 
-            CreateLog(plannerState, changeStart, changes);
+            CreateLog(plannerState, changeStart, changeEnd);
 
         }
 
@@ -33,7 +33,7 @@ namespace ValedoHome
             grid.Reposition();
             PlannerChangelogData changelogData = plannerState.GetChangeLogData();
 
-            List<PlannerChangeData> changesAsString = changelogData.GetChanges();
+            List<PlannerChangeData> changes = changelogData.GetChanges();
 
             grid.transform.DestroyChildren();
 
@@ -41,7 +41,7 @@ namespace ValedoHome
             {
                 ReportGUIChangelog guiLog = changelogGUITemplate.NewGUIChangelog(grid.transform);
 
-                guiLog.Setup(changesAsString[i]);
+                guiLog.Setup(changes[i]);
             }
             grid.Reposition();
 

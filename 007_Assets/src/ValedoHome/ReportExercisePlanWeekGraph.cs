@@ -38,7 +38,7 @@ namespace ValedoHome
             startDate = plannerstate.StartDate;
             startDay = startDate.DayOfWeek;
 
-            int maxMinuteCount = 0;
+            int maxSeconds = 0;
 
             for (int i = 0; i < 7; i++)
             {
@@ -46,21 +46,21 @@ namespace ValedoHome
 
                 int seconds = Mathf.CeilToInt((float)ts.TotalMinutes) * 60;
 
-                if (seconds > maxMinuteCount)
-                    maxMinuteCount = seconds;
+                if (seconds > maxSeconds)
+                    maxSeconds = seconds;
             }
 
-            int intervals = maxMinuteCount / 60;
+            int intervals = maxSeconds / 60;
 
             if(intervals % 2 != 0)
             {
-                maxMinuteCount += 60;
+                maxSeconds += 60;
             }
 
             int count = 0;
             foreach (ReportExercisePlanDisplayDay day in days)
             {
-                day.Setup((DayOfWeek)( ((int)startDay + count) % 7 ), Mathf.CeilToInt((float) plannerstate.GetDailyPlayTime(weekIndex, count).TotalMinutes)*60, maxMinuteCount);
+                day.Setup((DayOfWeek)( ((int)startDay + count) % 7 ), Mathf.CeilToInt((float) plannerstate.GetDailyPlayTime(weekIndex, count).TotalMinutes)*60, maxSeconds);
                 count++;
             }
 
@@ -76,7 +76,7 @@ namespace ValedoHome
                     startDateTime.GetDateRangeLocalized(endDateTime));
             }
 
-            verticalAxis.Setup(Background, 3, maxMinuteCount/60.0, 0);
+            verticalAxis.Setup(Background, 3, maxSeconds/60.0, 0);
         }
 
         public ReportExercisePlanWeekGraph NewWeekGraph(Transform parent)

@@ -230,7 +230,7 @@ namespace ValedoHome
 				int bottom = Mathf.Clamp( Mathf.RoundToInt( size_min.y + currentPage.height * 0.5f ) , 0 , currentPage.height - 1 );
 
 				PDFDestinationFitR target = new PDFDestinationFitR( left , top , bottom , right );
-				PDFBookmarkNode newParentBookmark = new PDFBookmarkNode( Localization.Localize( bookmark.m_bookmarkName ) , currentPage , true , (IPDFDestination)target );
+				PDFBookmarkNode newParentBookmark = new PDFBookmarkNode( Localization.Localize( bookmark.m_bookmarkName ) , currentPage , true , target );
 				if ( parentBookmark != null )
 				{
 					parentBookmark.AddChildNode( newParentBookmark );
@@ -278,9 +278,9 @@ namespace ValedoHome
 
 			currentPDFPage.AddElement( imageElement );			
 
-			double timeElapsed = SystemTime.time;
+			double timeEnd = SystemTime.time;
 
-			DebugHelpers.Log( "Page {0} took {1} seconds to encode" , m_renderingPanelIndex , timeElapsed - timeStart );
+			DebugHelpers.Log( "Page {0} took {1} seconds to encode" , m_renderingPanelIndex , timeEnd - timeStart );
 			
 			yield return null;
 			

@@ -288,15 +288,15 @@ namespace ValedoHome
 				
 				if(profile != null)
 				{
-					int possibleAchievements = profile.m_achievementInfo.m_unlocks.Keys.Count;
+					int achievedCount = profile.m_achievementInfo.m_unlocks.Keys.Count;
 					int maxPossibleAchievements = 0;
 					foreach(ExerciseManager.ExerciseMode mode in Enum.GetValues(typeof(ExerciseManager.ExerciseMode)))
 					{
-						possibleAchievements += profile.m_exercises.GetExerciseMaxDifficulty(mode) - 1;
+						achievedCount += profile.m_exercises.GetExerciseMaxDifficulty(mode) - 1;
 						maxPossibleAchievements += 4;
 					}
 					fillPercentage = (maxPossibleAchievements > 0 ?
-						((float)(possibleAchievements)) / ((float)maxPossibleAchievements) :
+						((float)(achievedCount)) / ((float)maxPossibleAchievements) :
 						0f);
 				}
 				

@@ -34,7 +34,7 @@ namespace ValedoHome
 		int m_drawPointStart;
 		int m_activeDrawPoints;
 
-		Mesh m_idealPath;
+		Mesh m_mesh;
 
 		Vector3 m_localPosition;
 		Quaternion m_localRotation;
@@ -99,13 +99,13 @@ namespace ValedoHome
 					m_triangles [(index * 2 + 1) * 3 + 2] = i * 2 + 3;
 				}
 
-				m_idealPath = trailMesh.mesh;
-				m_idealPath.Clear ();
-				m_idealPath.vertices = m_vertices;
-				m_idealPath.uv = m_uvs;
-				m_idealPath.normals = m_normals;
-				m_idealPath.colors32 = m_colors;
-				m_idealPath.triangles = m_triangles;
+				m_mesh = trailMesh.mesh;
+				m_mesh.Clear ();
+				m_mesh.vertices = m_vertices;
+				m_mesh.uv = m_uvs;
+				m_mesh.normals = m_normals;
+				m_mesh.colors32 = m_colors;
+				m_mesh.triangles = m_triangles;
 			}
 		}
 
@@ -183,7 +183,7 @@ namespace ValedoHome
 		{
 		
 			//Only once the mesh has been set up
-			if (m_idealPath != null) {
+			if (m_mesh != null) {
 				Vector3 camPos = Camera.main.transform.position;
 			
 				float uvOffset = m_drawPointStart * m_UVStep;
@@ -227,14 +227,14 @@ namespace ValedoHome
 					uvOffset += m_UVStep;
 				}
 
-				m_idealPath.vertices = m_vertices;
-				m_idealPath.uv = m_uvs;
-				m_idealPath.colors32 = m_colors;
+				m_mesh.vertices = m_vertices;
+				m_mesh.uv = m_uvs;
+				m_mesh.colors32 = m_colors;
 
 				transform.position = Vector3.zero; //moves with our gobal vertex positions
 				transform.rotation = Quaternion.identity; //moves with our gobal vertex positions
 
-				m_idealPath.RecalculateBounds ();
+				m_mesh.RecalculateBounds ();
 			}
 		}
 

@@ -91,12 +91,12 @@ namespace ValedoHome
 
 			private string ProfileBasicInfoFileName(uint index)
 			{
-				return "saveProfileBasic-" + index;
+				return SaveProfileBasicInfoFileName + index;
 			}
 
 			private string ProfileFileName(uint index)
 			{
-				return "saveProfile-" + index;
+				return SaveProfileFileName + index;
 			}
 		}
 
@@ -173,13 +173,13 @@ namespace ValedoHome
 				return;
 			}
 			SaveGameManager.ms_instance = this;
-			if (!SaveGameManager.GetSerializedData<SaveGameManager.SaveProfileNameList>("saveProfileList", out this.m_saveProfileNameList))
+			if (!SaveGameManager.GetSerializedData<SaveGameManager.SaveProfileNameList>(SaveProfileListName, out this.m_saveProfileNameList))
 			{
 				this.m_saveProfileNameList = null;
 			}
 			if (this.m_saveProfileNameList == null)
 			{
-				PlayerPrefs.DeleteKey("saveProfileList");
+				PlayerPrefs.DeleteKey(SaveProfileListName);
 				this.m_saveProfileNameList = new SaveGameManager.SaveProfileNameList();
 			}
 			else
@@ -201,7 +201,7 @@ namespace ValedoHome
 			{
 				this.m_saveProfile.InitialiseOrUpgrade();
 			}
-			if (!SaveGameManager.GetSerializedData<SavedSensorData>("SavedSensorData", out this.m_sensorData))
+			if (!SaveGameManager.GetSerializedData<SavedSensorData>(SaveSensorDataName, out this.m_sensorData))
 			{
 				this.m_sensorData = null;
 			}
@@ -213,7 +213,7 @@ namespace ValedoHome
 			{
 				this.m_sensorData.InitialiseOrUpgrade();
 			}
-			if (!SaveGameManager.GetSerializedData<SavedAlertData>("SavedAlertData", out this.m_alertData))
+			if (!SaveGameManager.GetSerializedData<SavedAlertData>(SaveAlertDataName, out this.m_alertData))
 			{
 				this.m_alertData = null;
 			}
@@ -248,11 +248,11 @@ namespace ValedoHome
 			{
 				try
 				{
-					PlayerPrefs.SetString("saveProfileList", Storage.SerializeToString(this.m_saveProfileNameList));
+					PlayerPrefs.SetString(SaveProfileListName, Storage.SerializeToString(this.m_saveProfileNameList));
 					PlayerPrefs.SetString(this.m_saveProfileNameList.ActiveProfileFileName, Storage.SerializeToString(this.m_saveProfile));
 					PlayerPrefs.SetString(this.m_saveProfileNameList.ActiveProfileBasicInfoFileName, Storage.SerializeToString(this.m_saveProfile.m_basicInfo));
-					PlayerPrefs.SetString("SavedSensorData", Storage.SerializeToString(this.m_sensorData));
-					PlayerPrefs.SetString("SavedAlertData", Storage.SerializeToString(this.m_alertData));
+					PlayerPrefs.SetString(SaveSensorDataName, Storage.SerializeToString(this.m_sensorData));
+					PlayerPrefs.SetString(SaveAlertDataName, Storage.SerializeToString(this.m_alertData));
 					PlayerPrefs.Save();
 					this.m_savePending = false;
 					this.m_savePendingRetry = false;
@@ -277,9 +277,9 @@ namespace ValedoHome
 			}
 			else if (this.m_pauseTimeSeconds >= 0f)
 			{
-				float num = Time.realtimeSinceStartup - this.m_pauseTimeSeconds;
+				float pausedSeconds = Time.realtimeSinceStartup - this.m_pauseTimeSeconds;
 				this.m_pauseTimeSeconds = -1f;
-				if (num > 1800f)
+				if (pausedSeconds > 1800f)
 				{
 					Global.KickToTitleScreen();
 				}
@@ -310,11 +310,11 @@ namespace ValedoHome
 			}
 			else if (id.StartsWith("profilename"))
 			{
-				string s = id.Substring(11);
-				int num;
-				if (int.TryParse(s, out num) && num > 0 && num < this.NoofProfiles)
+				string indexText = id.Substring(11);
+				int profileIndex;
+				if (int.TryParse(indexText, out profileIndex) && profileIndex > 0 && profileIndex < this.NoofProfiles)
 				{
-					SaveProfileBasicInfo profileBasicInfo = this.GetProfileBasicInfo(num);
+					SaveProfileBasicInfo profileBasicInfo = this.GetProfileBasicInfo(profileIndex);
 					if (profileBasicInfo != null)
 					{
 						replacement = profileBasicInfo.m_playerName;
@@ -330,28 +330,28 @@ namespace ValedoHome
 			{
 				ExerciseManager.VillageExerciseGroup currentVillageGroup = ExerciseManager.Instance.CurrentVillageGroup;
 				ExerciseManager.VillageExerciseGroupTableEntry villageGroupData = ExerciseManager.Instance.VillageGroupData(currentVillageGroup);
-				Color m_colour = villageGroupData.m_colour;
-				int num2 = ValedoUnityExtensions.ToInt24(m_colour);
-				string value = num2.ToString("X");
-				replacement = "[" + value + "]";
+				Color colour = villageGroupData.m_colour;
+				int rgb = ValedoUnityExtensions.ToInt24(colour);
+				string hex = rgb.ToString("X");
+				replacement = "[" + hex + "]";
 			}
 			else if (id == "secondarycolor")
 			{
-				ExerciseManager.VillageExerciseGroup currentVillageGroup2 = ExerciseManager.Instance.CurrentVillageGroup;
-				ExerciseManager.VillageExerciseGroupTableEntry villageGroupData2 = ExerciseManager.Instance.VillageGroupData(currentVillageGroup2);
-				Color m_secondaryColour = villageGroupData2.m_secondaryColour;
-				int num3 = ValedoUnityExtensions.ToInt24(m_secondaryColour);
-				string value2 = num3.ToString("X");
-				replacement = "[" + value2 + "]";
+				ExerciseManager.VillageExerciseGroup currentVillageGroup = ExerciseManager.Instance.CurrentVillageGroup;
+				ExerciseManager.VillageExerciseGroupTableEntry villageGroupData = ExerciseManager.Instance.VillageGroupData(currentVillageGroup);
+				Color colour = villageGroupData.m_secondaryColour;
+				int rgb = ValedoUnityExtensions.ToInt24(colour);
+				string hex = rgb.ToString("X");
+				replacement = "[" + hex + "]";
 			}
 			else if (id == "tertiarycolor")
 			{
-				ExerciseManager.VillageExerciseGroup currentVillageGroup3 = ExerciseManager.Instance.CurrentVillageGroup;
-				ExerciseManager.VillageExerciseGroupTableEntry villageGroupData3 = ExerciseManager.Instance.VillageGroupData(currentVillageGroup3);
-				Color m_tertiaryColour = villageGroupData3.m_tertiaryColour;
-				int num4 = ValedoUnityExtensions.ToInt24(m_tertiaryColour);
-				string value3 = num4.ToString("X");
-				replacement = "[" + value3 + "]";
+				ExerciseManager.VillageExerciseGroup currentVillageGroup = ExerciseManager.Instance.CurrentVillageGroup;
+				ExerciseManager.VillageExerciseGroupTableEntry villageGroupData = ExerciseManager.Instance.VillageGroupData(currentVillageGroup);
+				Color colour = villageGroupData.m_tertiaryColour;
+				int rgb = ValedoUnityExtensions.ToInt24(colour);
+				string hex = rgb.ToString("X");
+				replacement = "[" + hex + "]";
 			}
 			else if (id == "regularcolor")
 			{
@@ -363,22 +363,22 @@ namespace ValedoHome
 		{
 			if (string.IsNullOrEmpty(dataName))
 			{
-				data = (T)((object)null);
+				data = null;
 				return false;
 			}
 			try
 			{
-				string @string = PlayerPrefs.GetString(dataName);
-				if (!string.IsNullOrEmpty(@string))
+				string serialized = PlayerPrefs.GetString(dataName);
+				if (!string.IsNullOrEmpty(serialized))
 				{
-					data = Storage.Deserialize<T>(@string);
+					data = Storage.Deserialize<T>(serialized);
 					return true;
 				}
 			}
 			catch (Exception)
 			{
 			}
-			data = (T)((object)null);
+			data = null;
 			return false;
 		}
 
@@ -509,31 +509,31 @@ namespace ValedoHome
 
 		public void DeleteProfile(int profileIndex)
 		{
-			bool flag = profileIndex == this.m_saveProfileNameList.ActiveProfileIndex;
+			bool deletedActiveProfile = profileIndex == this.m_saveProfileNameList.ActiveProfileIndex;
 			this.m_saveProfileNameList.DeleteProfile(profileIndex);
 			if (profileIndex == this.ActiveProfileIndex)
 			{
-				int num = 0;
-				DateTime minValue = DateTime.MinValue;
+				int newActiveIndex = 0;
+				DateTime latestSelected = DateTime.MinValue;
 				if (this.m_saveProfile != null)
 				{
 					for (int i = 0; i <= this.NoofProfiles; i++)
 					{
 						SaveProfileBasicInfo profileBasicInfo = this.GetProfileBasicInfo(i);
-						if (i != this.ActiveProfileIndex && profileBasicInfo != null && profileBasicInfo.m_lastSelected.Ticks > minValue.Ticks)
+						if (i != this.ActiveProfileIndex && profileBasicInfo != null && profileBasicInfo.m_lastSelected.Ticks > latestSelected.Ticks)
 						{
-							num = i;
-							minValue = this.GetProfileBasicInfo(i).m_lastSelected;
+							newActiveIndex = i;
+							latestSelected = this.GetProfileBasicInfo(i).m_lastSelected;
 						}
 					}
 				}
-				this.m_saveProfileNameList.ActiveProfileIndex = num;
+				this.m_saveProfileNameList.ActiveProfileIndex = newActiveIndex;
 			}
 			else if (profileIndex < this.ActiveProfileIndex)
 			{
 				this.m_saveProfileNameList.ActiveProfileIndex = this.ActiveProfileIndex - 1;
 			}
-			if (flag)
+			if (deletedActiveProfile)
 			{
 				this.EndSession();
 				this.m_profileSwitched = true;
@@ -660,16 +660,16 @@ namespace ValedoHome
 		public int NoofValidProfiles()
 		{
 			int noofProfiles = SaveGameManager.Instance.NoofProfiles;
-			int num = 0;
+			int validCount = 0;
 			for (int i = 0; i < noofProfiles; i++)
 			{
 				SaveProfileBasicInfo profileBasicInfo = this.GetProfileBasicInfo(i);
 				if (profileBasicInfo != null && profileBasicInfo.m_validated)
 				{
-					num++;
+					validCount++;
 				}
 			}
-			return num;
+			return validCount;
 		}
 
 		public SaveProfileBasicInfo GetProfileBasicInfo(int profileIndex)
@@ -710,20 +710,20 @@ namespace ValedoHome
 
 		public void SerializeAllData(BinaryWriter writer)
 		{
-			writer.Write(1);
-			string value = Storage.SerializeToString(this.m_sensorData);
-			writer.Write(value);
-			string value2 = Storage.SerializeToString(this.m_alertData);
-			writer.Write(value2);
-			string value3 = Storage.SerializeToString(this.m_saveProfileNameList);
-			writer.Write(value3);
+			writer.Write(CLOUD_DATA_VERSION);
+			string sensorDataText = Storage.SerializeToString(this.m_sensorData);
+			writer.Write(sensorDataText);
+			string alertDataText = Storage.SerializeToString(this.m_alertData);
+			writer.Write(alertDataText);
+			string nameListText = Storage.SerializeToString(this.m_saveProfileNameList);
+			writer.Write(nameListText);
 			for (int i = 0; i < this.m_saveProfileNameList.NoofProfiles; i++)
 			{
-				bool flag = i == this.m_saveProfileNameList.ActiveProfileIndex;
-				string value4 = (!flag) ? PlayerPrefs.GetString(this.m_saveProfileNameList.ProfileFileNameAtIndex(i)) : Storage.SerializeToString(this.m_saveProfile);
-				string value5 = (!flag) ? PlayerPrefs.GetString(this.m_saveProfileNameList.ProfileBasicInfoFileNameAtIndex(i)) : Storage.SerializeToString(this.m_saveProfile.m_basicInfo);
-				writer.Write(value4);
-				writer.Write(value5);
+				bool isActive = i == this.m_saveProfileNameList.ActiveProfileIndex;
+				string profileText = (!isActive) ? PlayerPrefs.GetString(this.m_saveProfileNameList.ProfileFileNameAtIndex(i)) : Storage.SerializeToString(this.m_saveProfile);
+				string basicInfoText = (!isActive) ? PlayerPrefs.GetString(this.m_saveProfileNameList.ProfileBasicInfoFileNameAtIndex(i)) : Storage.SerializeToString(this.m_saveProfile.m_basicInfo);
+				writer.Write(profileText);
+				writer.Write(basicInfoText);
 			}
 		}
 
@@ -742,25 +742,25 @@ namespace ValedoHome
 		public bool DeserializeAllData(BinaryReader reader)
 		{
 			this.ICloudLog("Deserializing savegamemanager now:");
-			int num = reader.ReadInt32();
-			if (num > 1)
+			int version = reader.ReadInt32();
+			if (version > CLOUD_DATA_VERSION)
 			{
 				this.ICloudLogError(string.Concat(new object[]
 				{
 					"\tVersion number ",
-					num,
+					version,
 					" was newer than the current version ",
-					1
+					CLOUD_DATA_VERSION
 				}));
 				return false;
 			}
-			this.ICloudLog("\tVersion number is " + num);
-			string text = reader.ReadString();
-			if (!string.IsNullOrEmpty(text))
+			this.ICloudLog("\tVersion number is " + version);
+			string sensorDataText = reader.ReadString();
+			if (!string.IsNullOrEmpty(sensorDataText))
 			{
 				try
 				{
-					this.m_sensorData = Storage.Deserialize<SavedSensorData>(text);
+					this.m_sensorData = Storage.Deserialize<SavedSensorData>(sensorDataText);
 					this.ICloudLog("\tSensor Data is " + this.m_sensorData);
 				}
 				catch (Exception)
@@ -772,12 +772,12 @@ namespace ValedoHome
 			{
 				this.ICloudLogError("\tSensor data was null or empty so did not try to read it.");
 			}
-			string text2 = reader.ReadString();
-			if (!string.IsNullOrEmpty(text2))
+			string alertDataText = reader.ReadString();
+			if (!string.IsNullOrEmpty(alertDataText))
 			{
 				try
 				{
-					this.m_alertData = Storage.Deserialize<SavedAlertData>(text2);
+					this.m_alertData = Storage.Deserialize<SavedAlertData>(alertDataText);
 					this.ICloudLog("\tAlert data " + this.m_alertData);
 				}
 				catch (Exception)
@@ -789,12 +789,12 @@ namespace ValedoHome
 			{
 				this.ICloudLogError("\tDid not try to read alert data because it was null or empty.");
 			}
-			string text3 = reader.ReadString();
-			if (!string.IsNullOrEmpty(text3))
+			string nameListText = reader.ReadString();
+			if (!string.IsNullOrEmpty(nameListText))
 			{
 				try
 				{
-					this.m_saveProfileNameList = Storage.Deserialize<SaveGameManager.SaveProfileNameList>(text3);
+					this.m_saveProfileNameList = Storage.Deserialize<SaveGameManager.SaveProfileNameList>(nameListText);
 				}
 				catch (Exception)
 				{
@@ -808,15 +808,15 @@ namespace ValedoHome
 			}
 			for (int i = 0; i < this.m_saveProfileNameList.NoofProfiles; i++)
 			{
-				string text4 = reader.ReadString();
-				string text5 = reader.ReadString();
+				string profileText = reader.ReadString();
+				string basicInfoText = reader.ReadString();
 				if (i == this.m_saveProfileNameList.ActiveProfileIndex)
 				{
-					if (!string.IsNullOrEmpty(text4))
+					if (!string.IsNullOrEmpty(profileText))
 					{
 						try
 						{
-							this.m_saveProfile = Storage.Deserialize<SaveProfile>(text4);
+							this.m_saveProfile = Storage.Deserialize<SaveProfile>(profileText);
 							this.ICloudLog(string.Concat(new object[]
 							{
 								"\tProfile #",
@@ -833,16 +833,16 @@ namespace ValedoHome
 				}
 				else
 				{
-					PlayerPrefs.SetString(this.m_saveProfileNameList.ProfileFileNameAtIndex(i), text4);
-					PlayerPrefs.SetString(this.m_saveProfileNameList.ProfileBasicInfoFileNameAtIndex(i), text5);
+					PlayerPrefs.SetString(this.m_saveProfileNameList.ProfileFileNameAtIndex(i), profileText);
+					PlayerPrefs.SetString(this.m_saveProfileNameList.ProfileBasicInfoFileNameAtIndex(i), basicInfoText);
 					this.ICloudLog(string.Concat(new object[]
 					{
 						"\tProfile #",
 						i,
 						" (an inactive one) was read and written away"
 					}));
-					this.ICloudLog("\t\t" + this.m_saveProfileNameList.ProfileFileNameAtIndex(i) + ": " + text4);
-					this.ICloudLog("\t\t" + this.m_saveProfileNameList.ProfileBasicInfoFileNameAtIndex(i) + ": " + text5);
+					this.ICloudLog("\t\t" + this.m_saveProfileNameList.ProfileFileNameAtIndex(i) + ": " + profileText);
+					this.ICloudLog("\t\t" + this.m_saveProfileNameList.ProfileBasicInfoFileNameAtIndex(i) + ": " + basicInfoText);
 				}
 			}
 			this.ICloudLog("\tCommitting save game.");

@@ -21,7 +21,7 @@ namespace ValedoHome
         protected virtual void OnEnable()
         {
             List<uint> actualScores = new List<uint>();
-            uint bestScore = 0U;
+            uint latestScore = 0U;
 
             ExerciseManager.ExerciseMode exerciseMode = ExerciseManager.Instance.CurrentExerciseMode;
             String exerciseName = exerciseMode.ToString();
@@ -57,7 +57,7 @@ namespace ValedoHome
             }
 
             m_NoDataLabel.SetActive(false);
-            bestScore = actualScores[actualScores.Count - 1];
+            latestScore = actualScores[actualScores.Count - 1];
             actualScores.Sort();
 
             for (int index = 0; index < m_ScoreLabels.Length; ++index)
@@ -76,7 +76,7 @@ namespace ValedoHome
                 m_ScoreLabels[index].gameObject.SetActive(true);
                 m_ScoreLabels[index].text = score.ToString();
 
-                if (score == bestScore && m_ScoreLabels[index].gameObject.transform.childCount > 0)
+                if (score == latestScore && m_ScoreLabels[index].gameObject.transform.childCount > 0)
                 {
                     ActionListManager.Execute(m_ScoreLabels[index].gameObject.transform.GetChild(0).gameObject, false, true);
                     if (index == 0 && m_NewHighscoreActionList != null)

@@ -63,11 +63,11 @@ namespace ValedoHome
 			}
 			else if (this.m_pauseTimeSeconds >= 0f)
 			{
-				float num = Time.realtimeSinceStartup - this.m_pauseTimeSeconds;
+				float pausedSeconds = Time.realtimeSinceStartup - this.m_pauseTimeSeconds;
 				this.m_pauseTimeSeconds = -1f;
 				if (base.enabled)
 				{
-					this.m_fadeStartTime += num;
+					this.m_fadeStartTime += pausedSeconds;
 				}
 			}
 		}
@@ -79,15 +79,15 @@ namespace ValedoHome
 
 		private void UpdateFade()
 		{
-			float num = Time.realtimeSinceStartup;
-			if (num < this.m_fadeStartTime)
+			float now = Time.realtimeSinceStartup;
+			if (now < this.m_fadeStartTime)
 			{
 				return;
 			}
-			float num2 = num - this.m_prevRealTime;
-			num2 = Mathf.Min(num2, 0.1f);
-			this.m_prevRealTime = num;
-			this.m_fadePercent = ((!(this.m_fadeDuration > 0f)) ? 1f : Mathf.Clamp(this.m_fadePercent + num2 / this.m_fadeDuration, 0f, 1f));
+			float deltaTime = now - this.m_prevRealTime;
+			deltaTime = Mathf.Min(deltaTime, 0.1f);
+			this.m_prevRealTime = now;
+			this.m_fadePercent = ((!(this.m_fadeDuration > 0f)) ? 1f : Mathf.Clamp(this.m_fadePercent + deltaTime / this.m_fadeDuration, 0f, 1f));
 			float alpha = Mathf.Lerp(this.m_startAlpha, this.m_destinationAlpha, this.m_fadePercent);
 			this.m_panel.alpha = alpha;
 			if (this.m_fadePercent >= 1f)

@@ -7,7 +7,7 @@ namespace ValedoHome
 	{
 		private ExerciseSectionFile				m_sectionData;
 		
-		private int								numberOfRecordPoint = 200;
+		private int								numberOfRecordPoint = ExerciseSectionFile.NoofExerciseSectionFileRecordPoints;
 		
 		
 		protected virtual void Awake()

@@ -30,9 +30,6 @@ namespace ValedoHome
 			{
 				if (SensorManager.Instance != null)
 				{
-					Dictionary<string, string> versionNumberDictionary = new Dictionary<string, string>();
-					versionNumberDictionary = SensorManager.Instance.VersionDictionary;
-					
 					switch (this.apiComponentTypeLabel)
 					{
 				

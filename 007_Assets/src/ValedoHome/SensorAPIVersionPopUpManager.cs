@@ -14,8 +14,7 @@ namespace ValedoHome
 		
 		private void OnEnable ()
 		{
-			Dictionary<string, string> versionNumberDictionary = new Dictionary<string, string>();
-			versionNumberDictionary = SensorManager.Instance.VersionDictionary;
+			Dictionary<string, string> versionNumberDictionary = SensorManager.Instance.VersionDictionary;
 			
 			float heightIncrease = 0.08f;
 			float currentPosition = -0.3f;

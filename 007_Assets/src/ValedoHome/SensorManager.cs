@@ -452,8 +452,7 @@ namespace ValedoHome
 		{
 			get
 			{
-				Dictionary<string, string> versionDictionary = new Dictionary<string, string>();
-				versionDictionary = this.VersionDictionary;
+				Dictionary<string, string> versionDictionary = this.VersionDictionary;
 
 				string versionAsString = string.Empty;
 				foreach (string key in versionDictionary.Keys)
@@ -821,8 +820,7 @@ namespace ValedoHome
 
 		public SensorInfo GetSensorInfo(ExerciseManager.SensorType sensorType)
 		{
-			SensorInfo result = m_interface.GetSensorInfo(sensorType);
-			return result;
+			return m_interface.GetSensorInfo(sensorType);
 		}
 
 		public bool AreTwoSensorsConnected()
@@ -873,10 +871,10 @@ namespace ValedoHome
 
 			ExerciseManager.VillageExerciseGroupTableEntry villageGroup = ExerciseManager.Instance.CurrentVillageGroupData();
 			ExerciseManager.ExerciseGroupTableEntry exerciseGroup = ExerciseManager.Instance.CurrentExerciseGroupData();
-			ExerciseManager.ExerciseModeTableEntry exerciseMode2 = ExerciseManager.Instance.CurrentExerciseModeData();
+			ExerciseManager.ExerciseModeTableEntry exerciseModeData = ExerciseManager.Instance.CurrentExerciseModeData();
 
 			bool gamePaused = m_gamePaused || (m_gameplayActive == false) || m_applicationWasPaused;
-			m_interface.StartGameLevel(villageGroup.m_sensorMovementName, exerciseGroup.GetSensorSubMovementName(), exerciseMode2.m_sensorMovementMode, m_gameDifficulty, gamePaused);
+			m_interface.StartGameLevel(villageGroup.m_sensorMovementName, exerciseGroup.GetSensorSubMovementName(), exerciseModeData.m_sensorMovementMode, m_gameDifficulty, gamePaused);
 
 			// Disable sleep during gameplay
 			SetAllowSleep(m_gamePaused || m_applicationWasPaused);

@@ -63,7 +63,7 @@ namespace ValedoHome
 		int m_drawPointStart;
 		int m_activeDrawPoints;
 
-		Mesh m_idealPath;
+		Mesh m_mesh;
 
 		Vector3 m_localPosition;
 		Quaternion m_localRotation;
@@ -170,12 +170,12 @@ namespace ValedoHome
 					}
 				}
 
-				m_idealPath = trailMesh.mesh;
-				m_idealPath.Clear ();
-				m_idealPath.vertices = m_vertices;
-				m_idealPath.colors32 = m_colors;
-				m_idealPath.uv = m_uvs;
-				m_idealPath.triangles = m_triangles;
+				m_mesh = trailMesh.mesh;
+				m_mesh.Clear ();
+				m_mesh.vertices = m_vertices;
+				m_mesh.colors32 = m_colors;
+				m_mesh.uv = m_uvs;
+				m_mesh.triangles = m_triangles;
 			}
 		}
 
@@ -256,7 +256,7 @@ namespace ValedoHome
 		void PreRenderTail ()
 		{
 			Camera camera = m_overrideCamera ?? Camera.main;
-			if (m_idealPath == null || camera == null) {
+			if (m_mesh == null || camera == null) {
 				return;
 			}
 
@@ -349,9 +349,9 @@ namespace ValedoHome
 				alpha = (byte)Mathf.RoundToInt (255f * alphaValue * m_globalAlpha);
 				Color32 ribbonColour = new Color32 (colR, colG, colB, alpha);
 				for (int j = 0; j < m_numOfRibbonPoints; j++) {
-					float index = j * angle + normalRotationOffset;
-					float sin = Mathf.Sin (index);
-					float cos = Mathf.Cos (index);
+					float pointAngle = j * angle + normalRotationOffset;
+					float sin = Mathf.Sin (pointAngle);
+					float cos = Mathf.Cos (pointAngle);
 					Vector3 offset = rightDir * sin + upDir * cos;
 					int ribbonIndex = ribbonVertIndex + j;
 					m_vertices [ribbonIndex] = pos + offset * ribbonRadius;
@@ -366,14 +366,14 @@ namespace ValedoHome
 				pulseOffset += pulseStep;
 			}
 
-			m_idealPath.vertices = m_vertices;
-			m_idealPath.colors32 = m_colors;
-			m_idealPath.uv = m_uvs;
+			m_mesh.vertices = m_vertices;
+			m_mesh.colors32 = m_colors;
+			m_mesh.uv = m_uvs;
 
 			m_transform.position = Vector3.zero; //moves with our gobal vertex positions
 			m_transform.rotation = Quaternion.identity; //moves with our gobal vertex positions
 
-			m_idealPath.RecalculateBounds ();
+			m_mesh.RecalculateBounds ();
 		}
 
 		public void RemoveTrail ()

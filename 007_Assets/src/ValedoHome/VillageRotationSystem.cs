@@ -372,7 +372,7 @@ namespace ValedoHome
 			return theAngle;
 		}
 
-		private float SetCurrentExerciseGroupFromViewAngle()
+		private float SetCurrentVillageGroupFromViewAngle()
 		{
 			// Get current angle
 			float dragRotateAngle = m_dragRotateTransform.eulerAngles.y;
@@ -616,7 +616,7 @@ namespace ValedoHome
 			{
 				float maxAllowedDragSpeed = m_dragMaxSpeed * deltaTime;
 				float averageAllowedDragSpeed = m_averageDragSpeed * deltaTime;
-				float angleToNearestGroup = SetCurrentExerciseGroupFromViewAngle();
+				float angleToNearestGroup = SetCurrentVillageGroupFromViewAngle();
 				float angleToSnap = ShortestAngle(angleToNearestGroup, m_dragRotateTransform.eulerAngles.y);
 				m_currentDragSpeed = Mathf.Clamp(angleToSnap, Mathf.Min(-maxAllowedDragSpeed, averageAllowedDragSpeed), Mathf.Max(maxAllowedDragSpeed, averageAllowedDragSpeed));
 				if (Mathf.Abs(m_averageDragSpeed) > m_dragMaxSpeed)

@@ -43,13 +43,11 @@ namespace ValedoHome
 			// Get the messages from the message history in SaveGameData
 			if(m_GlobalMessages == null)
 			{
-				m_GlobalMessages = new List<string>();
 				m_GlobalMessages = SaveGameManager.Instance.ActiveSaveProfile.m_messageHistory.GetGlobalMessages();
 			}
 			
 			// Initialise the district list
 			// Override with 'district opened' messages
-			m_DistrictMessages = new List<string>();
 			m_DistrictMessages = SaveGameManager.Instance.ActiveSaveProfile.m_messageHistory.GetDistrictMessages(m_VillageGroup);
 
 			// Create a String that we can format based off of the District name

@@ -173,10 +173,10 @@ namespace ValedoHome
 			Matrix4x4 worldToLocal = m_transform.worldToLocalMatrix;
 	
 			// Current Bounds, calculate based on how all our widgets are laid out.
-			int visibleWidgetCount = m_widgets.Length;
+			int widgetCount = m_widgets.Length;
 			int visibleWidgetsFound = 0;
 			
-			for (int i = 0; i < visibleWidgetCount; i++)
+			for (int i = 0; i < widgetCount; i++)
 			{
 				UIWidget widget = m_widgets[i];
 				

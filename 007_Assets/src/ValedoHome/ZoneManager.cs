@@ -102,12 +102,12 @@ namespace ValedoHome
                 default:
                 {
                     //  6min is 18 sections (20sec each)
-                    int sec = minutes * 3;
+                    int sections = minutes * 3;
 
                     //  number of chunks (3 sections / chunk)
-                    int chunks = (sec + 1) / 4;
+                    int chunks = (sections + 1) / 4;
                     //  number of extra sections to spread out
-                    int extra = sec - (chunks * 4 - 1);
+                    int extra = sections - (chunks * 4 - 1);
 
                     m_zoneLengths = new int[chunks];
                     for (int i = 0; i < chunks; ++i)
