@@ -254,8 +254,7 @@ public class ItemDropper_Tadasana : MonoBehaviour, IEventTrigger {
     private void UpdateHighest(float newValue) {
         if (newValue > highestY) {
             highestY = newValue;
-            SaveSessionGame currSaveSession = SaveGameManager.Instance.CurrentSessionGame;
-            currSaveSession.m_highestTower = highestY;
+            SaveGameManager.Instance.CurrentSessionGame.m_highestTower = highestY;
         }
     }
 

@@ -63,8 +63,8 @@ public class UIDynamicGrid: UIGrid
         }
         else
         {
-            int nchild = 0;
-            int xchild = 0;
+            int x = 0;
+            int y = 0;
 
             // If sorted, order the items by their position
             if (sorted)
@@ -78,13 +78,13 @@ public class UIDynamicGrid: UIGrid
                     float z = t.localPosition.z;
                     t.localPosition =
                     (arrangement == Arrangement.Horizontal) ?
-                    new Vector3(cellWidth * nchild, -cellHeight * xchild, z) :
-                    new Vector3(cellWidth * xchild, -cellHeight * nchild, z);
+                    new Vector3(cellWidth * x, -cellHeight * y, z) :
+                    new Vector3(cellWidth * y, -cellHeight * x, z);
 
-                    if (++nchild >= maxPerLine && maxPerLine > 0)
+                    if (++x >= maxPerLine && maxPerLine > 0)
                     {
-                        nchild = 0;
-                        ++xchild;
+                        x = 0;
+                        ++y;
                     }
                 }
             }

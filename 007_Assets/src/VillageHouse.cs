@@ -111,7 +111,7 @@ public class VillageHouse : MonoBehaviour
 
 	private void UpdateHouseStackBounds()
 	{
-		float boundHeight = (m_boundHeightLevel * (float)m_houseHeight) + m_boundHeightRoof;
+		float boundHeight = (m_boundHeightLevel * m_houseHeight) + m_boundHeightRoof;
 		float boundHeightCenter = boundHeight * 0.5f;
 		Vector3 currentSize = m_houseStackCollider.size;
 		Vector3 currentCenter = m_houseStackCollider.center;

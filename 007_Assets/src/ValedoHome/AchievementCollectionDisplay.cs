@@ -32,7 +32,7 @@ public class AchievementCollectionDisplay : MonoBehaviour
 
 	protected void OnAchievementUnlocked(int numUnlocked)
 	{
-		int algorithmIndex = -1;
+		int achievementIndex = -1;
 		int showListIndex = 0;
 
 
@@ -45,12 +45,12 @@ public class AchievementCollectionDisplay : MonoBehaviour
 
                 for (int chainProgressIndex = 0; chainProgressIndex < achievementChain.Achievements.Count; ++chainProgressIndex)
                 {
-                    algorithmIndex++;
-                    if(algorithmIndex < m_StartID)
+                    achievementIndex++;
+                    if(achievementIndex < m_StartID)
                     {
                         continue;
                     }
-                    else if(algorithmIndex >= m_StartID + m_AchievementBadges.Length)
+                    else if(achievementIndex >= m_StartID + m_AchievementBadges.Length)
                     {
                         return;
                     }

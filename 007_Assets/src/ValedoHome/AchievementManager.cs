@@ -542,8 +542,8 @@ namespace ValedoHome
                     m_houseHeightExerciseGroup[exerciseGroupInt] = SaveGameManager.Instance.ActiveSaveProfile.m_exercises.GetHouseHeight(exerciseGroup);
                     m_maxHouseHeightVillageGroup[villageGroupInt] = Mathf.Max(m_houseHeightExerciseGroup[exerciseGroupInt], m_maxHouseHeightVillageGroup[villageGroupInt]);
                     m_minHouseHeightVillageGroup[villageGroupInt] = Mathf.Min(m_houseHeightExerciseGroup[exerciseGroupInt], m_minHouseHeightVillageGroup[villageGroupInt]);
-                    m_maxHouseHeight = Mathf.Max((int)m_houseHeightExerciseGroup[exerciseGroupInt], (int)m_maxHouseHeight);
-                    m_minHouseHeight = Mathf.Min((int)m_houseHeightExerciseGroup[exerciseGroupInt], (int)m_minHouseHeight);
+                    m_maxHouseHeight = Mathf.Max(m_houseHeightExerciseGroup[exerciseGroupInt], m_maxHouseHeight);
+                    m_minHouseHeight = Mathf.Min(m_houseHeightExerciseGroup[exerciseGroupInt], m_minHouseHeight);
                     if (m_exerciseGroupPlayed[exerciseGroupInt])
                     {
                         m_noofExerciseGroupsPlayed++;

@@ -35,10 +35,10 @@ namespace ValedoHome
 			if(m_localize == null)
 				return;
 			
-			var vege_data = ExerciseManager.Instance.CurrentVillageGroupData();
+			var villageGroupData = ExerciseManager.Instance.CurrentVillageGroupData();
 			
 			//These map to 1-3 so just use m_calibrateStage -1
-			m_localize.key = vege_data.m_calibrateText[m_calibrateStage - 1];
+			m_localize.key = villageGroupData.m_calibrateText[m_calibrateStage - 1];
 			m_localize.Localize();
 		}
 	}

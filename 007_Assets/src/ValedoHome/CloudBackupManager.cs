@@ -291,13 +291,13 @@ namespace ValedoHome
             }
             else
             {
-                var loadlist = string.Empty;
+                var successKey = string.Empty;
                 switch (m_lastOperation)
                 {
-                    case CloudOperation.Backup: { loadlist = "CLOUD_BACKUPSUCCESS"; break; }
-                    case CloudOperation.Restore: { loadlist = "CLOUD_RESTORESUCCESS"; break; }
+                    case CloudOperation.Backup: { successKey = "CLOUD_BACKUPSUCCESS"; break; }
+                    case CloudOperation.Restore: { successKey = "CLOUD_RESTORESUCCESS"; break; }
                 }
-                Localization.LocalizeAndSetOnLabel(m_successLabel, loadlist);
+                Localization.LocalizeAndSetOnLabel(m_successLabel, successKey);
                 ActionListManager.Execute(m_actionsProcessSuccessful);
             }
 

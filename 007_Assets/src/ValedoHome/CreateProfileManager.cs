@@ -193,8 +193,8 @@ namespace ValedoHome
             // If we have provided all necessary input, we can create the profile.
             SaveProfileBasicInfo profileInfo = new SaveProfileBasicInfo();
             profileInfo.m_playerName = m_nameInput.label.text;
-            profileInfo.m_gender = (SaveProfileBasicInfo.Gender)(m_maleToggle.value ? 
-                                        SaveProfileBasicInfo.Gender.Male : SaveProfileBasicInfo.Gender.Female);
+            profileInfo.m_gender = m_maleToggle.value ? 
+                                        SaveProfileBasicInfo.Gender.Male : SaveProfileBasicInfo.Gender.Female;
             profileInfo.m_dateOfBirth = birthday;
             SaveGameManager.Instance.AddNewProfile(profileInfo, m_associatedFacebookID);
             ExerciseManager.Instance.SetDefaultValues();

@@ -1,7 +1,7 @@
 using UnityEngine;
 namespace ValedoHome
 {
-    //TET-2145 - Display current Difficulty Level in World for Game Screens
+    // Display current Difficulty Level in World for Game Screens
     [AddComponentMenu("ValedoHome/Gameplay/NewGameCommon/CurrentLevelDisplay")]
     [RequireComponent(typeof(UILabel))]
     public class CurrentLevelDisplay : MonoBehaviour

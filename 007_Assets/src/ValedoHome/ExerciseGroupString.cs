@@ -101,10 +101,10 @@ namespace ValedoHome
             string description = string.Empty;
             if (exerciseGroup != null)
             {
-                string desciptionKey = exerciseGroup.m_title;
-                if (!string.IsNullOrEmpty(desciptionKey))
+                string titleKey = exerciseGroup.m_title;
+                if (!string.IsNullOrEmpty(titleKey))
                 {
-                    description = Localization.Localize(desciptionKey);
+                    description = Localization.Localize(titleKey);
                 }
             }
 

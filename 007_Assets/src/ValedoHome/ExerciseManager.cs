@@ -320,7 +320,7 @@ namespace ValedoHome
 				int seed = SaveGameManager.Instance.ActiveSaveProfile.m_data.GetValue<int>("seed", 0);
 				if (seed == 0)
 					seed = SaveGameManager.Instance.ActiveSaveProfile.m_data.SetValue<int>("seed", Random.Range(0, 12312));
-				int i = -1;       // index for getting last played replay challenge from session games
+				int lastPlayedIndex = -1;       // index for getting last played replay challenge from session games
 				int savedChallengeIndex = SaveGameManager.Instance.ActiveSaveProfile.m_settings.CurrentReplayChallenge(exerciseGroup, difficultyTier);
 				int replayIndex = 0; // the final replay challenge index as chosen in this function, if there's a saved replay challenge index, we'll use that
 
@@ -328,29 +328,29 @@ namespace ValedoHome
 				{
 					foreach (SaveSessionGame sg in s.m_sessionGames)
 					{
-						int j = sg.ReplayChallengeLastPlayed(exerciseGroup, difficultyTier);
-						if (j != -1)
+						int lastPlayed = sg.ReplayChallengeLastPlayed(exerciseGroup, difficultyTier);
+						if (lastPlayed != -1)
 						{
-							i = j;
+							lastPlayedIndex = lastPlayed;
 						}
 					}
 				}
 				if (savedChallengeIndex == -1)
 				{
 					replayIndex = Random.Range(0, m_difficultyReplayChallenges[index].m_replayChallenges.Length);
-					if (replayIndex == i)
+					if (replayIndex == lastPlayedIndex)
 					{
 						replayIndex = (replayIndex + 1) % m_difficultyReplayChallenges[index].m_replayChallenges.Length;
 					}
 				}
-				else if (i == savedChallengeIndex)
+				else if (lastPlayedIndex == savedChallengeIndex)
 				{
-					Debug.LogWarning("Last Played Replay Challenge is " + i);
+					Debug.LogWarning("Last Played Replay Challenge is " + lastPlayedIndex);
 					Debug.LogWarning("amount of challenges on difficulty tier: " + m_difficultyReplayChallenges[index].m_replayChallenges.Length);
 
 					replayIndex = Random.Range(0, m_difficultyReplayChallenges[index].m_replayChallenges.Length);
-					Debug.LogWarning("randomindex: " + replayIndex + " | last played: " + i);
-					if (replayIndex == i)
+					Debug.LogWarning("randomindex: " + replayIndex + " | last played: " + lastPlayedIndex);
+					if (replayIndex == lastPlayedIndex)
 					{
 						Debug.LogWarning("chosen index is same as last played, changing randomindex... ");
 						replayIndex = (replayIndex + 1) % m_difficultyReplayChallenges[index].m_replayChallenges.Length;
@@ -779,7 +779,7 @@ namespace ValedoHome
 		{
 			get
 			{
-				return SaveGameManager.Instance.ActiveSaveProfile.m_exercises.GetExerciseDifficulty(nameOfDifferentMode);
+				return SaveGameManager.Instance.ActiveSaveProfile.m_exercises.GetExerciseDifficulty(m_progressChallengeMode);
 			}
 		}
 
@@ -902,7 +902,7 @@ namespace ValedoHome
 		{
 			get {
 				Debug.Log("Returning current difficulty tier count: " + ExerciseModeData(CurrentExerciseMode).m_progressionChallenges.GetDifficultyTiers());
-				return ExerciseModeData(nameOfDifferentMode).m_progressionChallenges.GetDifficultyTiers();
+				return ExerciseModeData(m_progressChallengeMode).m_progressionChallenges.GetDifficultyTiers();
 			}
 		}
 
@@ -1011,7 +1011,7 @@ namespace ValedoHome
 
 		public string GetFullExerciseName(ExerciseGroup group)
 		{
-			ExerciseGroupTableEntry groupData = (ExerciseGroupTableEntry)ExerciseManager.Instance.ExerciseGroupData(group);
+			ExerciseGroupTableEntry groupData = ExerciseManager.Instance.ExerciseGroupData(group);
 			ExerciseManager.VillageExerciseGroupTableEntry villageGroup = ExerciseManager.Instance.VillageGroupData(groupData.m_villageGroup);
 
 			return Localization.Localize(villageGroup.m_title) + " " + Localization.Localize(groupData.m_title);
@@ -1019,7 +1019,7 @@ namespace ValedoHome
 
 		public string GetExerciseDistrict(ExerciseGroup group)
 		{
-			ExerciseGroupTableEntry groupData = (ExerciseGroupTableEntry)ExerciseManager.Instance.ExerciseGroupData(group);
+			ExerciseGroupTableEntry groupData = ExerciseManager.Instance.ExerciseGroupData(group);
 			ExerciseManager.VillageExerciseGroupTableEntry villageGroup = ExerciseManager.Instance.VillageGroupData(groupData.m_villageGroup);
 
 			return Localization.Localize(villageGroup.m_title);
@@ -1027,21 +1027,21 @@ namespace ValedoHome
 
 		public string GetExerciseName(ExerciseGroup group)
 		{
-			ExerciseGroupTableEntry groupData = (ExerciseGroupTableEntry)ExerciseManager.Instance.ExerciseGroupData(group);
+			ExerciseGroupTableEntry groupData = ExerciseManager.Instance.ExerciseGroupData(group);
 
 			return Localization.Localize(groupData.m_title);
 		}
 
 		public string GetExerciseDescription(ExerciseGroup group)
 		{
-			ExerciseGroupTableEntry groupData = (ExerciseGroupTableEntry)ExerciseManager.Instance.ExerciseGroupData(group);
+			ExerciseGroupTableEntry groupData = ExerciseManager.Instance.ExerciseGroupData(group);
 
 			return Localization.Localize(groupData.m_tutorialDescription);
 		}
 
 		public Color GetExerciseColor(ExerciseGroup group)
 		{
-			ExerciseGroupTableEntry groupData = (ExerciseGroupTableEntry)ExerciseManager.Instance.ExerciseGroupData(group);
+			ExerciseGroupTableEntry groupData = ExerciseManager.Instance.ExerciseGroupData(group);
 			ExerciseManager.VillageExerciseGroupTableEntry villageGroup = ExerciseManager.Instance.VillageGroupData(groupData.m_villageGroup);
 
 			return villageGroup.m_colour;
@@ -1049,7 +1049,7 @@ namespace ValedoHome
 
 		public string GetExerciseIcon(ExerciseGroup group)
 		{
-			ExerciseGroupTableEntry groupData = (ExerciseGroupTableEntry)ExerciseManager.Instance.ExerciseGroupData(group);
+			ExerciseGroupTableEntry groupData = ExerciseManager.Instance.ExerciseGroupData(group);
 
 			return groupData.m_iconSprite;
 		}
@@ -1258,7 +1258,7 @@ namespace ValedoHome
 			return true;
 		}
 
-		public bool HasExerciseGroupCompletedChallengeBefore(ExerciseModeTableEntry m_exerciseModeData, int difficultyTier)
+		public bool HasExerciseGroupCompletedChallengeBefore(ExerciseModeTableEntry exerciseModeData, int difficultyTier)
 		{
 			bool savedGameExists = false;
 			foreach (SaveSession s in SaveGameManager.Instance.ActiveSaveProfile.m_sessions)
@@ -1270,7 +1270,7 @@ namespace ValedoHome
 
 					ExerciseGroup completedGroup;
 					Instance.GetExerciseGroupFromName(sg.m_exerciseGroupName, out completedGroup);
-					if (completedGroup == m_exerciseModeData.m_exerciseGroup)
+					if (completedGroup == exerciseModeData.m_exerciseGroup)
 					{
 						savedGameExists = true;
 						break;
@@ -1282,7 +1282,7 @@ namespace ValedoHome
 			return savedGameExists;
 		}
 
-		public bool HasExerciseModeCompletedChallenge(ExerciseMode m_exerciseMode, int difficultyTier)
+		public bool HasExerciseModeCompletedChallenge(ExerciseMode exerciseMode, int difficultyTier)
 		{
 			bool savedGameExists = false;
 
@@ -1290,7 +1290,7 @@ namespace ValedoHome
 			{
 				foreach (SaveSessionGame sg in s.m_sessionGames)
 				{
-					if (sg.HasCompletedChallenge(difficultyTier, m_exerciseMode))
+					if (sg.HasCompletedChallenge(difficultyTier, exerciseMode))
 						savedGameExists = true;
 				}
 			}
@@ -1324,10 +1324,10 @@ namespace ValedoHome
 		// having alternative modes (m_altLoad) that the player can't choose to play at all but still get completed. For example Flexion/Lateral Stable modes
 		public void AlternativeExerciseModeForCurrentProgressChallenge(ExerciseMode exerciseMode)
 		{
-			nameOfDifferentMode = exerciseMode;
+			m_progressChallengeMode = exerciseMode;
 		}
 
-		ExerciseMode nameOfDifferentMode;
+		ExerciseMode m_progressChallengeMode;
 
 		public bool CheckChallengeForCompletion(Challenge challenge, int difficultyLevel, ExerciseMode exerciseMode, ExerciseGroup exerciseGroup, ExerciseGroupTableEntry exerciseGroupData)
 		{
@@ -1342,11 +1342,11 @@ namespace ValedoHome
 			}
 			if (SaveGameManager.Instance.CurrentSessionGame != null)
 			{
-				if (!SaveGameManager.Instance.CurrentSessionGame.DifficultyTierCompleted(nameOfDifferentMode, difficultyLevel) &&
+				if (!SaveGameManager.Instance.CurrentSessionGame.DifficultyTierCompleted(m_progressChallengeMode, difficultyLevel) &&
 					challenge.Evaluate(0.0f) && !challenge.IsReplayChallenge)
 				{
 					Debug.LogWarning("The current progression challenge was considered completed! Saving to the current session game!");
-					SaveGameManager.Instance.CurrentSessionGame.SetDifficultyTierCompleted(nameOfDifferentMode, difficultyLevel);
+					SaveGameManager.Instance.CurrentSessionGame.SetDifficultyTierCompleted(m_progressChallengeMode, difficultyLevel);
 					SaveGameManager.Instance.CurrentSessionGame.m_completedChallenge = true;
 					return true;
 				}
@@ -1356,7 +1356,7 @@ namespace ValedoHome
 				{
 					SaveGameManager.Instance.CurrentSessionGame.SetLastReplayChallenge(exerciseGroup, difficultyLevel, exerciseGroupData.m_replayChallenges.GetIndexOfCurrentChallenge(difficultyLevel - 1, challenge));
 					Debug.LogWarning("The current replay challenge was considered completed! Saving to the current session game!");
-					SaveGameManager.Instance.CurrentSessionGame.SetDifficultyTierCompleted(nameOfDifferentMode, difficultyLevel);
+					SaveGameManager.Instance.CurrentSessionGame.SetDifficultyTierCompleted(m_progressChallengeMode, difficultyLevel);
 					SaveGameManager.Instance.CurrentSessionGame.m_completedChallenge = true;
 					return true;
 				}

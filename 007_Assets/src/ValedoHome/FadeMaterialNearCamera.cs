@@ -78,9 +78,9 @@ namespace ValedoHome{
 				// Only update the parameter if we need to.
 				if ( scaledAlpha != m_lastAlpha ) {
 					m_lastAlpha = scaledAlpha;
-					Color abc = m_defaultColour;
-					abc.a *= scaledAlpha;
-					m_material.SetColor( "_Color", abc );
+					Color colour = m_defaultColour;
+					colour.a *= scaledAlpha;
+					m_material.SetColor( "_Color", colour );
 				}
 			}
 		}

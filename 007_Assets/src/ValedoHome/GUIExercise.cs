@@ -91,7 +91,7 @@ namespace ValedoHome
 		/// Sets the background to active if exercise is active
 		/// </summary>
 		/// <param name="active">If set to <c>true</c> this exercise is active.</param>
-		private void IsExerciseActive(bool active)
+		private void SetExerciseActive(bool active)
 		{
 			if(active && PersonalPlanManager.Instance.HasPlanStarted())
 			{
@@ -137,9 +137,7 @@ namespace ValedoHome
 				return;
 			}
 
-			string extra = ExerciseManager.Instance.GetExerciseDistrict(group);
-
-			subTitle.text = extra;
+			subTitle.text = ExerciseManager.Instance.GetExerciseDistrict(group);
 		}
 		
 		/// <summary>
@@ -163,7 +161,7 @@ namespace ValedoHome
 			InitializeSubtitle(plannerExerciseData.ExerciseGroup);
 			
 			// Get the next exercise of the plan
-			PlannerExerciseData firstExerciseInWeek = PersonalPlanManager.Instance.GetNextExercise();
+			PlannerExerciseData nextExercise = PersonalPlanManager.Instance.GetNextExercise();
 			
 			// Done icon visible if the exercise is done
 			// Skip icon visible if the exercise is skipped
@@ -203,10 +201,10 @@ namespace ValedoHome
 			background.color = normalColor;
 			selected.color = normalColor;
 			
-			IsExerciseActive(isTheActiveExercise);
+			SetExerciseActive(isTheActiveExercise);
 			
 			// Set the position of where we are 
-			transform.localPosition = new Vector3(0, (float)index, 0);
+			transform.localPosition = new Vector3(0, index, 0);
 			
 			// Store reference
 			exerciseData = plannerExerciseData;
@@ -262,7 +260,7 @@ namespace ValedoHome
 			}
 			else
 			{
-				IsExerciseActive(isTheActiveExercise);
+				SetExerciseActive(isTheActiveExercise);
 				deleteButton.SetActive(false);
 				normalCollider.enabled = true;
 				editmodeCollider.enabled = false;

@@ -62,7 +62,7 @@ namespace ValedoHome
 
 			
 
-			this.transform.localPosition = new Vector3(0, (float)index, 0);
+			this.transform.localPosition = new Vector3(0, index, 0);
 			
 			// Store group
 			this.group = group;

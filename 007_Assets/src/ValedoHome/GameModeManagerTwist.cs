@@ -314,8 +314,7 @@ namespace ValedoHome
                         if (CursorOnTarget(m_accuracy[m_difficulty-1]))
                         {
 
-                            float newMatchTime = m_matchingTime + 1.0f / m_holdTime[m_difficulty-1] * Time.deltaTime;
-                            m_matchingTime = newMatchTime;
+                            m_matchingTime += 1.0f / m_holdTime[m_difficulty-1] * Time.deltaTime;
                             m_cursor.SetOnTarget(true);
 
                             m_soundOverRune.SetVolume(1.0f);

@@ -92,12 +92,12 @@ namespace ValedoHome {
             var snd = AudioController.Play("desrt_amb_loop", 1.0f, 0.0f, 0.0f);
             snd.GetComponent<AudioSource>().loop = true;
 
-            float totalObstaclesPerMin = itemDropper.GetObsPerMinute() * ExerciseManager.Instance.CurrentExerciseLengthMinutes;
+            float totalObstacles = itemDropper.GetObsPerMinute() * ExerciseManager.Instance.CurrentExerciseLengthMinutes;
 
             var oldBest = GetHighestTower();
             itemDropper.SetHighestY(oldBest);
 
-            m_heightBar.UpdateScale(totalObstaclesPerMin);
+            m_heightBar.UpdateScale(totalObstacles);
             m_heightBar.SetMaxMeters(oldBest);
 
             if (m_spriteTimer != null) {

@@ -856,13 +856,13 @@ namespace ValedoHome
                         baseTimeOffset += nextJumpTime;
                     }
 
-                    JumpPointTiming tempIndex = new JumpPointTiming();
+                    JumpPointTiming timing = new JumpPointTiming();
 
-                    tempIndex.m_timeOffset = baseTimeOffset;
-                    tempIndex.m_indicator = m_jumpingGameDisplay == null ? null : m_jumpingGameDisplay.CreateIndicator(m_exerciseModeData.m_longSquats, squatWaiter);
-                    tempIndex.m_populationData = m_currentJumpPopulationData;
+                    timing.m_timeOffset = baseTimeOffset;
+                    timing.m_indicator = m_jumpingGameDisplay == null ? null : m_jumpingGameDisplay.CreateIndicator(m_exerciseModeData.m_longSquats, squatWaiter);
+                    timing.m_populationData = m_currentJumpPopulationData;
 
-                    m_jumpPointsTiming[index] = tempIndex;
+                    m_jumpPointsTiming[index] = timing;
                     index++;
 
                     if (i == 0)
@@ -1703,7 +1703,7 @@ namespace ValedoHome
         }
         public int GetChallengeHoopScore()
         {
-            int linescoreHoop = 0;
+            int bestHoopsHit = 0;
             foreach (SaveSession session in SaveGameManager.Instance.ActiveSaveProfile.m_sessions)
             {
                 foreach (SaveSessionGame game in session.m_sessionGames)
@@ -1715,16 +1715,16 @@ namespace ValedoHome
                         continue;
                     }
                     //is the score of the last game higher then our highscore..then that becomes our new highscore
-                    if (game.m_fuelHoopsHit > linescoreHoop)
+                    if (game.m_fuelHoopsHit > bestHoopsHit)
                     {
-                        linescoreHoop = game.m_fuelHoopsHit;
+                        bestHoopsHit = game.m_fuelHoopsHit;
                     }
                 }
 
             }
             
-            SaveGameManager.Instance.CurrentSessionGame.m_fuelHoopsBest = linescoreHoop;//our current player potentialy has a new highscore
-            return linescoreHoop;
+            SaveGameManager.Instance.CurrentSessionGame.m_fuelHoopsBest = bestHoopsHit;//our current player potentialy has a new highscore
+            return bestHoopsHit;
         }
 
         //updates the timers and tests the player against hoops, pickups and obstacles

@@ -104,7 +104,7 @@ namespace ValedoHome
             float   sessionTimeFill             = 0;
             float   sessionCountFill            = 0;
             float   durationFill                = 0;
-            int     currentSessionLengthSeconds = 0;
+            int     currentSessionLengthMinutes = 0;
             int     currentSessionCount         = 0;
             int     currentDurationDays         = 0;
             m_state = GoalState.None;
@@ -123,8 +123,8 @@ namespace ValedoHome
 
                 currentSessionCount         = saveProfile.m_data.GetValue("GoalManager_CompletedSessionCount", 0);
                 sessionCountFill            = ((float)currentSessionCount / (float)goalSessionCount);
-                currentSessionLengthSeconds = saveProfile.m_data.GetValue("GoalManager_CompletedSessionTime", 0);
-                sessionTimeFill             = Mathf.Clamp01(currentSessionLengthSeconds*60f / goalSessionSeconds);  
+                currentSessionLengthMinutes = saveProfile.m_data.GetValue("GoalManager_CompletedSessionTime", 0);
+                sessionTimeFill             = Mathf.Clamp01(currentSessionLengthMinutes*60f / goalSessionSeconds);  
                 durationFill                = saveProfile.m_data.GetValue("GoalManager_PercentageDuration", 0f);
                 currentDurationDays         = (int)(durationFill * goalDurationWeeks * 7);
 
@@ -158,9 +158,9 @@ namespace ValedoHome
                     }
 
                     // update settings string
-                    currentSessionLengthSeconds = (int)(sessionTimeSeconds / 60f);
+                    currentSessionLengthMinutes = (int)(sessionTimeSeconds / 60f);
                     sessionTimeFill             = Mathf.Clamp01((float)sessionTimeSeconds / goalSessionSeconds);
-                    saveProfile.m_data.SetValue("GoalManager_CompletedSessionTime", currentSessionLengthSeconds);
+                    saveProfile.m_data.SetValue("GoalManager_CompletedSessionTime", currentSessionLengthMinutes);
             
                     // update sessions string
                     currentSessionCount = sessionCountCompleted;
@@ -246,18 +246,18 @@ namespace ValedoHome
                 currentSessionDurationString = Localization.Localize("GOAL_STATUS_DURATION_WEEKSDAYS", durationWeeksString, durationDaysString);
 
             string sessionLengthString;
-            if (currentSessionLengthSeconds >= 60)
+            if (currentSessionLengthMinutes >= 60)
             {
-                if (currentSessionLengthSeconds % 60 == 0)
-                    sessionLengthString = Localization.Localize("GOAL_PERIOD_HOUR", currentSessionLengthSeconds / 60);
+                if (currentSessionLengthMinutes % 60 == 0)
+                    sessionLengthString = Localization.Localize("GOAL_PERIOD_HOUR", currentSessionLengthMinutes / 60);
                 else
                 {
-                    int hours = currentSessionLengthSeconds / 60;
-                    int mins = currentSessionLengthSeconds - hours * 60;
+                    int hours = currentSessionLengthMinutes / 60;
+                    int mins = currentSessionLengthMinutes - hours * 60;
                     sessionLengthString = Localization.Localize("GOAL_PERIOD_HOURMIN", hours, mins);
                 }
             }
-            else sessionLengthString = Localization.Localize("GOAL_PERIOD_MIN", currentSessionLengthSeconds);
+            else sessionLengthString = Localization.Localize("GOAL_PERIOD_MIN", currentSessionLengthMinutes);
 
             string sessionCountString           = Localization.Localize("GOAL_STATUS_SESSIONS", currentSessionCount);
 
@@ -320,9 +320,9 @@ namespace ValedoHome
                         }
                         else
                         {
-                            int mins1 = i2 / 60;
-                            int mins2 = i2 - mins1 * 60;
-                            sessionTimeStrings.Add(Localization.Localize("GOAL_PERIOD_HOURMIN", mins1, mins2));
+                            int hours = i2 / 60;
+                            int mins = i2 - hours * 60;
+                            sessionTimeStrings.Add(Localization.Localize("GOAL_PERIOD_HOURMIN", hours, mins));
                         }
                     }
                     else sessionTimeStrings.Add(Localization.Localize("GOAL_PERIOD_MIN", i2));
@@ -368,21 +368,21 @@ namespace ValedoHome
             int sessionCount = GetSessionCountFromSettingIndex();
             string sessionCountString = Localization.Localize(sessionCount <= 1 ? "GOAL_TARGET_SESSION" : "GOAL_TARGET_SESSIONS", sessionCount);
             string sessionTimeString;
-            int sessionTimeSeconds = GetSessionMinutesFromSettingIndex();
-            if (sessionTimeSeconds >= 60)
+            int sessionTimeMinutes = GetSessionMinutesFromSettingIndex();
+            if (sessionTimeMinutes >= 60)
             {
-                if (sessionTimeSeconds % 60 == 0)
+                if (sessionTimeMinutes % 60 == 0)
                 {
-                    sessionTimeString = Localization.Localize("GOAL_PERIOD_HOUR", sessionTimeSeconds / 60);
+                    sessionTimeString = Localization.Localize("GOAL_PERIOD_HOUR", sessionTimeMinutes / 60);
                 }
                 else
                 {
-                    int mins1 = sessionTimeSeconds / 60;
-                    int mins2 = sessionTimeSeconds - mins1 * 60;
-                    sessionTimeString = Localization.Localize("GOAL_PERIOD_HOURMIN", mins1, mins2);
+                    int hours = sessionTimeMinutes / 60;
+                    int mins = sessionTimeMinutes - hours * 60;
+                    sessionTimeString = Localization.Localize("GOAL_PERIOD_HOURMIN", hours, mins);
                 }
             }
-            else sessionTimeString = Localization.Localize("GOAL_PERIOD_MIN", sessionTimeSeconds);
+            else sessionTimeString = Localization.Localize("GOAL_PERIOD_MIN", sessionTimeMinutes);
             for (int i = 0; i < m_targetNice.Length; i++)
                 Localization.LocalizeAndSetOnLabel(m_targetNice[i], "GOAL_LABEL_STATUS", sessionCountString, sessionTimeString, durationString);
 

@@ -33,12 +33,12 @@ namespace ValedoHome
                 m_isInvisible = false;
             }
 
-            public DataPoint(float x, float y, bool fakeData, bool isSmallPoint)
+            public DataPoint(float x, float y, bool fakeData, bool isInvisible)
             {
                 m_x = x;
                 m_y = y;
                 m_fakeData = fakeData;
-                m_isInvisible = isSmallPoint;
+                m_isInvisible = isInvisible;
             }
 
             public float X
@@ -198,7 +198,7 @@ namespace ValedoHome
         {
             //We add the offset here because the first data point should not start
             //at 0,something by default. It should start at 1,something.
-            m_autoIncrementPosition += 1.0f;
+            m_autoIncrementPosition += AUTO_INCREMENT_OFFSET;
             AddDataPoint(m_autoIncrementPosition, y, fakeData, isInvisibleDataPoint);
         }
 

@@ -166,9 +166,9 @@ namespace ValedoHome
 					var currentFraction = m_player.m_path.GetClosestPoint(m_player.transform.position);
 					m_pathFraction = currentFraction + (m_distAhead/200);
 					
-					Vector2 m_pathOffset = new Vector2(Mathf.Sin(m_pathFraction * Mathf.PI * 2) * 20, 10);
+					Vector2 guideOffset = new Vector2(Mathf.Sin(m_pathFraction * Mathf.PI * 2) * 20, 10);
 					
-					Vector3 pos = m_path.GetPoint(m_pathFraction, m_pathOffset);
+					Vector3 pos = m_path.GetPoint(m_pathFraction, guideOffset);
 					
 					if (m_hadGoodPos)
 					{

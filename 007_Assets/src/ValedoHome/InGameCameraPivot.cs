@@ -52,11 +52,11 @@ namespace ValedoHome
 			{
 				ExerciseManager.ExerciseGroup exerciseGroup = ExerciseManager.Instance.GetExerciseGroupFromIndexInCurrentVillageGroup(i);
 				
-				Transform groupCTransform = groupHouseTransforms[(int)exerciseGroup];
+				Transform houseTransform = groupHouseTransforms[(int)exerciseGroup];
 				
-				if (groupCTransform != null)
+				if (houseTransform != null)
 				{
-					averagePosition+=groupCTransform.position;
+					averagePosition+=houseTransform.position;
 					averageCount++;
 				}
 			}
@@ -70,10 +70,10 @@ namespace ValedoHome
 				
 			float pivotAngle = Mathf.Atan2(vectorToPivot.z, vectorToPivot.x);
 			
-			float heightToLook  = (cameraAngle - pivotAngle) * Mathf.Rad2Deg;
+			float yawToLook  = (cameraAngle - pivotAngle) * Mathf.Rad2Deg;
 			
 			
-			transform.rotation = Quaternion.Euler(new Vector3(transform.eulerAngles.x, heightToLook, transform.eulerAngles.z));
+			transform.rotation = Quaternion.Euler(new Vector3(transform.eulerAngles.x, yawToLook, transform.eulerAngles.z));
 			
 			
 		}

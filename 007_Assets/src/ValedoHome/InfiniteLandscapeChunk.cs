@@ -143,8 +143,7 @@ namespace ValedoHome
 					var endpointOfPath = paths[i].GetEndPoint();
 					if (endpointOfPath.z > maxZ)
 					{	
-						var endPointOfPath = paths[i].GetEndPoint();
-						maxZ = endPointOfPath.z;
+						maxZ = endpointOfPath.z;
 					}
 				}
 

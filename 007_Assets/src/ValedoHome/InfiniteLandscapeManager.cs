@@ -419,7 +419,7 @@ namespace ValedoHome
 					if (path.m_nextPath.Length != numBranches)
 					{
 						// choose the nextPath based on the location of the end-point of this path
-						Vector3 startPoint = path.GetEndPoint();
+						Vector3 endPoint = path.GetEndPoint();
 						
 						int attachIndex = 0;
 						float shortestDist = float.PositiveInfinity;
@@ -427,7 +427,7 @@ namespace ValedoHome
 						float dist;
 						for (i=0; i<numBranches; ++i)
 						{
-							dist = Vector3.SqrMagnitude(startPoint - lastChunk.GetAttachNode(i).transform.position);
+							dist = Vector3.SqrMagnitude(endPoint - lastChunk.GetAttachNode(i).transform.position);
 							
 							if (dist < shortestDist)
 							{

@@ -105,7 +105,7 @@ namespace ValedoHome
 				// determine which of my checks we are from
 			do 
 			{
-				zoneRow = m_chunkData[i] as ZoneRow;
+				zoneRow = m_chunkData[i];
 				
 				if (zoneRow.NumberOfRepeats <= extractChunkIndex)
 				{
@@ -119,7 +119,7 @@ namespace ValedoHome
 			}
 			while (extractChunkIndex > 0);
 			
-			zoneRow = m_chunkData[i] as ZoneRow;
+			zoneRow = m_chunkData[i];
 			
 			InfiniteLandscapeChunk nextChunk = GetNextChunk(zoneRow);
 			

@@ -111,7 +111,7 @@ namespace ValedoHome
 				// determine which of my checks we are from
 			do 
 			{
-				row = m_jumpingZones[i] as JumpingDifficultyRow;
+				row = m_jumpingZones[i];
 				
 				if (row.NumberOfRepeats <= extractZoneIndex)
 				{
@@ -125,7 +125,7 @@ namespace ValedoHome
 			}
 			while (extractZoneIndex > 0);
 			
-			row = m_jumpingZones[i] as JumpingDifficultyRow;
+			row = m_jumpingZones[i];
 			
 			++m_nextZoneIndex;
 			int zoneToGet = row.ZoneIndex;

@@ -21,8 +21,8 @@ namespace ValedoHome.Actions
                 UISpriteData spriteData = m_sprite.GetAtlasSprite();
                 if ( spriteData != null )
                 {
-                    float width = (float)spriteData.width + (float)spriteData.paddingLeft + (float)spriteData.paddingRight;
-                    float height = (float)spriteData.height + (float)spriteData.paddingTop + (float)spriteData.paddingBottom;
+                    float width = spriteData.width + spriteData.paddingLeft + spriteData.paddingRight;
+                    float height = spriteData.height + spriteData.paddingTop + spriteData.paddingBottom;
                     m_sprite.width = Mathf.RoundToInt( m_sprite.height * ( width / height ) );
                 }
             }
