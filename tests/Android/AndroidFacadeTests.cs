@@ -175,6 +175,20 @@ namespace Valedo.Tests.Android
         }
 
         [Fact]
+        public void Calibration_TrunkMovedEarlyInTheCountdown_FailsAsMovedTooEarly()
+        {
+            using (var rig = new AndroidRig())
+            {
+                rig.Connect(Trunk, Pelvis);
+                rig.Facade.CalibrateSensors(3);
+                WaitFor(() => SimulatedSensors.Find(Trunk).getHeadingScenario() == (byte)HeadingScenarioEnum.NoRedef, "heading scenario");
+                rig.Rotate(Trunk, 1, 20f);
+
+                WaitFor(() => rig.Count("calibration FailedSubjectMovedTooEarly") == 1, "movement during the countdown");
+            }
+        }
+
+        [Fact]
         public void Calibration_OfOneSensor_IsRefused()
         {
             // The facade runs this on a thread of its own, where the exception would end the process.

@@ -144,10 +144,10 @@ namespace ValedoHome
 				m_completedChallengesDictionary.Add((int)exerciseMode,new bool[m_difficultyTierCount]);
 				
 				UnityEngine.Debug.LogWarning("Difficulty bool length: " + m_completedChallengesDictionary[(int)exerciseMode].Length);
-				
-				//Set the difficulty tier challenge as completed within the dictionary.
-				m_completedChallengesDictionary[(int)exerciseMode][difficultyTier] = true;
-			}		
+			}
+			
+			//Set the difficulty tier challenge as completed within the dictionary.
+			m_completedChallengesDictionary[(int)exerciseMode][difficultyTier] = true;
 		}
 		
 		// Difficulty tier replay challenges complete.

@@ -202,11 +202,6 @@ namespace Belletro.IMUSensorAPI.Calibration
 
             this.CalibrationTimer.Start();
 
-            if (numOfSecondsForPrecalibration > 1)
-            {
-                Thread.Sleep((numOfSecondsForPrecalibration - 1) * 1000);
-            }
-
             var numOfSensors = this.Sensors.Count;
 
             var initialAngleWithVertical = new float[numOfSensors];
@@ -217,6 +212,11 @@ namespace Belletro.IMUSensorAPI.Calibration
                 initialAngleWithVertical[i] = this.Sensors[i].OrientationSet.OrientationGlobal.ToTiltTwist().Norm();
                 finalAngleWithVertical[i] = this.Sensors[i].OrientationSet.OrientationGlobal.ToTiltTwist().Norm();
 
+            }
+
+            if (numOfSecondsForPrecalibration > 1)
+            {
+                Thread.Sleep((numOfSecondsForPrecalibration - 1) * 1000);
             }
 
             var allAngleDifferences = 0.0f;
